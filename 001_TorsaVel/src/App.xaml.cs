@@ -1,8 +1,6 @@
 using System.Runtime.InteropServices;
-using Microsoft.UI.Windowing;
 using TorsaVel.Classes;
 using TorsaVel.Services;
-using Windows.Graphics;
 
 namespace TorsaVel;
 
@@ -210,6 +208,51 @@ public partial class App : Application
         if (sender is Window window)
         {
             SaveWindowState(window);
+        }
+    }
+
+    private void MaximizeWindow(Window window)
+    {
+        if (window.Handler?.PlatformView is object platformWindow)
+        {
+            ShowWindow(WinRT.Interop.WindowNative.GetWindowHandle(platformWindow), SW_MAXIMIZE);
+        }
+    }
+
+    /// <summary>
+    /// Writes Globals.FormState as "x, y, width, height, maximized". While maximized the window's
+    /// bounds are the screen's, so the last normal bounds are kept and only the flag changes.
+    /// </summary>
+    private void SaveWindowState(Window window)
+    {
+        var placement = new WINDOWPLACEMENT { length = Marshal.SizeOf<WINDOWPLACEMENT>() };
+        bool isMaximized = window.Handler?.PlatformView is object platformWindow
+            && GetWindowPlacement(WinRT.Interop.WindowNative.GetWindowHandle(platformWindow), ref placement)
+            && placement.showCmd == SW_MAXIMIZE;
+
+        if (isMaximized)
+        {
+            var bounds = Globals.FormState.Split(',').Select(part => part.Trim()).Take(4);
+            Globals.FormState = string.Join(", ", bounds) + ", true";
+        }
+        else
+        {
+            Globals.FormState = $"{(int)window.X}, {(int)window.Y}, {(int)window.Width}, {(int)window.Height}, false";
+        }
+    }
+
+    /// <summary>
+    /// Appends the exception to error.log in the data folder before the process ends.
+    /// </summary>
+    private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+    {
+        try
+        {
+            Directory.CreateDirectory(Globals.GetDataPath());
+            File.AppendAllText(Path.Combine(Globals.GetDataPath(), "error.log"), $"{DateTime.Now:u} {e.ExceptionObject}{Environment.NewLine}");
+        }
+        catch (IOException)
+        {
         }
     }
 }

@@ -36,7 +36,35 @@ namespace VelvotiaModels
 
             UserBoard = 9,
 
-            PinAI = 10
+            PinAI = 10,
+
+            // Other names the app uses for the members above. Each is an alias, so a row written
+            // under one name is found under the others and no new value is stored.
+            PIN = Pin, Post = Pin, PostPin = Pin, SelectBoard = Pin, PinSearchBot = Pin, MULTI_URLS = Pin,
+
+            RE_PIN = RePin, Repin = RePin, RepinPin = RePin, Repost = RePin,
+
+            PIN_AI = PinAI, PinAi = PinAI, PIN_PENDING = PinAI, AISettings = PinAI, AddPin = PinAI,
+            AiImage = PinAI, AI_GENERATED_IMAGE_POST = PinAI,
+
+            ImageGeneration = ImageAI, TaskAI = ImageAI,
+
+            UPLOAD = HardDriveImages, PICTURE_UPLOAD = HardDriveImages, UploadImage = HardDriveImages,
+            Uploader = HardDriveImages, AutoPost = HardDriveImages, Harddrive = HardDriveImages,
+            Schedule = HardDriveImages, PostImage = HardDriveImages,
+
+            FOLLOW_BOARD = BoardFollow, FollowBoard = BoardFollow, Follow_Board = BoardFollow, Follow = BoardFollow,
+
+            UNFOLLOW_BOARD = BoardUnfollow, UnFollowBoard = BoardUnfollow, UnfollowBoard = BoardUnfollow,
+            Unfollow_Board = BoardUnfollow, UnfBoard = BoardUnfollow, Unfollow = BoardUnfollow,
+
+            FOLLOW_USER = UserFollow, FollowUser = UserFollow, Follow_User = UserFollow,
+            Search_Users = UserFollow, FollowUserFromFollowUser = UserFollow,
+
+            UNFOLLOW_USER = UserUnfollow, UnFollowUser = UserUnfollow, UnfollowUser = UserUnfollow,
+            Unfollow_User = UserUnfollow, UnfUser = UserUnfollow,
+
+            Comment_Follow_Board = UserBoard
         }
     }
 }

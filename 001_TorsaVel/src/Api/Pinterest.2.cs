@@ -1,8 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VelvotiaModels;
-using VelvotiaModels.AccountManager;
-using VelvotiaModels.Analytics;
+using static VelvotiaModels.AccountManager;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Net;
 using Microsoft.Extensions.DependencyInjection;
 using TorsaVel.Services;
-using VelvotiaModels.FollowUserManager;
+using static VelvotiaModels.FollowUserManager;
 
 namespace TorsaVel.Api
 {

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Linq;
-using TorsaVel.Interfaces;
 
 namespace TorsaVel.Api
 {

@@ -1,4 +1,5 @@
 using System;
+using VelvotiaModels;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -10,13 +11,12 @@ using Newtonsoft.Json.Linq;
 using System.Linq;
 using CsvHelper;
 using TorsaVel.Classes;
-using VelvotiaModels.Enums;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics.Text;
-using VelvotiaModels.PinManager;
+using static VelvotiaModels.PinManager;
 using System.Data.SqlTypes;
-using VelvotiaModels.BoardManager;
-using VelvotiaModels.FollowUserManager;
+using static VelvotiaModels.BoardManager;
+using static VelvotiaModels.FollowUserManager;
 
 namespace TorsaVel.Api
 {

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using TorsaVel.Classes;
 using VelvotiaModels;
-using VelvotiaModels.ProxyManager;
+using static VelvotiaModels.ProxyManager;
 using System.Net;
 
 namespace TorsaVel.Api
@@ -13,7 +13,7 @@ namespace TorsaVel.Api
         /// a profile left at its defaults, and the error is reported through the account or Globals
         /// instead of being thrown.
         /// </summary>
-        public async Task<(bool, FollowUserManager.FollowUser)> GetUserProfile(PinterestAccount account, string userName)
+        public async Task<(bool, FollowUserManager.FollowUser)> GetUserProfile(AccountManager.Account account, string userName)
         {
             // A new container per call keeps this account's session cookies out of other requests.
             var cookieContainer = new CookieContainer();

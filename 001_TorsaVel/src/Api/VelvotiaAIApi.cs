@@ -24,9 +24,9 @@ namespace TorsaVel.Api
             _appState = appState;
             _client = httpClient;
         }
-        public async Task<(bool, string, int)> ReWriteTitle(string title, string textAIModel, CancellationToken token)
+        public async Task<(bool success, string response, int credits)> ReWriteTitle(string title, string textAIModel, CancellationToken token = default)
         {
-            string uri = $"https://aiservice.example/app/writeTitle";
+            string uri = Globals.AI_URL + "writeTitle";
             var request = new HttpRequestMessage(HttpMethod.Post, uri);
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -76,9 +76,9 @@ namespace TorsaVel.Api
                 return (false, ex.Message, 0);
             }
         }
-        public async Task<(bool, string, int)> ReWriteDescription(string description, string textAIModel, CancellationToken token)
+        public async Task<(bool success, string response, int credits)> ReWriteDescription(string description, string textAIModel, CancellationToken token = default)
         {
-            string uri = $"https://aiservice.example/app/writeDescription";
+            string uri = Globals.AI_URL + "writeDescription";
             var request = new HttpRequestMessage(HttpMethod.Post, uri);
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -118,9 +118,9 @@ namespace TorsaVel.Api
                 return (false, ex.Message, 0);
             }
         }
-        public async Task<(bool, string, string, string, int)> GenImageWithTitleDesc(string imagePrompt, string imageStyle, string imageRatio, string textAIModel, string imageAIModal, CancellationToken token)
+        public async Task<(bool, string, string, string, int)> GenImageWithTitleDesc(string imagePrompt, string imageStyle, string imageRatio, string textAIModel, string imageAIModal, CancellationToken token = default)
         {
-            string uri = $"https://aiservice.example/app/genImageWithTitleDesc";
+            string uri = Globals.AI_URL + "genImageWithTitleDesc";
             var request = new HttpRequestMessage(HttpMethod.Post, uri);
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -258,9 +258,9 @@ namespace TorsaVel.Api
                 return (false, ex.Message);
             }
         }
-        public async Task<(bool, string, int)> AnalyzeAndCreateUniqueImage(string imagePath, string imageRatio, string imageStyle, string imageAIModal, CancellationToken token)
+        public async Task<(bool success, string response, int credits)> AnalyzeAndCreateUniqueImage(string imagePath, string imageRatio, string imageStyle, string imageAIModal, CancellationToken token = default)
         {
-            string uri = $"https://aiservice.example/app/genUniqueImage";
+            string uri = Globals.AI_URL + "genUniqueImage";
             var req = new HttpRequestMessage(HttpMethod.Post, uri);
             req.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using VelvotiaModels;
 using AutoPostDBMgr = VelvotiaModels.AutoPostManager;
 using PinDBMgr = VelvotiaModels.PinManager;

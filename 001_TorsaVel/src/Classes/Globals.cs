@@ -29,7 +29,10 @@ namespace TorsaVel.Classes
 
         public const string COMPANY_NAME = "Valtevia";
 
-        public const string API_URL = "https://app-api.example/app/";
+        public static readonly string API_URL = Environment.GetEnvironmentVariable("VELVOTIA_API_URL") ?? "https://app-api.example/app/";
+        public static readonly string SERVICE_URL = Environment.GetEnvironmentVariable("VELVOTIA_SERVICE_URL") ?? "https://service.example/app/";
+        public static readonly string AI_URL = Environment.GetEnvironmentVariable("VELVOTIA_AI_URL") ?? "https://aiservice.example/app/";
+        public static readonly string TIME_API_URL = Environment.GetEnvironmentVariable("TIME_API_URL") ?? "https://timeapi.io/api/Time/current/zone?timeZone=utc";
         
         public static string ExitPopupTxt = "";
         public static int Maxjlength = 50000000;
@@ -54,7 +57,7 @@ namespace TorsaVel.Classes
 
         public static string WIN_VERSION_STRING = "3.0";
         public static string MAC_VERSION_STRING = "3.0";
-        public static string APP_CAST_URL = "https://updates.example/appcasts/velvotia.json";
+        public static string APP_CAST_URL = Environment.GetEnvironmentVariable("VELVOTIA_APPCAST_URL") ?? "https://updates.example/appcasts/velvotia.json";
         public static string TEMP_DOWNLOAD_FOLDER = "VelvotiaUpdates";
 
         public static bool IsShowWelcomeMsg = true;
@@ -435,7 +438,7 @@ namespace TorsaVel.Classes
             try
             {
                 using var client = new HttpClient();
-                var response = await client.GetAsync("https://timeapi.io/api/Time/current/zone?timeZone=utc");
+                var response = await client.GetAsync(TIME_API_URL);
 
                 if (response.IsSuccessStatusCode)
                 {

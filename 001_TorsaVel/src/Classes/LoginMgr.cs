@@ -4,7 +4,7 @@ using System.Web;
 using Microsoft.AspNetCore.Components;
 using Newtonsoft.Json.Linq;
 using VelvotiaModels;
-using VelvotiaModels.SettingsManager;
+using static VelvotiaModels.SettingsManager;
 using Application = Microsoft.Maui.Controls.Application;
 
 namespace TorsaVel.Classes

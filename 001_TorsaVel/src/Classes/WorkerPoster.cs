@@ -1,17 +1,17 @@
 using TorsaVel.Api;
 using VelvotiaModels;
-using VelvotiaModels.AccountManager;
-using VelvotiaModels.AISettingsManager;
-using VelvotiaModels.AutoPostManager;
-using VelvotiaModels.BoardManager;
-using VelvotiaModels.FollowBoardManager;
-using VelvotiaModels.FollowedUserManager;
-using VelvotiaModels.FollowUserManager;
-using VelvotiaModels.HarddriveImageManager;
-using VelvotiaModels.ImageAIManager;
-using VelvotiaModels.PinManager;
-using VelvotiaModels.UnfollowBoardManager;
-using VelvotiaModels.UnfollowUserManager;
+using static VelvotiaModels.AccountManager;
+using static VelvotiaModels.AISettingsManager;
+using static VelvotiaModels.AutoPostManager;
+using static VelvotiaModels.BoardManager;
+using static VelvotiaModels.FollowBoardManager;
+using static VelvotiaModels.FollowedUserManager;
+using static VelvotiaModels.FollowUserManager;
+using static VelvotiaModels.HarddriveImageManager;
+using static VelvotiaModels.ImageAIManager;
+using static VelvotiaModels.PinManager;
+using static VelvotiaModels.UnfollowBoardManager;
+using static VelvotiaModels.UnfollowUserManager;
 
 namespace TorsaVel.Classes;
 

@@ -6,7 +6,6 @@ using System.Text.Json;
 using VelvotiaModels;
 using static VelvotiaModels.AccountManager;
 using static VelvotiaModels.BoardManager;
-using static VelvotiaModels.ImageInfoManager;
 
 namespace TorsaVel.Services
 {

@@ -1,6 +1,4 @@
-using GlobalInstance;
 using VelvotiaModels;
-using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Maui.Storage;
 using CsvHelper;
 using System.Globalization;
@@ -9,7 +7,7 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace TorsaVel.Views.Pages;
 using Classes;
-using VelvotiaModels.ReportManager;
+using static VelvotiaModels.ReportManager;
 using TorsaVel.Update;
 using Services;
 using Api;

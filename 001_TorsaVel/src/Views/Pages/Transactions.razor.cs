@@ -92,7 +92,7 @@ public class Transactions : ComponentBase, IAsyncDisposable
     }
     private async Task LoadTransactions()
     {
-        var url = "https://service.example/app/gettransactions";
+        var url = Globals.SERVICE_URL + "gettransactions";
 
         var request = new HttpRequestMessage(HttpMethod.Post, url);
         request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

@@ -13,7 +13,7 @@ namespace TorsaVel.Views.Shared
     using TorsaVel.Services;
     using TorsaVel.Update;
     using VelvotiaModels;
-    using VelvotiaModels.BoardManager;
+    using static VelvotiaModels.BoardManager;
     public class Header : ComponentBase, IAsyncDisposable
     {
         private Timer _creditsTimer;
@@ -369,7 +369,7 @@ namespace TorsaVel.Views.Shared
         {
                 try
                 {
-                    string requestUrl = $"https://service.example/app/getuserinfo";
+                    string requestUrl = Globals.SERVICE_URL + "getuserinfo";
                     FormUrlEncodedContent content = new FormUrlEncodedContent(new[]
                     {
                         new KeyValuePair<string, string>("email", AppState.Email),

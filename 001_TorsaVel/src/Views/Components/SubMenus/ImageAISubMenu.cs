@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
-using VelvotiaAi.Classes;
 using TorsaVel.Api;
 using TorsaVel.Classes;
 using TorsaVel.Services;

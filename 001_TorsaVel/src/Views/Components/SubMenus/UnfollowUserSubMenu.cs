@@ -100,7 +100,7 @@ public class UnfollowUserSubMenu : ComponentBase, IDisposable
     public async Task ShowClearAllUnfollowUserModal()
     {
         Account account = AccService.SelectedAccount;
-        AccountBoard board = AccService.CurrentBoard;
+        BoardManager.Board board = AccService.CurrentBoard;
 
         if (NavService.SelectedPage == typeof(TorsaVel.Views.Pages.UnfollowUser.UnfUsers))
         {

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using TorsaVel.Api;
 using TorsaVel.Classes;
 using static TorsaVel.Classes.Globals;
-using TorsaVel.Helpers;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using TorsaVel.Views.Pages.Upload;

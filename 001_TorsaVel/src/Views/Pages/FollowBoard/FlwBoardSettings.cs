@@ -8,7 +8,7 @@ using TorsaVel.Classes;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.DBGlobals;
+using static VelvotiaModels.DBGlobals;
 using System.Globalization;
 using static TorsaVel.Classes.Globals;
 

@@ -6,7 +6,7 @@ using TorsaVel.Classes;
 using Microsoft.JSInterop;
 namespace TorsaVel.Views.Pages.FollowBoard
 {
-    using VelvotiaModels.FollowBoardManager;
+    using static VelvotiaModels.FollowBoardManager;
 
     /// <summary>
     /// Page listing the boards queued to be followed for the selected account. QueuedFollowboard

@@ -7,8 +7,8 @@ using TorsaVel.Classes;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.DBGlobals;
-using VelvotiaModels.FollowBoardManager;
+using static VelvotiaModels.DBGlobals;
+using static VelvotiaModels.FollowBoardManager;
 
 namespace TorsaVel.Views.Pages.FollowBoard;
 /// <summary>

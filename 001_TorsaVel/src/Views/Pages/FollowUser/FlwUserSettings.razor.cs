@@ -6,11 +6,11 @@ using TorsaVel.Classes;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.FollowUserManager;
+using static VelvotiaModels.FollowUserManager;
 using System.Threading.Tasks;
 using System.Text.Json;
 using CommunityToolkit.Maui.Storage;
-using VelvotiaModels.DBGlobals;
+using static VelvotiaModels.DBGlobals;
 
 namespace TorsaVel.Views.Pages.FollowUser
 {

@@ -13,16 +13,16 @@ using TorsaVel.Classes;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.AppFeatureManager;
-using VelvotiaModels.DBGlobals;
-using VelvotiaModels.FollowedUserManager;
-using VelvotiaModels.FollowUserManager;
-using VelvotiaModels.MessageManager;
-using VelvotiaModels.VelvotiaResourceManager;
-using VelvotiaModels.UnfollowUserManager;
+using static VelvotiaModels.AppFeatureManager;
+using static VelvotiaModels.DBGlobals;
+using static VelvotiaModels.FollowedUserManager;
+using static VelvotiaModels.FollowUserManager;
+using static VelvotiaModels.UnfollowUserManager;
 
 namespace TorsaVel.Views.Pages.FollowUser
 {
+    using UnfollowUser = VelvotiaModels.UnfollowUserManager.UnfollowUser;
+
     /// <summary>
     /// This page lists user-search results for the selected account, a page at a time. Each entry
     /// can be followed now, queued, refreshed with its counts, or hidden after confirmation.

@@ -9,9 +9,9 @@ using TorsaVel.Update;
 using VelvotiaModels;
 using System.Globalization;
 using System.Net.Http;
-using VelvotiaModels.AISettingsManager;
-using TorsaVel.Classes.Globals;
-using VelvotiaModels.DBGlobals;
+using static VelvotiaModels.AISettingsManager;
+using static TorsaVel.Classes.Globals;
+using static VelvotiaModels.DBGlobals;
 using Microsoft.JSInterop;
 
 namespace TorsaVel.Views.Pages.ImageAI;

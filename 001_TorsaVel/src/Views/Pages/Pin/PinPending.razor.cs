@@ -5,16 +5,15 @@ using Microsoft.JSInterop;
 using Newtonsoft.Json.Linq;
 using TorsaVel.Api;
 using TorsaVel.Classes;
-using TorsaVel.Models;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.AccountManager;
-using VelvotiaModels.AISettingsManager;
-using VelvotiaModels.AutoPostManager;
-using VelvotiaModels.BoardManager;
-using VelvotiaModels.DBGlobals;
-using VelvotiaModels.PinManager;
+using static VelvotiaModels.AccountManager;
+using static VelvotiaModels.AISettingsManager;
+using static VelvotiaModels.AutoPostManager;
+using static VelvotiaModels.BoardManager;
+using static VelvotiaModels.DBGlobals;
+using static VelvotiaModels.PinManager;
 using System.Diagnostics;
 using System.Net.Http.Headers;
 using static TorsaVel.Classes.AppState;
@@ -231,7 +230,7 @@ namespace TorsaVel.Views.Pages.Pin
             // the post succeeds or fails.
             pin.IsHide = true;
 
-            var response = await Pinterest.PostPin(pin, account, board);
+            (bool success, string message) response = await Pinterest.PostPin(pin, account, board);
             if (response.success)
             {
                 pin.PostedOn = DateTime.Now;
@@ -256,7 +255,7 @@ namespace TorsaVel.Views.Pages.Pin
         private async Task PostAIGeneratedImage(Pin pin, Account account, Board board, AISettings aiSettings)
         {
             pin.IsHide = true;
-            var response = await Pinterest.PostImage(pin.Title, pin.Description, pin.RedirectLink, pin.ImageUrl, account, board);
+            (bool success, string message) response = await Pinterest.PostImage(pin.Title, pin.Description, pin.RedirectLink, pin.ImageUrl, account, board);
             if (response.success)
             {
                 pin.PostedOn = DateTime.Now;

@@ -1,3 +1,4 @@
+using FocusEventArgs = Microsoft.AspNetCore.Components.Web.FocusEventArgs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -17,7 +18,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using static CommunityToolkit.Maui.ApplicationModel.Permissions;
 using static VelvotiaModels.DBGlobals;
 
 namespace TorsaVel.Views.Pages.Pin;

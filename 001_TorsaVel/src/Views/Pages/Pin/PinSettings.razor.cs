@@ -11,10 +11,10 @@ using TorsaVel.Classes;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.AccountManager;
-using VelvotiaModels.AISettingsManager;
-using VelvotiaModels.BoardManager;
-using VelvotiaModels.DBGlobals;
+using static VelvotiaModels.AccountManager;
+using static VelvotiaModels.AISettingsManager;
+using static VelvotiaModels.BoardManager;
+using static VelvotiaModels.DBGlobals;
 using static TorsaVel.Classes.AppState;
 using static TorsaVel.Classes.Globals;
 
@@ -220,16 +220,16 @@ namespace TorsaVel.Views.Pages.Pin
 
             // Save auto-post settings
             Db.AutoPostMgr.SaveForAutoPost(
-                boardId: board.Id,
-                accountId: account.Id,
-                minimunGap: MinimumGap,
+                boardID: board.Id,
+                accountID: account.Id,
+                minimumGap: MinimumGap,
                 maximumGap: MaximumGap,
-                isAutomatically: IsAutoPin,
-                isAutoQueue: IsAutoQueue,
+                automatically: IsAutoPin,
+                autoqueue: IsAutoQueue,
                 title: Title,
-                descripton: Description,
+                description: Description,
                 link: Link,
-                urlRepinCounts: 100,
+                certaintime: 100,
                 TaskType.SelectBoard
             );
             // Save AI settings

@@ -9,8 +9,7 @@ using TorsaVel.Classes;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.CharModel;
-using VelvotiaModels.PinManager;
+using static VelvotiaModels.PinManager;
 using System.Diagnostics;
 
 namespace TorsaVel.Views.Pages.Repin

@@ -1,3 +1,4 @@
+using FocusEventArgs = Microsoft.AspNetCore.Components.Web.FocusEventArgs;
 using CommunityToolkit.Maui.Storage;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -8,10 +9,9 @@ using TorsaVel.Api;
 using TorsaVel.Classes;
 using TorsaVel.Services;
 using VelvotiaModels;
-using VelvotiaModels.AutoPostManager;
-using VelvotiaModels.DBGlobals;
-using VelvotiaModels.PinManager;
-using VelvotiaModels.PinManager.ViewModel;
+using static VelvotiaModels.AutoPostManager;
+using static VelvotiaModels.DBGlobals;
+using static VelvotiaModels.PinManager;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -21,6 +21,8 @@ using System.Threading.Tasks;
 
 namespace TorsaVel.Views.Pages.Repin
 {
+    using Pin = VelvotiaModels.PinManager.Pin;
+
     /// <summary>
     /// Page listing repin pins for the current board and account, with inline description editing,
     /// repin-now, queueing, hiding through a confirm modal, and paging.

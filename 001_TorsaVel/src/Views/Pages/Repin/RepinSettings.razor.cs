@@ -18,7 +18,8 @@ namespace TorsaVel.Views.Pages.Repin
 {
     /// <summary>
     /// Settings page for the repin task. Everything it reads or writes is keyed by the current
-    /// board Id, the selected account Id and TaskType.Pin.
+    /// board Id and the selected account Id; the AutoPost row and the pins it finds are of type
+    /// Repin, the keywords and board URLs of type Pin, as RepinSubMenu reads them.
     /// </summary>
     public class RepinSettings : ComponentBase, IAsyncDisposable
     {
@@ -79,7 +80,7 @@ namespace TorsaVel.Views.Pages.Repin
             var account = AccService.SelectedAccount;
             // May return null when no auto-post record exists yet. Each field then falls back to
             // its default below.
-            var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, account.Id, TaskType.Pin);
+            var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, account.Id, TaskType.Repin);
             IsAutoPin = autoPost?.IsAutomatically == true;
             IsAutoQueue = autoPost?.IsAutoQueue == true;
 
@@ -135,7 +136,7 @@ namespace TorsaVel.Views.Pages.Repin
 
             // Gaps, toggles and Description are stored on the auto-post record for this board,
             // account and task type. The board flags above are saved first.
-            Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, MinimumGap, MaximumGap, IsAutoPin, IsAutoQueue, "", Description, "", 100, TaskType.Pin);
+            Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, MinimumGap, MaximumGap, IsAutoPin, IsAutoQueue, "", Description, "", 100, TaskType.Repin);
 
             await InvokeService.ShowAlert(Lang.Term("pin.alert-saved"), Lang.Term("pin.alert-savedMessage"), "success");
         }
@@ -175,8 +176,8 @@ namespace TorsaVel.Views.Pages.Repin
                 LoadService.ShowWait(Lang.Term("pin.alert-fetchingRepins"), Lang.Term("main.alert-fatchingdata"), true);
                 // The web fetch runs first and the board-URL fetch second. Both receive the same
                 // queue flag and the same token.
-                await Pinterest.GetPinFromWeb(account, board, IsAutoQueue, TaskType.Pin, Db, LoadService.CancellationTokenSource.Token);
-                await Pinterest.GetPinsFromBoardUrls(account, board, IsAutoQueue, BoardUrls, TaskType.Pin, Db, LoadService.CancellationTokenSource.Token);
+                await Pinterest.GetPinFromWeb(account, board, IsAutoQueue, TaskType.Repin, Db, LoadService.CancellationTokenSource.Token);
+                await Pinterest.GetPinsFromBoardUrls(account, board, IsAutoQueue, BoardUrls, TaskType.Repin, Db, LoadService.CancellationTokenSource.Token);
                 await InvokeService.ShowAlert(Lang.Term("pin.alert-searchCoplete"), Lang.Term("pin.alert-pinsLoaded"), "success");
             }
             catch (OperationCanceledException)
@@ -202,7 +203,7 @@ namespace TorsaVel.Views.Pages.Repin
 
             if (currentBoard?.Id > 0 && account?.Id > 0)
             {
-                var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, account.Id, TaskType.Pin);
+                var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, account.Id, TaskType.Repin);
                 if (autoPost != null)
                 {
                     autoPost.IsAutomatically = isAutoPin;
@@ -294,7 +295,7 @@ namespace TorsaVel.Views.Pages.Repin
 
                 // The stored keyword is matched by its text. List.Remove above drops only the
                 // first equal entry.
-                int deleted = Db.KeywordMgr.DeleteSingleKeyword(board.Id, account.Id, TaskType.Pin, keyword);
+                var deleted = Db.KeywordMgr.DeleteSingleKeyword(board.Id, account.Id, TaskType.Pin, keyword);
             }
         }
 
@@ -315,7 +316,7 @@ namespace TorsaVel.Views.Pages.Repin
                     return;
                 }
 
-                int deleted = Db.RepinUrlMgr.DeleteSingleBoardUrl(urlToDelete, board.Id, account.Id, TaskType.Pin);
+                var deleted = Db.RepinUrlMgr.DeleteSingleBoardUrl(urlToDelete, board.Id, account.Id, TaskType.Pin);
             }
         }
 

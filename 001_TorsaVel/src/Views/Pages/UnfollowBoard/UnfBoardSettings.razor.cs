@@ -7,9 +7,8 @@ using TorsaVel.Classes;
 using static TorsaVel.Classes.Globals;
 using TorsaVel.Services;
 using VelvotiaModels;
-using VelvotiaModels.AccountManager;
-using VelvotiaModels.BoardManager;
-using VelvotiaModels.SelectBoxModel;
+using static VelvotiaModels.AccountManager;
+using static VelvotiaModels.BoardManager;
 
 namespace TorsaVel.Views.Pages.UnfollowBoard
 {

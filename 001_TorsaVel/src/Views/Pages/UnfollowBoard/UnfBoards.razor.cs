@@ -116,10 +116,10 @@ namespace TorsaVel.Views.Pages.UnfollowBoard
                 // Set before the request so both save branches persist it.
                 board.IsHide = true;
 
-                LoadService.ShowWait(Globals.Lang.Term("pin.pleaseWait"), "Unfollowing board", isPageBlock: false);
+                LoadService.ShowWait(Globals.Lang.Term("pin.pleaseWait"), "Unfollowing board", showCancel: false);
 
                 // Send the unfollow request
-                var result = await Pinterest.UnFollowBoard(AccService.SelectedAccount, board.UnfollowBoardId);
+                (bool success, string resData) result = await Pinterest.UnFollowBoard(AccService.SelectedAccount, board.UnfollowBoardId);
 
                 if (result.success)
                 {

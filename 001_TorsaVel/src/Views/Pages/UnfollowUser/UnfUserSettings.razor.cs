@@ -5,17 +5,14 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using TorsaVel.Api;
 using TorsaVel.Classes;
-using TorsaVel.Classes.Components;
 using static TorsaVel.Classes.Globals;
-using TorsaVel.Models.JSONManager;
 using TorsaVel.Services;
-using TorsaVel.Services.ExtendedVersion_Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.AccountManager;
-using VelvotiaModels.AutoPostManager;
-using VelvotiaModels.BoardManager;
-using VelvotiaModels.DBGlobals;
+using static VelvotiaModels.AccountManager;
+using static VelvotiaModels.AutoPostManager;
+using static VelvotiaModels.BoardManager;
+using static VelvotiaModels.DBGlobals;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -117,9 +114,9 @@ namespace TorsaVel.Views.Pages.UnfollowUser
             // their default Ids and normally finds nothing, leaving the defaults in place.
             var currentBoard = AccService.CurrentBoard ?? new Board();
             var currentAccount = AccService.SelectedAccount ?? new Account();
-            // This reads the record under TaskType.FollowBoard, the same key SavedSettings writes,
-            // so the page reloads what it saved.
-            var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, currentAccount.Id, TaskType.FollowBoard);
+            // This reads the record under TaskType.UnFollowUser, the same key SavedSettings writes
+            // and AppTask reads, so the page reloads what it saved.
+            var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, currentAccount.Id, TaskType.UnFollowUser);
 
             if (autoPost != null)
             {
@@ -180,7 +177,7 @@ namespace TorsaVel.Views.Pages.UnfollowUser
 
             }
 
-            Db.AutoPostMgr.SaveForAutoPost(board.Id,account.Id,StartingTime,EndingTime,IsAutoUnfollow,false,"","","",CertainTime,TaskType.FollowBoard);
+            Db.AutoPostMgr.SaveForAutoPost(board.Id,account.Id,StartingTime,EndingTime,IsAutoUnfollow,false,"","","",CertainTime,TaskType.UnFollowUser);
 
             await InvokeService.ShowAlert(Lang.Term("unfUser.alert-saved"),
                 Lang.Term("unfUser.alert-savedMessage"), "success");

@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 
-using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Storage;
 
 using TorsaVel.Api;
@@ -19,10 +18,12 @@ using TorsaVel.Services;
 using TorsaVel.Update;
 
 using VelvotiaModels;
-using VelvotiaModels.UnfollowUserManager;
+using static VelvotiaModels.UnfollowUserManager;
 
 namespace TorsaVel.Views.Pages.UnfollowUser
 {
+    using UnfollowUser = VelvotiaModels.UnfollowUserManager.UnfollowUser;
+
     /// <summary>
     /// Lists the unfollow candidates of the selected account and pages them in memory. Each row's
     /// button unfollows that user through the Pinterest service, then saves the outcome to the DB
@@ -236,7 +237,7 @@ namespace TorsaVel.Views.Pages.UnfollowUser
                 unfollowUser.IsPosted = true;
                 unfollowUser.IsHide = true;
 
-                var result = await Pinterest.UnFollowUserAsync(AccService.SelectedAccount, unfollowUser.UserId);
+                (bool Success, string Message) result = await Pinterest.UnFollowUserAsync(AccService.SelectedAccount, unfollowUser.UserId);
 
                 if (result.Success)
                 {

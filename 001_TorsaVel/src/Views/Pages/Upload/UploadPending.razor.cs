@@ -1,3 +1,4 @@
+using FocusEventArgs = Microsoft.AspNetCore.Components.Web.FocusEventArgs;
 using CommunityToolkit.Maui.Storage;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -7,15 +8,9 @@ using Microsoft.JSInterop;
 using TorsaVel.Api;
 using TorsaVel.Classes;
 using TorsaVel.Services;
-using TorsaVel.Views.Components.Modals;
 using VelvotiaModels;
-using VelvotiaModels.AutoCommentManager;
-using VelvotiaModels.AutoFollowManager;
-using VelvotiaModels.AutoPostManager;
-using VelvotiaModels.AutoRepinManager;
-using VelvotiaModels.ECommerceManager;
-using VelvotiaModels.HarddriveImageManager;
-using VelvotiaModels.TopicManager;
+using static VelvotiaModels.AutoPostManager;
+using static VelvotiaModels.HarddriveImageManager;
 using TorsaVel.Update;
 
 namespace TorsaVel.Views.Pages.Upload
@@ -159,7 +154,7 @@ namespace TorsaVel.Views.Pages.Upload
 
                 // image and hardDriveImage are the same object, so the merged title and
                 // description above are what gets posted.
-                var res = await Pinterest.PostImage(
+                (bool IsSuccess, string Activity) res = await Pinterest.PostImage(
                     title: image.Title,
                     description: image.Description,
                     sourceLink: image.RedirectLink,
@@ -182,7 +177,7 @@ namespace TorsaVel.Views.Pages.Upload
                         AccService.CurrentBoard.BoardName,
                         DBGlobals.TaskType.AutoPost,
                         false,
-                        pinId: hardDriveImage.Id
+                        taskId: hardDriveImage.Id
                     );
 
                     LoadQueuedImages();
@@ -206,7 +201,7 @@ namespace TorsaVel.Views.Pages.Upload
                         AccService.CurrentBoard.BoardName,
                         DBGlobals.TaskType.AutoPost,
                         true,
-                        pinId: hardDriveImage.Id
+                        taskId: hardDriveImage.Id
                     );
 
                     LoadQueuedImages();

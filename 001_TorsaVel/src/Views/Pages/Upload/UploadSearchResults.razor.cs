@@ -1,3 +1,4 @@
+using FocusEventArgs = Microsoft.AspNetCore.Components.Web.FocusEventArgs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -7,8 +8,8 @@ using TorsaVel.Classes;
 using TorsaVel.Services;
 using TorsaVel.Update;
 using VelvotiaModels;
-using VelvotiaModels.AutoPostManager;
-using VelvotiaModels.HarddriveImageManager;
+using static VelvotiaModels.AutoPostManager;
+using static VelvotiaModels.HarddriveImageManager;
 
 namespace TorsaVel.Views.Pages.Upload
 {

@@ -7,13 +7,11 @@ using Microsoft.Maui.Storage;
 using TorsaVel.Api;
 using TorsaVel.Classes;
 using static TorsaVel.Classes.Globals;
-using TorsaVel.Models;
-using TorsaVel.Models.Enums;
 using TorsaVel.Services;
 using TorsaVel.Update;
-using VelvotiaModels.AccountManager;
-using VelvotiaModels.AutoPostManager;
-using VelvotiaModels.BoardManager;
+using static VelvotiaModels.AccountManager;
+using static VelvotiaModels.AutoPostManager;
+using static VelvotiaModels.BoardManager;
 using System.Globalization;
 using System.Net.Http;
 
