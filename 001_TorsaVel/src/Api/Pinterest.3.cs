@@ -15,7 +15,7 @@ namespace TorsaVel.Api
             List<FollowUser> users = new List<FollowUser>();
 
             var cookies = new CookieContainer();
-            var uri = new Uri("https://www.pinterest.com");
+            var uri = new Uri(TorsaVel.Classes.Globals.PINTEREST_URL);
             cookies.Add(uri, new System.Net.Cookie("csrftoken", userInfo.CsrfToken));
             cookies.Add(uri, new System.Net.Cookie("g_state", "{\"i_l\":0}"));
             cookies.Add(uri, new System.Net.Cookie("_b", userInfo.Bparam));
@@ -45,8 +45,8 @@ namespace TorsaVel.Api
             request.Headers.TryAddWithoutValidation("authority", "in.pinterest.com");
             request.Headers.TryAddWithoutValidation("accept", "application/json");
             request.Headers.TryAddWithoutValidation("accept-language", "en,hi;q=0.9,en-US;q=0.8");
-            request.Headers.TryAddWithoutValidation("origin", "https://www.pinterest.com");
-            request.Headers.Referrer = new Uri("https://www.pinterest.com");
+            request.Headers.TryAddWithoutValidation("origin", TorsaVel.Classes.Globals.PINTEREST_URL.TrimEnd('/'));
+            request.Headers.Referrer = uri;
             request.Headers.TryAddWithoutValidation("sec-ch-ua", "\"Not_A Brand\";v=\"8\", \"Chromium\";v=\"120\", \"Google Chrome\";v=\"120\"");
             request.Headers.TryAddWithoutValidation("sec-ch-ua-full-version-list", "\"Not_A Brand\";v=\"8.0.0.0\", \"Chromium\";v=\"120.0.6099.111\", \"Google Chrome\";v=\"120.0.6099.111\"");
             request.Headers.TryAddWithoutValidation("sec-ch-ua-mobile", "?1");

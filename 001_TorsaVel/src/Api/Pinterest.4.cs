@@ -21,23 +21,15 @@ namespace TorsaVel.Api
                 throw new ArgumentNullException(nameof(searchQuery), "Keyword cannot be null or empty.");
             }
 
-            // A null list means this is the first page. LastAddedBookmark is only set on the
-            // nested calls that fetch later pages.
-            if (groupBoardInfo == null)
-            {
-                groupBoardInfo = new List<GroupBoard>();
-            }
-            else
-            {
-                LastAddedBookmark = bookmark;
-            }
+            // A null list means this is the first page.
+            groupBoardInfo ??= new List<GroupBoard>();
 
             // This is the target number of boards, not pages. For example, a searchCount of 4
             // stops paging once 20 boards are collected. A whole page is added before the check,
             // so the final count can exceed the target.
             int desiredCount = 5 * searchCount;
 
-            string BASE_RESOURCE_URL = "https://in.pinterest.com/resource/BaseSearchResource/get/";
+            string BASE_RESOURCE_URL = Classes.Globals.PINTEREST_URL + "resource/BaseSearchResource/get/";
             string sourceUrl = $"/search/boards/?q={Uri.EscapeDataString(searchQuery)}";
 
             string dataPayload;
@@ -62,7 +54,7 @@ $"{{\"options\":{{\"bookmarks\":[\"{bookmark}\"],\"query\":\"{searchQuery}\",\"s
                 CookieContainer = new CookieContainer()
             };
 
-            Uri pinterestUri = new Uri("https://in.pinterest.com/");
+            Uri pinterestUri = new Uri(Classes.Globals.PINTEREST_URL);
             handler.CookieContainer.Add(pinterestUri, new Cookie("_auth", "0"));
             handler.CookieContainer.Add(pinterestUri, new Cookie("csrftoken", account.CsrfToken));
             handler.CookieContainer.Add(pinterestUri, new Cookie("_b", account.Bparam));
@@ -84,7 +76,7 @@ $"{{\"options\":{{\"bookmarks\":[\"{bookmark}\"],\"query\":\"{searchQuery}\",\"s
                 client.DefaultRequestHeaders.TryAddWithoutValidation("accept", "application/json, text/javascript, */*; q=0.01");
                 client.DefaultRequestHeaders.TryAddWithoutValidation("accept-language", "en-US,en;q=0.9,hi;q=0.8");
                 client.DefaultRequestHeaders.TryAddWithoutValidation("priority", "u=1, i");
-                client.DefaultRequestHeaders.Referrer = new Uri("https://in.pinterest.com/");
+                client.DefaultRequestHeaders.Referrer = pinterestUri;
                 client.DefaultRequestHeaders.TryAddWithoutValidation("screen-dpr", "2.0000000298023224");
                 client.DefaultRequestHeaders.TryAddWithoutValidation("sec-ch-ua", "\"Google Chrome\";v=\"135\", \"Not-A.Brand\";v=\"8\", \"Chromium\";v=\"135\"");
                 client.DefaultRequestHeaders.TryAddWithoutValidation("sec-ch-ua-full-version-list", "\"Google Chrome\";v=\"135.0.7049.42\", \"Not-A.Brand\";v=\"8.0.0.0\", \"Chromium\";v=\"135.0.7049.42\"");
@@ -135,6 +127,8 @@ $"{{\"options\":{{\"bookmarks\":[\"{bookmark}\"],\"query\":\"{searchQuery}\",\"s
                                 }
                             }
 
+                            // "See more" goes on from the page after the last one fetched here.
+                            LastAddedBookmark = resultJson.resource_response.bookmark?.ToString() ?? "-end-";
 
                             // Paging stops when the incoming bookmark equals this exact text, when
                             // desiredCount is reached, or when the response has no bookmark.

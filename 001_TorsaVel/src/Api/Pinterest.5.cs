@@ -30,7 +30,7 @@ namespace TorsaVel.Api
             using (HttpClientHandler clientHandler = new HttpClientHandler())
             {
 
-                Uri myUri = new("https://www.pinterest.com/resource/UserFollowResource/create/");
+                Uri myUri = new(Globals.PINTEREST_URL + "resource/UserFollowResource/create/");
 
                 // Set proxy
                 ProxyManager.Proxy proxy = _db.ProxyMgr.GetProxy(account.Id);
@@ -53,7 +53,7 @@ namespace TorsaVel.Api
                 using (HttpClient client = new HttpClient(clientHandler))
                 {
                     var request = new HttpRequestMessage(HttpMethod.Post, myUri);
-                    request.Headers.Add("Accept", "application/json, text/javascript, */*, q=0.01");
+                    request.Headers.Add("Accept", "application/json, text/javascript, */*; q=0.01");
                     request.Headers.Add("Accept-Encoding", "gzip, deflate, br, zstd");
                     request.Headers.Add("Accept-Language", "en-NL,en;q=0.9,en-GB;q=0.8,en-US;q=0.7,nl;q=0.6");
                     request.Headers.Add("Dnt", "1");
@@ -139,7 +139,7 @@ namespace TorsaVel.Api
             {
                 using (HttpClientHandler clientHandler = new HttpClientHandler())
                 {
-                    Uri myUri = new Uri("https://www.pinterest.com/resource/BoardFeedResource/get/");
+                    Uri myUri = new Uri(Globals.PINTEREST_URL + "resource/BoardFeedResource/get/");
 
                     // Set proxy
                     ProxyManager.Proxy proxy = _db.ProxyMgr.GetProxy(userInfo.Id);
@@ -216,9 +216,9 @@ namespace TorsaVel.Api
                             // and is checked only after a whole page is added. It can be overshot:
                             // 60 pins on the first page triggers a second request, which may bring
                             // the total to 160. A first page of 100 pins makes no further request.
-                            if (bookmark != "[\r\n  \"-end-\"\r\n]" && pinInfo.Count < 100)
+                            if (bookmark != "-end-" && pinInfo.Count < 100)
                             {
-                                var newBookmark = content2["resource"]?["options"]?["bookmarks"]?.ToString();
+                                var newBookmark = content2["resource"]?["options"]?["bookmarks"]?[0]?.ToString();
                                 if (!string.IsNullOrEmpty(newBookmark))
                                 {
                                     // The recursive call fills the same pinInfo list, so its

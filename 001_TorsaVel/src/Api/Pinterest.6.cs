@@ -17,7 +17,7 @@ namespace TorsaVel.Api
         {
             // A new container per call keeps this account's session cookies out of other requests.
             var cookieContainer = new CookieContainer();
-            var baseAddress = new Uri("https://www.pinterest.com");
+            var baseAddress = new Uri(Globals.PINTEREST_URL);
             cookieContainer.Add(baseAddress, new Cookie("_auth", "0"));
             cookieContainer.Add(baseAddress, new Cookie("_pinterest_sess", account.Session));
             cookieContainer.Add(baseAddress, new Cookie("csrftoken", account.CsrfToken));
@@ -87,8 +87,6 @@ namespace TorsaVel.Api
                         userProfile.PinsCount = data["pin_count"];
                     if (data["board_count"] != null)
                         userProfile.BoardCount = data["board_count"];
-                    if (data["following_count"] != null)
-                        userProfile.FollowersCount = data["following_count"];
 
                     return (true, userProfile);
                 }

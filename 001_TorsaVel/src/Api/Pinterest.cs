@@ -15,7 +15,7 @@ namespace TorsaVel.Api
         {
             _httpClient = httpClient;
             // Changes the shared client; HttpClient throws if this is set after its first request.
-            _httpClient.BaseAddress = new Uri("https://pinterest.com/");
+            _httpClient.BaseAddress = new Uri(Classes.Globals.PINTEREST_URL);
             _db = db;
         }
     }

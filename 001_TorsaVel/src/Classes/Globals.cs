@@ -32,6 +32,7 @@ namespace TorsaVel.Classes
         public static readonly string API_URL = Environment.GetEnvironmentVariable("VELVOTIA_API_URL") ?? "https://app-api.example/app/";
         public static readonly string SERVICE_URL = Environment.GetEnvironmentVariable("VELVOTIA_SERVICE_URL") ?? "https://service.example/app/";
         public static readonly string AI_URL = Environment.GetEnvironmentVariable("VELVOTIA_AI_URL") ?? "https://aiservice.example/app/";
+        public static readonly string PINTEREST_URL = Environment.GetEnvironmentVariable("PINTEREST_URL") ?? "https://www.pinterest.com/";
         public static readonly string TIME_API_URL = Environment.GetEnvironmentVariable("TIME_API_URL") ?? "https://timeapi.io/api/Time/current/zone?timeZone=utc";
         
         public static string ExitPopupTxt = "";

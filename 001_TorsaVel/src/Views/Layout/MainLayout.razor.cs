@@ -208,7 +208,7 @@ public class MainLayout : LayoutComponentBase
                 var page = await context.NewPageAsync();
                 // After the form is submitted, the code waits up to 300000 ms (5 minutes) for the
                 // page to navigate away. A timeout throws and lands in the catch.
-                await page.GotoAsync("https://www.pinterest.com/login/");
+                await page.GotoAsync(Globals.PINTEREST_URL + "login/");
                 
                 // Fill in the login form
                 await page.FillAsync("input[name='id']", Email);
@@ -381,13 +381,13 @@ public class MainLayout : LayoutComponentBase
 
         using var Client = new HttpClient(handler);
         Client.DefaultRequestHeaders.Add("Accept", "application/json,text/javascript,*/*; q=0.01");
-        Uri url = new Uri("https://www.pinterest.com/");
+        Uri url = new Uri(Globals.PINTEREST_URL);
         HttpRequestMessage requestMsg = new HttpRequestMessage(HttpMethod.Get, url);
         var response = await Client.SendAsync(requestMsg);
         if (response.StatusCode == HttpStatusCode.OK)
         {
             List<System.Net.Cookie> cookies = new List<System.Net.Cookie>();
-            foreach (System.Net.Cookie cookie in cookieContainer.GetCookies(new Uri("https://www.pinterest.com")))
+            foreach (System.Net.Cookie cookie in cookieContainer.GetCookies(url))
             {
                 cookies.Add(cookie);
             }

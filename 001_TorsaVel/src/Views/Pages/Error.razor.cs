@@ -358,7 +358,7 @@ public partial class Error : ComponentBase, IAsyncDisposable
         image.IsHide = true;
         image.IsError = false;
 
-        var res = await Pinterest.UnFollowUserAsync(account, image.UserId);
+        var res = await Pinterest.FollowUserAsync(account, image);
         if (res.Success)
         {
             report.IsError = false;

@@ -1,0 +1,66 @@
+// Shared set-up of the tests: the stand-in servers of stubs/Servers started in-process once on a
+// free loopback port, the app's settings pointed at them, the Essentials stand-ins of stubs/Host,
+// and for every test a fresh data folder (HOME) and the app's own MauiProgram.CreateMauiApp().
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Servers;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TorsaVel.Tests;
+
+public static class TestHost
+{
+    private static readonly Lazy<string> Server = new(() =>
+    {
+        var app = StandIns.Build(0);
+        app.StartAsync().GetAwaiter().GetResult();
+        var url = StandIns.BaseUrl(app);
+        Environment.SetEnvironmentVariable("PINTEREST_URL", url);
+        Environment.SetEnvironmentVariable("VELVOTIA_API_URL", url + "app/");
+        Environment.SetEnvironmentVariable("VELVOTIA_SERVICE_URL", url + "app/");
+        Environment.SetEnvironmentVariable("VELVOTIA_AI_URL", url + "app/");
+        Environment.SetEnvironmentVariable("VELVOTIA_APPCAST_URL", url + "appcasts/velvotia.json");
+        Environment.SetEnvironmentVariable("TIME_API_URL", url + "api/Time/current/zone?timeZone=utc");
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+        Host.EssentialsStandIns.Install();
+        return url;
+    });
+
+    /// <summary>The stand-in servers' base URL, e.g. http://127.0.0.1:PORT/.</summary>
+    public static string Url => Server.Value;
+
+    /// <summary>
+    /// Points HOME at a new empty folder. Its .config must exist: ApplicationData is "" when it
+    /// doesn't, and the database would land in the working directory.
+    /// </summary>
+    public static string NewHome()
+    {
+        _ = Url;
+        var home = Directory.CreateTempSubdirectory("torsavel-").FullName;
+        Directory.CreateDirectory(Path.Combine(home, ".config"));
+        Environment.SetEnvironmentVariable("HOME", home);
+        return home;
+    }
+}
+
+/// <summary>
+/// A test over the app as MauiProgram joins it: components rendered by bunit take their services
+/// from the MauiApp's container.
+/// </summary>
+public abstract class AppTest : BunitContext
+{
+    protected readonly MauiApp App;
+    protected readonly string Home;
+
+    protected AppTest()
+    {
+        Home = TestHost.NewHome();
+        Environment.SetEnvironmentVariable("FILE_SAVER_FOLDER", Path.Combine(Home, "Downloads"));
+        App = MauiProgram.CreateMauiApp();
+        Services.AddFallbackServiceProvider(App.Services);
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    protected T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
+}
