@@ -100,7 +100,8 @@ namespace VelvotiaModels
         /// <summary>
         /// With certainTime 60 at 14:00 the cutoff is 13:00, so only users queued at or before
         /// 13:00 qualify. The wait runs from QueuedOn, but the pick is the oldest PostedOn.
-        /// DateTime.Now is local time, so QueuedOn must be stored in local time as well.
+        /// DateTime.Now is local time, so QueuedOn must be stored in local time as well. A followed
+        /// user keeps IsHide false until the unfollow sets it, so each user is unfollowed once.
         /// </summary>
         public FollowUser GetUserToUnfollow(int accountId, int certainTime, DBGlobals.TaskType type)
         {
@@ -108,7 +109,7 @@ namespace VelvotiaModels
 
             return DbConn.Table<FollowUser>().Where(u => u.AccountId == accountId && u.Type == type
             && u.IsPosted == true &&
-            u.IsHide == true &&
+            u.IsHide == false &&
             u.IsError == false &&
             u.IsUnfollowed == false &&
             u.QueuedOn <= cutoffTime)

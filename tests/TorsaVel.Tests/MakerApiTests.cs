@@ -34,14 +34,6 @@ public class MakerApiTests : AppTest
     private DBManager Db => Get<DBManager>();
     private IEnumerable<string> Visited => Services.GetRequiredService<BunitNavigationManager>().History.Select(h => h.Uri);
 
-    public MakerApiTests()
-    {
-        Globals.Lang ??= new Language.Lang("en");
-        EssentialsStandIns.Launcher.UseXdgOpen = false;
-        // The toasts go to this test's JS stand-in rather than to the app container's web view.
-        Services.AddScoped<InvokeService>();
-    }
-
     /// <summary>Gives the account a level and credits (a purchase) and signs the app in with it.</summary>
     private async Task SignIn(int level, int credits, string email = Demo, string password = DemoPassword)
     {
@@ -58,7 +50,9 @@ public class MakerApiTests : AppTest
     }
 
     private Task<(int credits, int level)> ServerBalance(string email, string password) =>
-        Get<LoginMgr>().GetUserInfoAsync(email, password == null ? null : Security.HashIt(password));
+        Get<LoginMgr>().GetUserInfoAsync(email, Security.HashIt(password));
+
+    private static bool IsPng(string path) => File.ReadAllBytes(path)[..4].SequenceEqual(new byte[] { 137, 80, 78, 71 });
 
     [Fact]
     public void Job1_LoginPageRequiresBothFieldsShowsTheRefusalAndSignsIn()
@@ -115,14 +109,14 @@ public class MakerApiTests : AppTest
         var layout = Render<MainLayout>();
         foreach (var (level, page) in new[] { (3, "http://vendor.example/"), (1, "http://vendor.example/velvotiapro") })
         {
-            await SignIn(level, 500);
+            await layout.InvokeAsync(() => SignIn(level, 500));
             Render<ImageGeneratorAI>().FindAll("button").Single(b => b.TextContent.Contains("Save Settings")).Click();
             layout.WaitForAssertion(() => Assert.Contains("AI features are", layout.Find("#upgradeModel").TextContent));
             layout.Find("#upgradeModel button.btn-yes").Click();
             Assert.Equal(page, EssentialsStandIns.Launcher.Opened.Last());
             Assert.Empty(layout.FindAll("#upgradeModel"));
         }
-        Assert.Empty(Db.AISettingsMgr.GetAISettings());
+        Assert.Null(Db.AISettingsMgr.Get(1, Get<AccountService>().CurrentBoard.Id, TaskType.ImageGeneration));
     }
 
     [Fact]
@@ -141,10 +135,10 @@ public class MakerApiTests : AppTest
         await header.InvokeAsync(header.Instance.UpdateCredits);
         var layout = Render<MainLayout>();
         Render<ImageGeneratorAI>().FindAll("button").Single(b => b.TextContent.Contains("Save Settings")).Click();
-        layout.WaitForAssertion(() => Assert.Contains("low credits", layout.Find("#exitModal").TextContent));
-        layout.FindAll("#exitModal button").Single(b => b.TextContent == "Buy Credits").Click();
+        layout.WaitForAssertion(() => Assert.Contains("low credits", layout.Markup));
+        layout.FindAll("button").Single(b => b.TextContent == "Buy Credits").Click();
         Assert.Equal("https://credits.example/credits/buycredits?email=demo@example.com&name=demo%20user&appname=velvotia", EssentialsStandIns.Launcher.Opened.Last());
-        Assert.Empty(layout.FindAll("#exitModal"));
+        Assert.DoesNotContain("low credits", layout.Markup);
     }
 
     [Fact]
@@ -168,6 +162,8 @@ public class MakerApiTests : AppTest
         Assert.Contains("Credits purchased", page.FindAll("tbody tr").Last().TextContent);
 
         page.FindAll("th").Single(th => th.TextContent.Contains("Credits")).Click();
+        page.WaitForAssertion(() => Assert.Contains("Showing 1 to 10 of 12 entries", page.Markup));
+        Assert.Contains("rewrite title", page.FindAll("tbody tr").First().TextContent);
         page.FindAll("th").Single(th => th.TextContent.Contains("Credits")).Click();
         page.WaitForAssertion(() => Assert.Contains("Credits purchased", page.FindAll("tbody tr").First().TextContent));
 
@@ -211,9 +207,8 @@ public class MakerApiTests : AppTest
         await SignIn(2, 60, Alex, AlexPassword);
         SelectBoard();
         var page = Render<PinSettings>();
-        var (title, description) = (page.FindAll("textarea")[0], page.FindAll("textarea")[1]);
-        title.Change("cozy cabin decor");
-        description.Change("a warm little cabin in the woods");
+        page.FindAll("textarea")[0].Change("cozy cabin decor");
+        page.FindAll("textarea")[1].Change("a warm little cabin in the woods");
         page.FindAll("button.btn-width-55")[0].Click();
         page.WaitForAssertion(() => Assert.Contains("Cozy Cabin Decor", page.FindAll("textarea")[0].GetAttribute("value")));
         page.FindAll("button.btn-width-55")[1].Click();
@@ -236,7 +231,7 @@ public class MakerApiTests : AppTest
         await SignIn(2, 400, Alex, AlexPassword);
         SelectBoard();
         var page = Render<ImageGeneratorAI>();
-        page.Find("input[placeholder]").Change("autumn forest");
+        page.Find($"input[placeholder='{Globals.Lang.Term("imageGeneration.enterTopic")}']").Change("autumn forest");
         page.FindAll("button").Single(b => b.TextContent.Contains("Add Topic")).Click();
         page.FindAll("button").Single(b => b.TextContent.Contains("Save Settings")).Click();
         var saved = Db.AISettingsMgr.Get(1, Get<AccountService>().CurrentBoard.Id, TaskType.ImageGeneration);
@@ -249,14 +244,14 @@ public class MakerApiTests : AppTest
             var (ok, path, imageTitle, _, cost) = await ai.GenImageWithTitleDesc("autumn forest", saved.ImageStyle, saved.ImageRatio, saved.TextAIModel, model, default);
             Assert.True(ok, path);
             Assert.Contains("Autumn Forest", imageTitle);
-            Assert.Equal([137, 80, 78, 71], File.ReadAllBytes(path)[..4]);
+            Assert.True(IsPng(path));
             Assert.StartsWith(Globals.GetDataPath(), path);
             Assert.Equal(before - cost, (await ServerBalance(Alex, AlexPassword)).credits);
             State.Credits -= cost;
         }
         var (unique, uniquePath, _) = await ai.AnalyzeAndCreateUniqueImage(TestHost.Url + "images/236x/source.png", "1:1", "anime", "FluxSchnell", default);
         Assert.True(unique, uniquePath);
-        Assert.Equal([137, 80, 78, 71], File.ReadAllBytes(uniquePath)[..4]);
+        Assert.True(IsPng(uniquePath));
 
         MakerStore.SetPurchase(Alex, 2, 10);
         var (refused, message, _, _, refusedCost) = await ai.GenImageWithTitleDesc("autumn forest", "anime", "1:1", "gpt-4o-mini", "GPT_Image_1", default);

@@ -24,6 +24,8 @@ public static class TestHost
         Environment.SetEnvironmentVariable("TIME_API_URL", url + "api/Time/current/zone?timeZone=utc");
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
         Host.EssentialsStandIns.Install();
+        Host.EssentialsStandIns.Launcher.UseXdgOpen = false;
+        TorsaVel.Classes.Globals.Lang ??= new Language.Lang("en");
         return url;
     });
 
@@ -58,6 +60,10 @@ public abstract class AppTest : BunitContext
         Home = TestHost.NewHome();
         Environment.SetEnvironmentVariable("FILE_SAVER_FOLDER", Path.Combine(Home, "Downloads"));
         App = MauiProgram.CreateMauiApp();
+        // bunit's own HttpClient placeholder and JS runtime come first: the app's HttpClient is
+        // taken from its container, and InvokeService is built over bunit's JS runtime.
+        Services.AddTransient(_ => Get<HttpClient>());
+        Services.AddScoped<TorsaVel.Services.InvokeService>();
         Services.AddFallbackServiceProvider(App.Services);
         JSInterop.Mode = JSRuntimeMode.Loose;
     }

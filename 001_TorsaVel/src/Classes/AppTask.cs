@@ -163,7 +163,8 @@ namespace TorsaVel.Classes
 
         private async Task PostQueuedUnfollowBoard(AutoPostDBMgr.AutoPost autoPost, CancellationToken cancellationToken)
         {
-            FollowBoardDBMgr.FollowBoard? boardToUnfollow = _db.FollowBoardMgr.GetBoardToUnfollow(autoPost.AccountId, autoPost.CertainTime, autoPost.Type);
+            // The boards to unfollow are followed FollowBoard rows, which carry the follow type.
+            FollowBoardDBMgr.FollowBoard? boardToUnfollow = _db.FollowBoardMgr.GetBoardToUnfollow(autoPost.AccountId, autoPost.CertainTime, DBGlobals.TaskType.FollowBoard);
             if (boardToUnfollow is not null)
             {
                 await Task.Run(async () =>
@@ -194,7 +195,8 @@ namespace TorsaVel.Classes
 
         private async Task PostQueuedUnfollowUser(AutoPostDBMgr.AutoPost autoPost, CancellationToken cancellationToken)
         {
-            FollowUserDBMgr.FollowUser? userToUnfollow = _db.FollowUserMgr.GetUserToUnfollow(autoPost.AccountId, autoPost.CertainTime, autoPost.Type);
+            // The users to unfollow are followed FollowUser rows, which carry the follow type.
+            FollowUserDBMgr.FollowUser? userToUnfollow = _db.FollowUserMgr.GetUserToUnfollow(autoPost.AccountId, autoPost.CertainTime, DBGlobals.TaskType.FollowUser);
 
             if (userToUnfollow is not null)
             {
@@ -234,9 +236,9 @@ namespace TorsaVel.Classes
                     // now waits for the next pass.
                     if (post.ScheduleFor < DateTime.Now)
                     {
-                        // The lookup may return null, and it is passed to PostPin as is. No
-                        // auto-post row is rescheduled on this path.
-                        AutoPostDBMgr.AutoPost? autoPost = _db.AutoPostMgr.GetAutoPost(post.BoardId, post.AccountId, post.Type);
+                        // Without a rule for the board an empty one is passed, as PinSchedule's
+                        // post-now does. No auto-post row is rescheduled on this path.
+                        AutoPostDBMgr.AutoPost autoPost = _db.AutoPostMgr.GetAutoPost(post.BoardId, post.AccountId, post.Type) ?? new AutoPostDBMgr.AutoPost();
 
                         await Task.Run(async () =>
                         {

@@ -419,7 +419,7 @@ public class WorkerPoster
         if (isPosted)
         {
             db.FollowBoardMgr.UpdateFollowBoard(unfollowBoard);
-            db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowUser, false, unfollowBoard.Id);
+            db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowBoard, false, unfollowBoard.Id);
         }
         else
         {
@@ -427,7 +427,7 @@ public class WorkerPoster
             unfollowBoard.ErrorName = result;
             unfollowBoard.IsPosted = false;
             db.FollowBoardMgr.UpdateFollowBoard(unfollowBoard);
-            db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowUser, true, unfollowBoard.Id);
+            db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowBoard, true, unfollowBoard.Id);
         }
     }
     #endregion

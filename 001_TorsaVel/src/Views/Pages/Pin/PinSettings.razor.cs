@@ -172,8 +172,8 @@ namespace TorsaVel.Views.Pages.Pin
                 // Lists are loaded only when both ids are positive, and otherwise stay empty. From
                 // here on every add and remove writes through, so the in-memory lists mirror the
                 // database.
-                Keywords = Db.KeywordMgr.GetKeywords(account.Id, board.Id, TaskType.SelectBoard);
-                BoardUrls = Db.RepinUrlMgr.GetBoardUrls(account.Id, board.Id, TaskType.SelectBoard);
+                Keywords = Db.KeywordMgr.GetKeywords(board.Id, account.Id, TaskType.SelectBoard);
+                BoardUrls = Db.RepinUrlMgr.GetBoardUrls(board.Id, account.Id, TaskType.SelectBoard);
             }
         }
 
