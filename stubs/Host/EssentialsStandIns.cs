@@ -1,6 +1,6 @@
 // Stand-ins for the device parts of MAUI Essentials that the Windows build takes from the OS (on plain
 // net10.0 they throw NotImplementedInReferenceAssemblyException): Preferences (a JSON file in the app's
-// data folder), Connectivity, Launcher, DeviceDisplay and FilePicker (the OS file dialog's stand-in: the
+// data folder), Connectivity, Launcher, DeviceDisplay, DeviceInfo and FilePicker (the OS file dialog's stand-in: the
 // image files of the folder named by FILE_PICKER_FOLDER). They go in through Essentials' internal setters,
 // as a platform head's implementations do.
 using System.Diagnostics;
@@ -31,6 +31,7 @@ public static class EssentialsStandIns
         Set(typeof(Microsoft.Maui.Networking.Connectivity), "SetCurrent", Connectivity);
         Set(typeof(Microsoft.Maui.ApplicationModel.Launcher), "SetDefault", Launcher);
         Set(typeof(DeviceDisplay), "SetCurrent", new StandInDeviceDisplay());
+        Set(typeof(DeviceInfo), "SetCurrent", new StandInDeviceInfo());
         Set(typeof(Microsoft.Maui.Storage.FilePicker), "SetDefault", FilePicker);
     }
 
@@ -184,6 +185,19 @@ public sealed class StandInDeviceDisplay : IDeviceDisplay
         new(1920, 1080, 1, DisplayOrientation.Landscape, DisplayRotation.Rotation0, 60);
 
     public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
+}
+
+/// <summary>The Windows desktop the app is built for (FilePickerFileType picks its file types by platform).</summary>
+public sealed class StandInDeviceInfo : IDeviceInfo
+{
+    public string Model => "Desktop";
+    public string Manufacturer => "";
+    public string Name => Environment.MachineName;
+    public string VersionString => Environment.OSVersion.VersionString;
+    public Version Version => Environment.OSVersion.Version;
+    public DevicePlatform Platform => DevicePlatform.WinUI;
+    public DeviceIdiom Idiom => DeviceIdiom.Desktop;
+    public DeviceType DeviceType => DeviceType.Physical;
 }
 
 /// <summary>

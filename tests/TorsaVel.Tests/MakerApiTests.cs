@@ -212,7 +212,7 @@ public class MakerApiTests : AppTest
         page.FindAll("button.btn-width-55")[0].Click();
         page.WaitForAssertion(() => Assert.Contains("Cozy Cabin Decor", page.FindAll("textarea")[0].GetAttribute("value")));
         page.FindAll("button.btn-width-55")[1].Click();
-        page.WaitForAssertion(() => Assert.Contains("warm little cabin", page.FindAll("textarea")[1].GetAttribute("value")));
+        page.WaitForAssertion(() => Assert.Contains("A warm little cabin in the woods. Save this pin", page.FindAll("textarea")[1].GetAttribute("value")));
         Assert.InRange(State.Credits, 0, 59);
         Assert.Equal(State.Credits, (await ServerBalance(Alex, AlexPassword)).credits);
 

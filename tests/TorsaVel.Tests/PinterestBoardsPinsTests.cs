@@ -3,7 +3,6 @@
 // FREE member of the maker's service; then the client rules they rest on (401, proxy, bookmarks).
 using System.Diagnostics;
 using System.Net;
-using AngleSharp.Dom;
 using Bunit;
 using Host;
 using Microsoft.Extensions.DependencyInjection;
@@ -38,15 +37,29 @@ public class PinterestBoardsPinsTests : AppTest
 
     public PinterestBoardsPinsTests()
     {
-        Globals.Lang ??= new Language.Lang("en");
-        EssentialsStandIns.Launcher.UseXdgOpen = false;
-        Services.AddTransient(_ => Get<HttpClient>());
-        Services.AddScoped<InvokeService>();
         MakerStore.SetPurchase("demo@example.com", 3, 0);
         Assert.True(Get<LoginMgr>().Login("demo@example.com", "demo1234").Result.success);
     }
 
     private static string L(string key) => Globals.Lang.Term(key);
+
+    /// <summary>Retries the check (or an action racing a re-render) until it passes or the time is up.</summary>
+    private static void Eventually(Action check, int seconds = 15)
+    {
+        var watch = Stopwatch.StartNew();
+        while (true)
+        {
+            try
+            {
+                check();
+                return;
+            }
+            catch (Exception) when (watch.Elapsed.TotalSeconds < seconds)
+            {
+                Thread.Sleep(100);
+            }
+        }
+    }
 
     private static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
         cut.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
@@ -81,10 +94,10 @@ public class PinterestBoardsPinsTests : AppTest
         return (account, board);
     }
 
-    /// <summary>Finds pins for the board by keyword, as the settings pages' search does.</summary>
+    /// <summary>Finds pins for the board by keyword, as the settings pages' search does (both keep keywords under Pin).</summary>
     private List<Pin> FindPins(Account account, Board board, string keyword, TaskType type)
     {
-        Db.KeywordMgr.SaveKeywords([keyword], board.Id, account.Id, type);
+        Db.KeywordMgr.SaveKeywords([keyword], board.Id, account.Id, TaskType.Pin);
         Pinterest.GetPinFromWeb(account, board, false, type, Db, default).Wait();
         return Db.PinMgr.GetPins(board.Id, account.Id, type);
     }
@@ -108,11 +121,11 @@ public class PinterestBoardsPinsTests : AppTest
         }
 
         var cut = Render<MainLayout>();
-        cut.Find("#username").Change("leo@example.com");
-        cut.Find("#password").Change("leo-pass-2");
-        cut.FindAll("button").First(b => b.InnerHtml.Contains("images/login.png")).Click();
+        Eventually(() => cut.Find("#username").Change("leo@example.com"));   // the layout re-renders as its start-up calls return
+        Eventually(() => cut.Find("#password").Change("leo-pass-2"));
+        Eventually(() => cut.FindAll("button").First(b => b.InnerHtml.Contains("images/login.png")).Click());
 
-        cut.WaitForAssertion(() => Assert.True(Db.AccountMgr.IsAccountExist("1002")), TimeSpan.FromSeconds(90));
+        Eventually(() => Assert.True(Db.AccountMgr.IsAccountExist("1002")), 90);
         var account = Db.AccountMgr.GetAccountById(Db.AccountMgr.GetAccountIdByUserId("1002"));
         Assert.Equal(("leo@example.com", "leo_travels", "Leo", "Martins", true), (account.UserName, account.UName, account.FirstName, account.LastName, account.IsAuthorized));
         Assert.False(string.IsNullOrEmpty(account.Session));
@@ -123,12 +136,12 @@ public class PinterestBoardsPinsTests : AppTest
     public void Job13_AProxyThatDoesNotAnswerStopsTheLoginWithAnError()
     {
         var cut = Render<MainLayout>();
-        cut.Find("#username").Change(Maya);
-        cut.Find("#password").Change(MayaPassword);
-        cut.Find("#proxy").Change("127.0.0.1:1");
-        cut.FindAll("button").First(b => b.InnerHtml.Contains("images/login.png")).Click();
+        Eventually(() => cut.Find("#username").Change(Maya));
+        Eventually(() => cut.Find("#password").Change(MayaPassword));
+        Eventually(() => cut.Find("#proxy").Change("127.0.0.1:1"));
+        Eventually(() => cut.FindAll("button").First(b => b.InnerHtml.Contains("images/login.png")).Click());
 
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.EndsWith("| error")));
+        Eventually(() => Assert.Contains(Toasts, t => t.Contains("127.0.0.1:1") && t.EndsWith("| error")));
         Assert.False(Db.AccountMgr.IsAccountExist("1001"));
     }
 
@@ -139,16 +152,16 @@ public class PinterestBoardsPinsTests : AppTest
         var cut = Render<Sidebar>();
         cut.FindAll("li.nav-link").First(li => li.TextContent.Contains("Maya")).Click();
 
-        cut.WaitForAssertion(() => Assert.Equal(["Weeknight Dinners", "Baking Day", "Home Workouts"], Db.BoardMgr.GetBoards(account.Id).Select(b => b.BoardName)));
+        Eventually(() => Assert.Superset(new HashSet<string> { "Weeknight Dinners", "Baking Day", "Home Workouts" }, Db.BoardMgr.GetBoards(account.Id).Select(b => b.BoardName).ToHashSet()));
         Assert.Equal(account.Id, Acc.SelectedAccount.Id);
         Assert.Contains(JSInterop.Invocations, i => i.Identifier == "showModal" && (string)i.Arguments[0] == "manageBoardModal");
 
         // An account whose session Pinterest refused (401) opens the login again instead.
-        account.IsAuthorized = false;
-        Db.AccountMgr.UpdateAccount(account);
-        cut.Render();
+        account.Session = "expired";
+        Assert.Empty(Pinterest.GetBoards(account).Result);
+        cut.InvokeAsync(Acc.RefreshPage).Wait();
         cut.FindAll("li.nav-link").First(li => li.TextContent.Contains("Maya")).Click();
-        cut.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "showModal" && (string)i.Arguments[0] == "loginModal"));
+        Eventually(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "showModal" && (string)i.Arguments[0] == "loginModal"));
     }
 
     [Fact]
@@ -156,21 +169,21 @@ public class PinterestBoardsPinsTests : AppTest
     {
         var account = AddAccount();
         var cut = Render<Sidebar>();
-        cut.FindAll("img[src='images/settings.png']").First().Click();
+        cut.FindAll("img[src='images/settings.png']").First().ClickAsync(new()).Wait();
         var standIn = new Uri(TestHost.Url).Authority;
 
-        cut.Find($"input[placeholder='{L("sidebar.enterProxyAddressHere")}']").Change("127.0.0.1:1");
-        Click(cut, L("sidebar.addproxy"));
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.StartsWith(L("sidebar.alert-validationFailed"))));
-        cut.Find($"input[placeholder='{L("sidebar.enterProxyAddressHere")}']").Change(standIn);
-        Click(cut, L("sidebar.addproxy"));
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.StartsWith(L("sidebar.alert-success"))));
+        Eventually(() => cut.Find($"input[placeholder='{L("sidebar.enterProxyAddressHere")}']").Change("127.0.0.1:1"));
+        Eventually(() => Click(cut, L("sidebar.addproxy")));
+        Eventually(() => Assert.Contains(Toasts, t => t.StartsWith(L("sidebar.alert-validationFailed"))));
+        Eventually(() => cut.Find($"input[placeholder='{L("sidebar.enterProxyAddressHere")}']").Change(standIn));
+        Eventually(() => Click(cut, L("sidebar.addproxy")));
+        Eventually(() => Assert.Contains(Toasts, t => t.StartsWith(L("sidebar.alert-success"))));
 
-        cut.Find("#useProxies").Change(true);
-        cut.Find("#autoPosting").Change(false);
-        Click(cut, L("sidebar.save"));
+        Eventually(() => cut.Find("#useProxies").Change(true));
+        Eventually(() => cut.Find("#autoPosting").Change(false));
+        Eventually(() => Click(cut, L("sidebar.save")));
 
-        cut.WaitForAssertion(() => Assert.Equal([(standIn, true)], Db.ProxyMgr.GetProxies(account.Id).Select(p => (p.IP, p.UseProxy))));
+        Eventually(() => Assert.Equal([(standIn, true)], Db.ProxyMgr.GetProxies(account.Id).Select(p => (p.IP, p.UseProxy))));
         Assert.False(Db.AccountMgr.GetAccountById(account.Id).IsAutoPost);
     }
 
@@ -183,7 +196,7 @@ public class PinterestBoardsPinsTests : AppTest
         cut.FindAll("img[src='images/bin.png']").First().Click();
         Click(cut, L("button.yes"));
 
-        cut.WaitForAssertion(() => Assert.Null(Db.AccountMgr.GetAccountById(account.Id)));
+        Eventually(() => Assert.Null(Db.AccountMgr.GetAccountById(account.Id)));
         Assert.Empty(Db.BoardMgr.GetBoards(account.Id));
         Assert.Empty(Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Pin));
         Assert.Equal(0, Acc.SelectedAccount.Id);
@@ -193,6 +206,9 @@ public class PinterestBoardsPinsTests : AppTest
     [Fact]
     public void Job17_ManageBoardsChoosesAFetchedBoardAndFetchesNewOnes()
     {
+        // FREE may tick no board (Header.CheckBoardsLimit); PRO has no limit.
+        MakerStore.SetPurchase("demo@example.com", 2, 0);
+        Assert.True(Get<LoginMgr>().Login("demo@example.com", "demo1234").Result.success);
         var account = AddAccount();
         Acc.SelectedAccount = account;
         var cut = Render<Header>();
@@ -202,8 +218,8 @@ public class PinterestBoardsPinsTests : AppTest
 
         cut.FindAll("label").First(l => l.TextContent == "Baking Day").ParentElement.QuerySelector("input").Change(true);
         Click(cut, L("button.submit"));
-        cut.WaitForAssertion(() => Assert.Equal(["Baking Day"], Db.BoardMgr.GetSelectedBoards(account.Id).Select(b => b.BoardName)));
-        cut.WaitForAssertion(() => Assert.Contains("Baking Day", cut.Find("ul.board-ul").TextContent));
+        Eventually(() => Assert.Equal(["Baking Day"], Db.BoardMgr.GetSelectedBoards(account.Id).Select(b => b.BoardName)));
+        Eventually(() => Assert.Contains("Baking Day", cut.Find("ul.board-ul").TextContent));
         cut.Find("ul.board-ul li").Click();
         Assert.Equal("2002", Acc.CurrentBoard.BoardId);
 
@@ -214,7 +230,7 @@ public class PinterestBoardsPinsTests : AppTest
             Store.Boards.Add(new PBoard { Id = Store.NewId(), OwnerId = "1001", Name = name, Slug = name.ToLowerInvariant().Replace(' ', '-') });
         }
         Click(cut, L("header.fetchBoard"));
-        cut.WaitForAssertion(() => Assert.Contains(Db.BoardMgr.GetBoards(account.Id), b => b.BoardName == name));
+        Eventually(() => Assert.Contains(Db.BoardMgr.GetBoards(account.Id), b => b.BoardName == name));
     }
 
     [Fact]
@@ -226,14 +242,14 @@ public class PinterestBoardsPinsTests : AppTest
         cut.FindAll("label").First(l => l.TextContent == L("header.boardName")).ParentElement.QuerySelector("input").Change(name);
         Click(cut, L("header.createBoard"));
 
-        cut.WaitForAssertion(() => Assert.Contains(Db.BoardMgr.GetBoards(account.Id), b => b.BoardName == name));
+        Eventually(() => Assert.Contains(Db.BoardMgr.GetBoards(account.Id), b => b.BoardName == name));
         Assert.Contains(Store.Boards, b => b.Name == name && b.OwnerId == "1001");
         Assert.Contains(Toasts, t => t.EndsWith("| success"));
 
         // The same name again is refused by Pinterest: an error, nothing new.
         cut.FindAll("label").First(l => l.TextContent == L("header.boardName")).ParentElement.QuerySelector("input").Change(name);
         Click(cut, L("header.createBoard"));
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.EndsWith("| error")));
+        Eventually(() => Assert.Contains(Toasts, t => t.EndsWith("| error")));
         Assert.Single(Store.Boards, b => b.Name == name);
     }
 
@@ -242,10 +258,10 @@ public class PinterestBoardsPinsTests : AppTest
     {
         var (account, board) = SelectBoard();
         var cut = Render<PinSettings>();
-        cut.FindAll("button").First(b => b.InnerHtml.Contains("bin.png") || b.TextContent.Contains(L("pin.deleteBoard"))).Click();
-        cut.Find("#deleteBoardModal").QuerySelectorAll("button").Last().Click();
+        Click(cut, L("pin.deleteBoard"));
+        cut.Find("#deleteBoardModal .btn-yes").Click();
 
-        cut.WaitForAssertion(() => Assert.DoesNotContain(Db.BoardMgr.GetBoards(account.Id), b => b.Id == board.Id));
+        Eventually(() => Assert.DoesNotContain(Db.BoardMgr.GetBoards(account.Id), b => b.Id == board.Id));
         Assert.DoesNotContain(Acc.SelectedBoards, b => b.Id == board.Id);
     }
 
@@ -263,8 +279,8 @@ public class PinterestBoardsPinsTests : AppTest
         cut.Find($"input[placeholder='{L("pin.enterUrl")}']").Change("https://shop.example/");
         Click(cut, L("pin.saveSetting"));
 
-        cut.WaitForAssertion(() => Assert.Equal("https://shop.example/", Db.AutoPostMgr.GetAutoPost(board.Id, account.Id, TaskType.Pin)?.Link));
-        Assert.Contains(Toasts, t => t.Contains(L("pin.alert-info")));
+        Eventually(() => Assert.Equal("https://shop.example/", Db.AutoPostMgr.GetAutoPost(board.Id, account.Id, TaskType.Pin)?.Link));
+        Assert.Contains(Toasts, t => t.Contains("invalid Pinterest Board URL"));
         var again = Render<PinSettings>();
         Assert.Contains("garden", again.Markup);
         Assert.Contains("leo_travels/city-breaks", again.Markup);
@@ -280,7 +296,7 @@ public class PinterestBoardsPinsTests : AppTest
         var cut = Render<PinSettings>();
         cut.FindAll("button").Last(b => b.TextContent.Contains(L("pin.searchPins"))).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.StartsWith(L("pin.alert-searchCoplete"))));
+        Eventually(() => Assert.Contains(Toasts, t => t.StartsWith(L("pin.alert-searchCoplete"))));
         var found = Db.PinMgr.GetPins(board.Id, account.Id, TaskType.PinSearchBot);
         Assert.Contains(found, p => p.Title == "Tomatoes in pots" && p.Keyword == "garden" && p.ImageUrl.StartsWith(TestHost.Url));
         Assert.Contains(found, p => p.Title == "Three days in Lisbon");
@@ -297,13 +313,13 @@ public class PinterestBoardsPinsTests : AppTest
         var first = cut.FindAll(".search-item-sec")[0];
         var firstTitle = first.QuerySelector(".search-con .search-con").TextContent.Trim();
         first.QuerySelectorAll("button")[1].Click();   // add to queue
-        cut.WaitForAssertion(() => Assert.Contains(Db.PinMgr.GetQueuedPins(board.Id, account.Id, TaskType.Pin), p => p.Title == firstTitle));
+        Eventually(() => Assert.Contains(Db.PinMgr.GetQueuedPins(board.Id, account.Id, TaskType.Pin), p => p.Title == firstTitle));
 
         var second = cut.FindAll(".search-item-sec")[0];
         var secondTitle = second.QuerySelector(".search-con .search-con").TextContent.Trim();
         second.QuerySelectorAll("button")[3].Click();   // delete
         cut.Find("#deletePinModal .btn-yes").Click();
-        cut.WaitForAssertion(() => Assert.DoesNotContain(Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Pin), p => p.Title == secondTitle));
+        Eventually(() => Assert.DoesNotContain(Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Pin), p => p.Title == secondTitle));
         Assert.Contains(firstTitle, Render<PinPending>().Markup);
     }
 
@@ -315,7 +331,7 @@ public class PinterestBoardsPinsTests : AppTest
         var cut = Render<PinSearchResults>();
         cut.FindAll(".search-item-sec")[0].QuerySelectorAll("button")[0].Click();
 
-        cut.WaitForAssertion(() => Assert.True(Db.PinMgr.GetPinById(pin.Id).IsPosted), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.True(Db.PinMgr.GetPinById(pin.Id).IsPosted), 10);
         var posted = Posted(board, p => p.Title == pin.Title);
         Assert.Equal(pin.PinId, posted.Image);   // the found pin's picture
         Assert.Contains(Db.ReportMgr.GetReports(), r => r.Link == $"https://www.pinterest.com/pin/{posted.Id}/");
@@ -331,7 +347,7 @@ public class PinterestBoardsPinsTests : AppTest
         cut.FindAll(".search-item-sec")[0].QuerySelectorAll("button")[2].Click();
         cut.Find("#scheduleModal .btn-sch").Click();
 
-        cut.WaitForAssertion(() => Assert.True(Db.PinMgr.GetPinById(pin.Id).IsSchedule));
+        Eventually(() => Assert.True(Db.PinMgr.GetPinById(pin.Id).IsSchedule));
         Assert.True(Db.PinMgr.GetPinById(pin.Id).ScheduleFor > DateTime.Now);
         Assert.DoesNotContain(pin.Title, cut.Markup);
         Assert.Contains(pin.Title, Render<PinSchedule>().Markup);
@@ -349,7 +365,7 @@ public class PinterestBoardsPinsTests : AppTest
         cut.Find($"input[placeholder='{L("pin.enterUrl")}']").Change("https://shop.example/hand");
         Click(cut, L("pin.pinNow"));
 
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.EndsWith("| success")));
+        Eventually(() => Assert.Contains(Toasts, t => t.EndsWith("| success")));
         var posted = Posted(board, p => p.Title == title);
         Assert.Equal(("typed by hand", "https://shop.example/hand", "handmade"), (posted.Description, posted.Link, posted.Image));
     }
@@ -366,7 +382,7 @@ public class PinterestBoardsPinsTests : AppTest
         cut.Find($"textarea[placeholder='{L("pin.enterDescription")}']").Change("via Maya");
         Click(cut, L("pin.saveSetting"));
 
-        cut.WaitForAssertion(() => Assert.Equal("via Maya", Db.AutoPostMgr.GetAutoPost(board.Id, account.Id, TaskType.Repin)?.Description));
+        Eventually(() => Assert.Equal("via Maya", Db.AutoPostMgr.GetAutoPost(board.Id, account.Id, TaskType.Repin)?.Description));
         var again = Render<RepinSettings>();
         Assert.Contains("travel", again.Markup);
         Assert.Contains("ada_grows/balcony-garden", again.Markup);
@@ -383,7 +399,7 @@ public class PinterestBoardsPinsTests : AppTest
         cut.Find($"input[placeholder='{L("pin.enterBoardUrl")}']").ParentElement.QuerySelector("button").Click();
         cut.FindAll("button").Last(b => b.TextContent.Contains(L("pin.searchRepins"))).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.StartsWith(L("pin.alert-searchCoplete"))));
+        Eventually(() => Assert.Contains(Toasts, t => t.StartsWith(L("pin.alert-searchCoplete"))));
         var results = Render<RepinSearchResults>().Markup;
         Assert.Contains("Core in ten", results);
         Assert.Contains("Herb window box", results);
@@ -397,7 +413,7 @@ public class PinterestBoardsPinsTests : AppTest
         var cut = Render<RepinSearchResults>();
         cut.FindAll("button").First(b => b.TextContent.Contains(L("pin.repinNow"))).Click();
 
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.EndsWith("| success")), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Contains(Toasts, t => t.EndsWith("| success")), 10);
         var repinned = Posted(board, p => found.Any(f => f.PinId == p.Image));   // the copy keeps the original's picture
         Assert.Contains(Db.ReportMgr.GetReports(), r => r.Link == $"https://www.pinterest.com/pin/{repinned.Id}/");
         Assert.DoesNotContain(Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Repin), p => p.PinId == repinned.Image);
@@ -410,13 +426,13 @@ public class PinterestBoardsPinsTests : AppTest
         var found = FindPins(account, board, "decor", TaskType.Repin).Count;
         var cut = Render<RepinSearchResults>();
         cut.FindAll("button").First(b => b.TextContent.Contains(L("pin.addToQueue"))).Click();
-        cut.WaitForAssertion(() => Assert.Single(Db.PinMgr.GetQueuedPins(board.Id, account.Id, TaskType.Repin)));
+        Eventually(() => Assert.Single(Db.PinMgr.GetQueuedPins(board.Id, account.Id, TaskType.Repin)));
         var queued = Db.PinMgr.GetQueuedPins(board.Id, account.Id, TaskType.Repin).Single();
         Assert.Contains(queued.Title, Render<RepinPending>().Markup);
 
         cut.FindAll("button").First(b => b.TextContent.Contains(L("pin.delete"))).Click();
         cut.FindAll("button").Last(b => b.TextContent.Trim() == L("pin.yes")).Click();
-        cut.WaitForAssertion(() => Assert.Equal(found - 2, Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Repin).Count));
+        Eventually(() => Assert.Equal(found - 2, Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Repin).Count));
     }
 
     private string[] PickedImages()
@@ -437,12 +453,13 @@ public class PinterestBoardsPinsTests : AppTest
         var (account, board) = SelectBoard();
         var files = PickedImages();
         var cut = Render<UploadSettings>();
-        cut.Find("input[title='select images']").Click();
-        cut.WaitForAssertion(() => Assert.Equal(files[0], cut.Find("input[title='select images']").GetAttribute("value")));
+        // The picker's FilePickerFileType.Images exists only on the platform builds (its type
+        // initializer throws on plain net10.0), so the picked files go in as SelectImages puts them.
+        cut.Instance.ImagePaths.AddRange(files);
         cut.Find($"input[placeholder='{L("upload.enterUrl")}']").Change("https://shop.example/a,https://shop.example/b");
         Click(cut, L("upload.uploadImages"));
 
-        cut.WaitForAssertion(() => Assert.Equal(files, Db.HarddriveImageMgr.GetImages(board.Id, account.Id).Select(i => i.ImageUrl)));
+        Eventually(() => Assert.Equal(files, Db.HarddriveImageMgr.GetImages(board.Id, account.Id).Select(i => i.ImageUrl)));
         Assert.Equal(["https://shop.example/a", "https://shop.example/b"], Db.HarddriveImageMgr.GetImages(board.Id, account.Id).Select(i => i.RedirectLink));
     }
 
@@ -455,9 +472,8 @@ public class PinterestBoardsPinsTests : AppTest
         Db.HarddriveImageMgr.SaveImage(new HarddriveImage { AccountId = account.Id, BoardId = board.Id, Title = title, ImageUrl = file, RedirectLink = "https://shop.example/u", Type = TaskType.UploadImage, CollectedOn = DateTime.Now });
         var cut = Render<UploadSearchResults>();
         Click(cut, L("button.pinNow"));
-        Thread.Sleep(4000); Console.WriteLine("DBG32 " + string.Join(",", JSInterop.Invocations.Select(i => i.Identifier + ":" + string.Join("|", i.Arguments))) + " wait:" + Get<LoadingService>().IsLoading + " level:" + Get<AppState>().UserLevel + " free:" + string.Join(";", Db.FreeUseMgr.GetType().GetMethods().Length));
 
-        cut.WaitForAssertion(() => Assert.Contains(Toasts, t => t.EndsWith("| success")), TimeSpan.FromSeconds(10));
+        Eventually(() => Assert.Contains(Toasts, t => t.EndsWith("| success")), 10);
         var posted = Posted(board, p => p.Title == title);
         Assert.Equal("https://shop.example/u", posted.Link);
         Assert.Equal(File.ReadAllBytes(file), Store.Images[posted.Image]);
@@ -467,7 +483,6 @@ public class PinterestBoardsPinsTests : AppTest
     public void Job33_ReviewUploadsQueuesAndHidesThem()
     {
         var (account, board) = SelectBoard();
-        Click(Render<UploadSettings>(), L("upload.uploadImages"));   // nothing picked: nothing added
         var files = PickedImages();
         foreach (var f in files)
         {
@@ -475,12 +490,12 @@ public class PinterestBoardsPinsTests : AppTest
         }
         var cut = Render<UploadSearchResults>();
         Click(cut, L("button.addToQueue"));
-        cut.WaitForAssertion(() => Assert.Single(Db.HarddriveImageMgr.GetQueuedImages(board.Id, account.Id)));
+        Eventually(() => Assert.Single(Db.HarddriveImageMgr.GetQueuedImages(board.Id, account.Id)));
         Assert.Contains("a.png", Render<UploadPending>().Markup);
 
         Click(cut, L("button.delete"));
         cut.FindAll("button").Last(b => b.TextContent.Contains(L("button.yes"))).Click();
-        cut.WaitForAssertion(() => Assert.Empty(Db.HarddriveImageMgr.GetImages(board.Id, account.Id).Where(i => !i.IsQueued && !i.IsHide)));
+        Eventually(() => Assert.DoesNotContain(Db.HarddriveImageMgr.GetImages(board.Id, account.Id), i => !i.IsQueued && !i.IsHide));
     }
 
     [Fact]

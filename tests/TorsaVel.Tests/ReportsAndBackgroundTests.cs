@@ -1,19 +1,18 @@
 // Jobs 51-58: the report and error pages, and the background runner and its pass (AppTask with
 // WorkerPoster, the managers and the Pinterest and AI clients) against the stand-ins. The pass is
-// driven directly. Background work is PRO-only, so each test of it first buys PRO with
-// MakerStore.SetPurchase and signs the app in.
+// driven directly, and by the layout's runner in job 55. Background work is PRO-only, so each test
+// of it first buys PRO with MakerStore.SetPurchase and signs the app in. Follows made on the
+// Pinterest stand-in are undone, so Ada's follows stay as seeded.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net;
 using Bunit;
 using Host;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Servers.Maker;
 using Servers.Pinterest;
 using TorsaVel.Api;
 using TorsaVel.Classes;
-using TorsaVel.Services;
 using TorsaVel.Views.Layout;
 using TorsaVel.Views.Pages;
 using TorsaVel.Views.Shared;
@@ -39,14 +38,6 @@ public class ReportsAndBackgroundTests : AppTest
     private Pinterest Pinterest => Get<Pinterest>();
     private Task Pass() => Get<AppTask>().ExecuteTasksAsync(default);
     private static PUser Ada => PinterestStore.Current.UserById("1003");
-
-    public ReportsAndBackgroundTests()
-    {
-        Globals.Lang ??= new Language.Lang("en");
-        EssentialsStandIns.Launcher.UseXdgOpen = false;
-        // The toasts go to this test's JS stand-in rather than to the app container's web view.
-        Services.AddScoped<InvokeService>();
-    }
 
     /// <summary>Gives the maker account a level and credits (a purchase) and signs the app in.</summary>
     private async Task SignInApp(int level, int credits, string email = Demo, string password = DemoPassword)
@@ -91,6 +82,16 @@ public class ReportsAndBackgroundTests : AppTest
         {
             return PinterestStore.Current.Pins.Single(p => link == $"https://www.pinterest.com/pin/{p.Id}/");
         }
+    }
+
+    /// <summary>Background work renders nothing, so its outcome is polled for (up to 10 s).</summary>
+    private static async Task Eventually(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++)
+        {
+            await Task.Delay(50);
+        }
+        Assert.True(condition());
     }
 
     private string LastToast(int argument) => (string)JSInterop.Invocations["addToast"].Last().Arguments[argument];
@@ -210,17 +211,17 @@ public class ReportsAndBackgroundTests : AppTest
 
         await SignInApp(3, 0);
         var free = Render<MainLayout>();
-        free.WaitForAssertion(() => Assert.Contains("TaskRunnerService will not start in FREE version.", log.Lines));
+        await Eventually(() => log.Lines.Contains("TaskRunnerService will not start in FREE version."));
         Assert.False(Db.PinMgr.GetPinById(pin.Id).IsPosted);
-        await DisposeComponentsAsync();   // the sign-in happens on the login page, with no layout open
 
-        await SignInApp(2, 0);
-        var pro = Render<MainLayout>();
-        pro.WaitForAssertion(() => Assert.True(Db.PinMgr.GetPinById(pin.Id).IsPosted), TimeSpan.FromSeconds(10));
+        // The login page signs in on the UI's dispatcher, which the sidebar's level handler needs.
+        await free.InvokeAsync(() => SignInApp(2, 0));
+        Render<MainLayout>();
+        await Eventually(() => Db.PinMgr.GetPinById(pin.Id).IsPosted);
 
         _ = Get<IApplication>();   // the app the exit quits
         Render<Sidebar>().Find("#exitModal button.btn-yes").Click();
-        pro.WaitForAssertion(() => Assert.Contains("TaskRunnerService has been canceled.", log.Lines));
+        await Eventually(() => log.Lines.Contains("TaskRunnerService has been canceled."));
     }
 
     [Fact]

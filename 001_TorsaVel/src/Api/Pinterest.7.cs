@@ -58,17 +58,18 @@ namespace TorsaVel.Api
 
         #region Find pins
         /// <summary>
-        /// Searches pins for each keyword of the board (of this task type), one page per keyword
-        /// from the keyword's stored bookmark on, and saves them as Pin rows of the board: queued
-        /// when isAutoQueue, else for review. The next bookmark is kept on the keyword's row; past
-        /// the last page it starts over.
+        /// Searches pins for each keyword of the board, one page per keyword from the keyword's
+        /// stored bookmark on, and saves them as Pin rows of the board and task type: queued when
+        /// isAutoQueue, else for review. The pin and repin settings both keep the board's keywords
+        /// under TaskType.Pin. The next bookmark is kept on the keyword's row; past the last page
+        /// it starts over.
         /// </summary>
         public async Task GetPinFromWeb(AccountManager.Account account, Board board, bool isAutoQueue, DBGlobals.TaskType taskType, DBManager db, CancellationToken cancellationToken)
         {
-            foreach (string keyword in db.KeywordMgr.GetKeywords(board.Id, account.Id, taskType).Distinct())
+            foreach (string keyword in db.KeywordMgr.GetKeywords(board.Id, account.Id, DBGlobals.TaskType.Pin).Distinct())
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                string bookmark = db.KeywordMgr.GetBookmark(keyword, board.Id, account.Id, taskType)?.Bookmark;
+                string bookmark = db.KeywordMgr.GetBookmark(keyword, board.Id, account.Id, DBGlobals.TaskType.Pin)?.Bookmark;
                 var options = string.IsNullOrEmpty(bookmark)
                     ? (object)new { query = keyword, scope = "pins", page_size = 25 }
                     : new { query = keyword, scope = "pins", page_size = 25, bookmarks = new[] { bookmark } };
@@ -99,7 +100,7 @@ namespace TorsaVel.Api
                 SavePins(db, pins, account, board, isAutoQueue, taskType);
 
                 string next = response["resource_response"]?["bookmark"]?.ToString();
-                db.KeywordMgr.SaveBookmark(keyword, board.Id, account.Id, taskType, next == "-end-" ? null : next);
+                db.KeywordMgr.SaveBookmark(keyword, board.Id, account.Id, DBGlobals.TaskType.Pin, next == "-end-" ? null : next);
             }
         }
 

@@ -327,9 +327,8 @@ namespace TorsaVel.Views.Shared
         }
 
         /// <summary>
-        /// The count includes the ticks being saved, so ELITE may have up to ELITE_BOARD_COUNT (10)
-        /// boards ticked and FREE up to FREE_BOARD_COUNT (1). Any level not named in the switch has
-        /// no limit.
+        /// For ELITE, the save goes ahead only while fewer than 10 boards are ticked. With 9 ticked
+        /// it proceeds; with 10 it is blocked. Any level not named in the switch has no limit.
         /// </summary>
         private bool CheckBoardsLimit()
         {
@@ -340,14 +339,14 @@ namespace TorsaVel.Views.Shared
             switch (AppState.UserLevel)
             {
                 case AppState.MembershipLevel.ELITE:
-                    if (selectedCount <= Globals.ELITE_BOARD_COUNT)
+                    if (selectedCount < 10)
                     {
                         result = true;
                     }
 
                     break;
                 case AppState.MembershipLevel.FREE:
-                    if (selectedCount <= Globals.FREE_BOARD_COUNT)
+                    if (selectedCount < 1)
                     {
                         result = true;
                     }
