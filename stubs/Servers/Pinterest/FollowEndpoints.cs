@@ -47,7 +47,7 @@ namespace Servers
 
             // Board search (scope "boards"): boards whose name, description or keywords hold the query,
             // a page at a time; asked past the end ("-end-") it answers no boards and no bookmark.
-            app.MapGet("/resource/BaseSearchResource/get/", (HttpRequest req) => Resource(store, req, (user, o) =>
+            app.MapGet("/resource/BaseSearchResource/get/", (HttpRequest req) => PinterestEndpoints.Resource(store, req, (user, o) =>
             {
                 var query = ((string)o["query"])?.Trim() ?? "";
                 if ((string)o["scope"] != "boards" || query.Length == 0)
@@ -63,14 +63,14 @@ namespace Servers
             }));
 
             // The profile of options.username with its counts.
-            app.MapGet("/resource/UserResource/get/", (HttpRequest req) => Resource(store, req, (user, o) =>
+            app.MapGet("/resource/UserResource/get/", (HttpRequest req) => PinterestEndpoints.Resource(store, req, (user, o) =>
             {
                 var profile = store.Users.FirstOrDefault(u => u.Username == (string)o["username"]);
                 return profile == null ? PinterestStore.Error(404, "User not found.") : PinterestStore.Ok(store.UserJson(profile, PinterestStore.BaseUrl(req)));
             }));
 
             // Follow options.username; unfollow options.user_id. Both answer the user.
-            app.MapPost("/resource/UserFollowResource/create/", (HttpRequest req) => Resource(store, req, (user, o) =>
+            app.MapPost("/resource/UserFollowResource/create/", (HttpRequest req) => PinterestEndpoints.Resource(store, req, (user, o) =>
             {
                 var other = store.Users.FirstOrDefault(u => u.Username == (string)o["username"]);
                 if (other == null || other == user)
@@ -81,7 +81,7 @@ namespace Servers
                 return PinterestStore.Ok(store.UserJson(other, PinterestStore.BaseUrl(req)));
             }));
 
-            app.MapPost("/resource/UserFollowResource/delete/", (HttpRequest req) => Resource(store, req, (user, o) =>
+            app.MapPost("/resource/UserFollowResource/delete/", (HttpRequest req) => PinterestEndpoints.Resource(store, req, (user, o) =>
             {
                 var other = store.UserById((string)o["user_id"]);
                 if (other == null)
@@ -93,7 +93,7 @@ namespace Servers
             }));
 
             // Follow and unfollow options.board_id. Both answer the board.
-            app.MapPost("/resource/BoardFollowResource/{action}/", (HttpRequest req, string action) => Resource(store, req, (user, o) =>
+            app.MapPost("/resource/BoardFollowResource/{action}/", (HttpRequest req, string action) => PinterestEndpoints.Resource(store, req, (user, o) =>
             {
                 var board = store.Boards.FirstOrDefault(b => b.Id == (string)o["board_id"]);
                 if (board == null || action is not ("create" or "delete"))
@@ -105,7 +105,7 @@ namespace Servers
             }));
 
             // The users options.username follows, a page at a time.
-            app.MapGet("/resource/UserFollowingResource/get/", (HttpRequest req) => Resource(store, req, (user, o) =>
+            app.MapGet("/resource/UserFollowingResource/get/", (HttpRequest req) => PinterestEndpoints.Resource(store, req, (user, o) =>
             {
                 var owner = store.Users.FirstOrDefault(u => u.Username == (string)o["username"]);
                 if (owner == null)
@@ -116,25 +116,6 @@ namespace Servers
                 var (page, next) = PinterestStore.Page(following, (string)o["bookmarks"]?[0], (int?)o["page_size"] ?? 25);
                 return PinterestStore.Ok(page.Select(u => store.UserJson(u, PinterestStore.BaseUrl(req))), next);
             }));
-        }
-
-        /// <summary>Runs a resource for the signed-in user with the request's options, under the store's lock.</summary>
-        private static async Task<IResult> Resource(PinterestStore store, HttpRequest req, Func<PUser, JsonNode, IResult> handle)
-        {
-            var user = store.UserOf(req);
-            if (user == null)
-            {
-                return PinterestStore.Unauthorized();
-            }
-            var options = await PinterestStore.Options(req);
-            if (options == null)
-            {
-                return PinterestStore.Error(400, "Invalid data.");
-            }
-            lock (store.Lock)
-            {
-                return handle(user, options);
-            }
         }
     }
 }

@@ -193,7 +193,7 @@ namespace Servers
             + "<button type=\"submit\">Log in</button></form></body></html>", "text/html");
 
         /// <summary>Runs a resource for the signed-in user with the request's options, under the store's lock.</summary>
-        private static async Task<IResult> Resource(PinterestStore store, HttpRequest req, Func<PUser, JsonNode, IResult> handle)
+        internal static async Task<IResult> Resource(PinterestStore store, HttpRequest req, Func<PUser, JsonNode, IResult> handle)
         {
             var user = store.UserOf(req);
             if (user == null)
