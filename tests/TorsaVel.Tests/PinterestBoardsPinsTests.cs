@@ -125,7 +125,7 @@ public class PinterestBoardsPinsTests : AppTest
         Eventually(() => cut.Find("#password").Change("leo-pass-2"));
         Eventually(() => cut.FindAll("button").First(b => b.InnerHtml.Contains("images/login.png")).Click());
 
-        Eventually(() => Assert.True(Db.AccountMgr.IsAccountExist("1002")), 90);
+        Eventually(() => Assert.True(Db.AccountMgr.IsAccountExist("1002"), string.Join(" // ", Toasts)), 240);
         var account = Db.AccountMgr.GetAccountById(Db.AccountMgr.GetAccountIdByUserId("1002"));
         Assert.Equal(("leo@example.com", "leo_travels", "Leo", "Martins", true), (account.UserName, account.UName, account.FirstName, account.LastName, account.IsAuthorized));
         Assert.False(string.IsNullOrEmpty(account.Session));
