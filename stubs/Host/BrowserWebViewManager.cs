@@ -19,7 +19,7 @@ public sealed class BrowserWebViewManager : WebViewManager
 {
     public const string SocketPath = "/_host";
 
-    // What WebView2WebViewManager injects, with a WebSocket in place of window.chrome.webview.
+    // What the Windows web view manager injects, with a WebSocket in place of window.chrome.webview.
     const string Shim = """
         <script>
         (function () {
@@ -32,6 +32,8 @@ public sealed class BrowserWebViewManager : WebViewManager
             sendMessage: function (message) { if (pending) pending.push(message); else socket.send(message); },
             receiveMessage: function (callback) { listeners.push(callback); }
           };
+          // The host page loads blazor.webview.js with autostart="false"; the platform starts it.
+          window.addEventListener('DOMContentLoaded', function () { Blazor.start(); });
         })();
         </script>
         """;
