@@ -47,7 +47,8 @@ namespace Servers.Maker
         /// <summary>
         /// TEST-ONLY: stands in for a purchase. Tests call it in-process to give an account a level
         /// (1 ELITE, 2 PRO, 3 FREE) and a credit balance; a rise in credits is recorded as an Add
-        /// transaction. No endpoint or start setting reaches it.
+        /// transaction. Only POST /test/purchase (for tries, named in the README) reaches it; no start
+        /// setting does.
         /// </summary>
         public static void SetPurchase(string email, int level, int credits)
         {
