@@ -34,13 +34,6 @@ public class MakerApiTests : AppTest
     private DBManager Db => Get<DBManager>();
     private IEnumerable<string> Visited => Services.GetRequiredService<BunitNavigationManager>().History.Select(h => h.Uri);
 
-    /// <summary>Gives the account a level and credits (a purchase) and signs the app in with it.</summary>
-    private async Task SignIn(int level, int credits, string email = Demo, string password = DemoPassword)
-    {
-        MakerStore.SetPurchase(email, level, credits);
-        Assert.Equal((true, "Logged in"), await Get<LoginMgr>().Login(email, password));
-    }
-
     /// <summary>Selects an account and a board as the sidebar and header do.</summary>
     private void SelectBoard()
     {
@@ -95,7 +88,7 @@ public class MakerApiTests : AppTest
     [Fact]
     public async Task Job3_SignOutForgetsTheCredentialsAndOpensTheLoginPage()
     {
-        await SignIn(3, 0);
+        await SignInApp(3, 0);
         var sidebar = Render<Sidebar>();
         sidebar.FindAll("button").Single(b => b.TextContent.Contains("Sign Out")).Click();
         Assert.Equal((false, null, null), (State.LoggedIn, Db.SettingsMgr.Get("email"), Db.SettingsMgr.Get("password")));
@@ -109,7 +102,7 @@ public class MakerApiTests : AppTest
         var layout = Render<MainLayout>();
         foreach (var (level, page) in new[] { (3, "http://vendor.example/"), (1, "http://vendor.example/velvotiapro") })
         {
-            await layout.InvokeAsync(() => SignIn(level, 500));
+            await layout.InvokeAsync(() => SignInApp(level, 500));
             Render<ImageGeneratorAI>().FindAll("button").Single(b => b.TextContent.Contains("Save Settings")).Click();
             layout.WaitForAssertion(() => Assert.Contains("AI features are", layout.Find("#upgradeModel").TextContent));
             layout.Find("#upgradeModel button.btn-yes").Click();
@@ -122,7 +115,7 @@ public class MakerApiTests : AppTest
     [Fact]
     public async Task Job6_CreditsComeFromTheServiceAndLowCreditsOfferTheBuyLink()
     {
-        await SignIn(2, 120);
+        await SignInApp(2, 120);
         SelectBoard();
         var header = Render<Header>();
         Assert.Equal("120", header.Find(".credit-sec-count span").TextContent);
@@ -144,7 +137,7 @@ public class MakerApiTests : AppTest
     [Fact]
     public async Task Job7_TransactionsPagePagesSortsAndSearchesTheCreditHistory()
     {
-        await SignIn(2, 100, Sam, SamPassword);
+        await SignInApp(2, 100, Sam, SamPassword);
         var ai = Get<VelvotiaAIApi>();
         for (var i = 0; i < 11; i++)
         {
@@ -175,7 +168,7 @@ public class MakerApiTests : AppTest
     [Fact]
     public async Task Job8_StartOffersTheFeedsNewerVersionDownloadsItAndShowsAFeedError()
     {
-        await SignIn(3, 0);
+        await SignInApp(3, 0);
         Globals.PercentUpdate = 0;
         var layout = Render<MainLayout>();
         layout.WaitForAssertion(() => layout.Find("#updateModal"));
@@ -204,7 +197,7 @@ public class MakerApiTests : AppTest
     [Fact]
     public async Task Job21_AiRewritesTitleAndDescriptionTakesTheirCostAndShowsARefusal()
     {
-        await SignIn(2, 60, Alex, AlexPassword);
+        await SignInApp(2, 60, Alex, AlexPassword);
         SelectBoard();
         var page = Render<PinSettings>();
         page.FindAll("textarea")[0].Change("cozy cabin decor");
@@ -228,7 +221,7 @@ public class MakerApiTests : AppTest
     [Fact]
     public async Task Job34_AiImageSettingsAreSavedAndTheirModelsGiveImagesForTheirCost()
     {
-        await SignIn(2, 400, Alex, AlexPassword);
+        await SignInApp(2, 400, Alex, AlexPassword);
         SelectBoard();
         var page = Render<ImageGeneratorAI>();
         page.Find($"input[placeholder='{Globals.Lang.Term("imageGeneration.enterTopic")}']").Change("autumn forest");
@@ -262,12 +255,12 @@ public class MakerApiTests : AppTest
     [Fact]
     public async Task Job54_FreeAccountGetsItsDailyUsesAndAPaidLevelIsNotCounted()
     {
-        await SignIn(3, 0);
+        await SignInApp(3, 0);
         Assert.True(await Globals.IsFeatureAllowed("followUser", 1, State, Db));
         Assert.False(await Globals.IsFeatureAllowed("followUser", 1, State, Db));
         Assert.Equal(DateTime.UtcNow.Date, Db.FreeUseMgr.GetFreeUse("followUser").DateUsed.Date);
 
-        await SignIn(2, 0);
+        await SignInApp(2, 0);
         Assert.True(await Globals.IsFeatureAllowed("followUser", 1, State, Db));
         Assert.True(await Globals.IsFeatureAllowed("RefreshPin", 0, State, Db));
     }

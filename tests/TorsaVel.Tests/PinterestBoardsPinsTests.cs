@@ -37,8 +37,7 @@ public class PinterestBoardsPinsTests : AppTest
 
     public PinterestBoardsPinsTests()
     {
-        MakerStore.SetPurchase("demo@example.com", 3, 0);
-        Assert.True(Get<LoginMgr>().Login("demo@example.com", "demo1234").Result.success);
+        SignInApp(3, 0).Wait();
     }
 
     private static string L(string key) => Globals.Lang.Term(key);
@@ -64,23 +63,7 @@ public class PinterestBoardsPinsTests : AppTest
     private static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
         cut.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
 
-    /// <summary>
-    /// Signs in to the stand-in as LogIn_Click's browser does and stores the account as it does
-    /// (UserSettingsResource for the profile).
-    /// </summary>
-    private Account AddAccount(string email = Maya, string password = MayaPassword)
-    {
-        var cookies = new CookieContainer();
-        using var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies });
-        client.PostAsync(TestHost.Url + "login/", new FormUrlEncodedContent(new Dictionary<string, string> { ["id"] = email, ["password"] = password })).Result.EnsureSuccessStatusCode();
-        var c = cookies.GetCookies(new Uri(TestHost.Url));
-        var account = new Account { UserName = email, Password = password, CsrfToken = c["csrftoken"].Value, Session = c["_pinterest_sess"].Value, Bparam = c["_b"].Value, IsAuthorized = true, IsAutoPost = true };
-        var user = Pinterest.GetUserInfoAsync(account).Result.Single();
-        (account.UserID, account.UName, account.FirstName, account.LastName, account.AccountUrl) = (user.ID, user.UName, user.FirstName, user.LastName, user.Url);
-        Db.AccountMgr.AddAccount(account);
-        account.Id = Db.AccountMgr.GetAccountIdByUserId(account.UserID);
-        return account;
-    }
+    private Account AddAccount() => AddPinterestAccount(Maya, MayaPassword);
 
     /// <summary>Selects the account and its board (Pinterest id) as the sidebar and header do.</summary>
     private (Account, Board) SelectBoard(string boardId = "2002")
@@ -207,8 +190,7 @@ public class PinterestBoardsPinsTests : AppTest
     public void Job17_ManageBoardsChoosesAFetchedBoardAndFetchesNewOnes()
     {
         // FREE may tick no board (Header.CheckBoardsLimit); PRO has no limit.
-        MakerStore.SetPurchase("demo@example.com", 2, 0);
-        Assert.True(Get<LoginMgr>().Login("demo@example.com", "demo1234").Result.success);
+        SignInApp(2, 0).Wait();
         var account = AddAccount();
         Acc.SelectedAccount = account;
         var cut = Render<Header>();

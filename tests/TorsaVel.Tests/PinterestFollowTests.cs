@@ -36,19 +36,9 @@ public class PinterestFollowTests : AppTest
 
     public PinterestFollowTests()
     {
-        MakerStore.SetPurchase("demo@example.com", 3, 0);
-        Assert.True(Get<LoginMgr>().Login("demo@example.com", "demo1234").Result.success);
-
-        // Signed in as LogIn_Click's browser does; the account and its boards stored as the sidebar does.
-        var cookies = new CookieContainer();
-        using var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies });
-        client.PostAsync(TestHost.Url + "login/", new FormUrlEncodedContent(new Dictionary<string, string> { ["id"] = "maya@example.com", ["password"] = "maya-pass-1" })).Result.EnsureSuccessStatusCode();
-        var c = cookies.GetCookies(new Uri(TestHost.Url));
-        _account = new Account { CsrfToken = c["csrftoken"].Value, Session = c["_pinterest_sess"].Value, Bparam = c["_b"].Value, IsAuthorized = true, IsAutoPost = true };
-        var user = Pinterest.GetUserInfoAsync(_account).Result.Single();
-        (_account.UserID, _account.UName, _account.FirstName, _account.LastName) = (user.ID, user.UName, user.FirstName, user.LastName);
-        Db.AccountMgr.AddAccount(_account);
-        _account.Id = Db.AccountMgr.GetAccountIdByUserId(_account.UserID);
+        SignInApp(3, 0).Wait();
+        // The account and its boards stored as LogIn_Click and the sidebar do.
+        _account = AddPinterestAccount("maya@example.com", "maya-pass-1");
         Db.BoardMgr.SaveBoards(Pinterest.GetBoards(_account).Result);
         _board = Db.BoardMgr.GetBoards(_account.Id).Single(b => b.BoardId == "2001");
         (Get<AccountService>().SelectedAccount, Get<AccountService>().CurrentBoard) = (_account, _board);

@@ -39,27 +39,13 @@ public class ReportsAndBackgroundTests : AppTest
     private Task Pass() => Get<AppTask>().ExecuteTasksAsync(default);
     private static PUser Ada => PinterestStore.Current.UserById("1003");
 
-    /// <summary>Gives the maker account a level and credits (a purchase) and signs the app in.</summary>
-    private async Task SignInApp(int level, int credits, string email = Demo, string password = DemoPassword)
-    {
-        MakerStore.SetPurchase(email, level, credits);
-        Assert.Equal((true, "Logged in"), await Get<LoginMgr>().Login(email, password));
-    }
-
     /// <summary>
-    /// Signs in to the Pinterest stand-in as Ada (as PinterestBoardsPinsTests does), stores the
+    /// Signs in to the Pinterest stand-in as Ada (AddPinterestAccount), stores the
     /// account with auto-post on and its boards, and returns her board "Balcony Garden" (2005).
     /// </summary>
     private async Task<(Account, Board)> SignInPinterest()
     {
-        var cookies = new CookieContainer();
-        using var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies });
-        (await client.PostAsync(TestHost.Url + "login/", new FormUrlEncodedContent(new Dictionary<string, string> { ["id"] = "ada@example.com", ["password"] = "ada-pass-3" }))).EnsureSuccessStatusCode();
-        var c = cookies.GetCookies(new Uri(TestHost.Url));
-        var account = new Account { CsrfToken = c["csrftoken"].Value, Session = c["_pinterest_sess"].Value, Bparam = c["_b"].Value, IsAuthorized = true, IsAutoPost = true };
-        var user = (await Pinterest.GetUserInfoAsync(account)).Single();
-        (account.UserID, account.UName, account.FirstName, account.LastName) = (user.ID, user.UName, user.FirstName, user.LastName);
-        Db.AccountMgr.AddAccount(account);
+        var account = AddPinterestAccount("ada@example.com", "ada-pass-3");
         Db.BoardMgr.SaveBoards(await Pinterest.GetBoards(account));
         return (account, Db.BoardMgr.GetBoards(account.Id).Single(b => b.BoardId == "2005"));
     }

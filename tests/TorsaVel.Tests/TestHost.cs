@@ -1,9 +1,15 @@
 // Shared set-up of the tests: the stand-in servers of stubs/Servers started in-process once on a
 // free loopback port, the app's settings pointed at them, the Essentials stand-ins of stubs/Host,
 // and for every test a fresh data folder (HOME) and the app's own MauiProgram.CreateMauiApp().
+using System.Net;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Servers;
+using Servers.Maker;
+using TorsaVel.Api;
+using TorsaVel.Classes;
+using VelvotiaModels;
+using static VelvotiaModels.AccountManager;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -69,4 +75,30 @@ public abstract class AppTest : BunitContext
     }
 
     protected T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
+
+    /// <summary>Gives the maker account a level and credits (the test's own purchase) and signs the app in.</summary>
+    protected async Task SignInApp(int level, int credits, string email = "demo@example.com", string password = "demo1234")
+    {
+        MakerStore.SetPurchase(email, level, credits);
+        Assert.Equal((true, "Logged in"), await Get<LoginMgr>().Login(email, password));
+    }
+
+    /// <summary>
+    /// Signs in to the Pinterest stand-in as LogIn_Click's browser does and stores the account as it
+    /// does (UserSettingsResource for the profile).
+    /// </summary>
+    protected Account AddPinterestAccount(string email, string password)
+    {
+        var cookies = new CookieContainer();
+        using var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies });
+        client.PostAsync(TestHost.Url + "login/", new FormUrlEncodedContent(new Dictionary<string, string> { ["id"] = email, ["password"] = password })).Result.EnsureSuccessStatusCode();
+        var c = cookies.GetCookies(new Uri(TestHost.Url));
+        var account = new Account { UserName = email, Password = password, CsrfToken = c["csrftoken"].Value, Session = c["_pinterest_sess"].Value, Bparam = c["_b"].Value, IsAuthorized = true, IsAutoPost = true };
+        var user = Get<Pinterest>().GetUserInfoAsync(account).Result.Single();
+        (account.UserID, account.UName, account.FirstName, account.LastName, account.AccountUrl) = (user.ID, user.UName, user.FirstName, user.LastName, user.Url);
+        var db = Get<DBManager>();
+        db.AccountMgr.AddAccount(account);
+        account.Id = db.AccountMgr.GetAccountIdByUserId(account.UserID);
+        return account;
+    }
 }
