@@ -171,21 +171,8 @@ namespace TorsaVel.Api
                 return await CreatePin(accountModel, boardModel, filePath, title, description, sourceLink, "scraped");
             }
 
-            using HttpClientHandler clientHandler = new HttpClientHandler();
             Uri baseUri = new Uri(Globals.PINTEREST_URL);
-            ProxyManager.Proxy proxy = _db.ProxyMgr.GetProxy(accountModel.Id);
-            if (proxy?.UseProxy == true)
-            {
-                clientHandler.Proxy = Globals.GetProxy(proxy.IP);
-                clientHandler.UseProxy = true;
-            }
-            clientHandler.CookieContainer = new CookieContainer();
-            clientHandler.CookieContainer.Add(baseUri, new Cookie("_auth", "1"));
-            clientHandler.CookieContainer.Add(baseUri, new Cookie("csrftoken", accountModel.CsrfToken));
-            clientHandler.CookieContainer.Add(baseUri, new Cookie("_b", accountModel.Bparam));
-            clientHandler.CookieContainer.Add(baseUri, new Cookie("_pinterest_sess", accountModel.Session));
-
-            using HttpClient client = new HttpClient(clientHandler);
+            using HttpClient client = new HttpClient(AccountHandler(accountModel));
             try
             {
                 var image = new ByteArrayContent(await File.ReadAllBytesAsync(filePath));

@@ -198,13 +198,11 @@ namespace TorsaVel.Api
         #endregion
 
         /// <summary>
-        /// One call of a Pinterest resource with the account's cookies and proxy: POST sends
-        /// source_url and data as form fields, GET as query values. Returns the parsed answer, or
-        /// the error text; a 401 marks the account unauthorized.
+        /// A handler with the account's session cookies and, when it uses one, its proxy.
         /// </summary>
-        private async Task<(bool, JObject, string)> SendResourceAsync(AccountManager.Account account, HttpMethod method, string resource, string sourceUrl, object data, CancellationToken token = default)
+        private HttpClientHandler AccountHandler(AccountManager.Account account)
         {
-            using HttpClientHandler clientHandler = new HttpClientHandler();
+            HttpClientHandler clientHandler = new HttpClientHandler();
             Uri baseUri = new Uri(Globals.PINTEREST_URL);
 
             ProxyManager.Proxy proxy = _db.ProxyMgr.GetProxy(account.Id);
@@ -219,8 +217,18 @@ namespace TorsaVel.Api
             clientHandler.CookieContainer.Add(baseUri, new Cookie("csrftoken", account.CsrfToken));
             clientHandler.CookieContainer.Add(baseUri, new Cookie("_b", account.Bparam));
             clientHandler.CookieContainer.Add(baseUri, new Cookie("_pinterest_sess", account.Session));
+            return clientHandler;
+        }
 
-            using HttpClient client = new HttpClient(clientHandler);
+        /// <summary>
+        /// One call of a Pinterest resource with the account's cookies and proxy: POST sends
+        /// source_url and data as form fields, GET as query values. Returns the parsed answer, or
+        /// the error text; a 401 marks the account unauthorized.
+        /// </summary>
+        private async Task<(bool, JObject, string)> SendResourceAsync(AccountManager.Account account, HttpMethod method, string resource, string sourceUrl, object data, CancellationToken token = default)
+        {
+            using HttpClient client = new HttpClient(AccountHandler(account));
+            Uri baseUri = new Uri(Globals.PINTEREST_URL);
             string rawData = JsonConvert.SerializeObject(data);
             var request = method == HttpMethod.Get
                 ? new HttpRequestMessage(method, new Uri(baseUri, $"resource/{resource}/?source_url={Uri.EscapeDataString(sourceUrl)}&data={Uri.EscapeDataString(rawData)}"))
