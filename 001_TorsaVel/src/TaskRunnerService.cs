@@ -21,7 +21,9 @@ public class TaskRunnerService : IHostedService, IDisposable
 
     public Task StartAsync(CancellationToken cancellationToken)
     {
-        if (_appState.UserLevel == TorsaVel.Classes.AppState.MembershipLevel.FREE)
+        // A start ends the loop before it; only PRO and ELITE (not FREE, nor signed out) run one.
+        _cts?.Cancel();
+        if (_appState.UserLevel is not (TorsaVel.Classes.AppState.MembershipLevel.PRO or TorsaVel.Classes.AppState.MembershipLevel.ELITE))
         {
             _logger.LogInformation("TaskRunnerService will not start in FREE version.");
             return Task.CompletedTask;

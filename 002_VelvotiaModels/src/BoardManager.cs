@@ -51,7 +51,8 @@ namespace VelvotiaModels
             }
             else if (existingBoard != null)
             {
-                return DbConn.Update(existingBoard);
+                board.Id = existingBoard.Id;
+                return DbConn.Update(board);
             }
             return 0;
         }

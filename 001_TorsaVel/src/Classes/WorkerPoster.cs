@@ -161,7 +161,7 @@ public class WorkerPoster
     {
         // IsHide is set before the call and stays set whatever the outcome.
         pin.IsHide = true;
-        var (isPosted, result) = await _pinterest.PostImage(pin.Title, pin.Description, pin.RedirectLink, pin.ImageUrl, account, board);
+        var (isPosted, result) = await _pinterest.PostImage(pin.Title, pin.Description, pin.Link, pin.ImageUrl, account, board);
         if (isPosted)
         {
             pin.IsPosted = true;
@@ -305,6 +305,9 @@ public class WorkerPoster
         {
             image.RedirectLink = string.Empty;
         }
+        // The template description joins the image's own, as PinNowImage joins them.
+        var description = $"{image.Description} {autoPost.Description}".Trim();
+        image.Description = description.Length > 500 ? autoPost.Description : description;
         // Flags are set before posting. On failure only IsPosted is reset, so the image stays
         // hidden.
         image.PostedOn = DateTime.Now;
@@ -418,6 +421,9 @@ public class WorkerPoster
         var (isPosted, result) = await _pinterest.UnFollowBoard(account, unfollowBoard.FollowBoardId);
         if (isPosted)
         {
+            // Posted but no longer hidden: GetBoardToUnfollow, which takes posted and hidden
+            // rows, does not pick an unfollowed board again.
+            unfollowBoard.IsHide = false;
             db.FollowBoardMgr.UpdateFollowBoard(unfollowBoard);
             db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowBoard, false, unfollowBoard.Id);
         }

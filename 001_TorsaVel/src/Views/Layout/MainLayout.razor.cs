@@ -102,8 +102,8 @@ public class MainLayout : LayoutComponentBase
 
         bool isLoggedIn = await LoginMgr.CheckLoggedIn();
 
-        // Navigating to the login page does not stop initialization. The update check and
-        // background tasks still run when logged out.
+        // Navigating to the login page does not stop initialization. The update check still runs
+        // when logged out; the background runner starts only for PRO and ELITE.
         if (!isLoggedIn)
         {
             Navigator.NavigateTo("/login");
@@ -299,6 +299,7 @@ public class MainLayout : LayoutComponentBase
                             // the proxy can be linked to it.
                             if (Db.AccountMgr.IsAccountExist(info.UserID))
                             {
+                                info.Id = Db.AccountMgr.GetAccountIdByUserId(info.UserID);
                                 Db.AccountMgr.UpdateAccount(info);
                                 await InvokeService.ShowAlert(Globals.Lang.Term("main.alert-updated"), Globals.Lang.Term("main.alert-yourAccountDetailsUpdate"), "success");
                             }

@@ -140,7 +140,7 @@ public partial class Error : ComponentBase, IAsyncDisposable
     #region Post Pin
     private async Task PostPin(ReportManager.Report report)
     {
-        PinManager.Pin pin = Db.PinMgr.GetPinById(report.TaskId) ?? new PinManager.Pin();
+        PinManager.Pin pin = Db.PinMgr.GetPinById(report.TaskId);
         if (pin == null)
         {
             await InvokeService.ShowAlert("Error!", "Pin not found.", "error");

@@ -94,6 +94,7 @@ public class Index : ComponentBase, IDisposable, IAsyncDisposable
     /// </summary>
     public async ValueTask DisposeAsync()
     {
+        Dispose();
         await JSRuntime.InvokeVoidAsync("hideAllTooltips");
     }
 

@@ -309,7 +309,7 @@ public class Transactions : ComponentBase, IAsyncDisposable
         builder.AddAttribute(10, "class", "form-select");
         builder.AddAttribute(11, "style", "width: 80px;");
         builder.AddAttribute(12, "value", BindConverter.FormatValue(PageSize));
-        builder.AddAttribute(13, "onchange", EventCallback.Factory.CreateBinder(this, new Action<int>(value => PageSize = value), PageSize));
+        builder.AddAttribute(13, "onchange", EventCallback.Factory.CreateBinder(this, new Func<int, Task>(async value => { PageSize = value; CurrentPage = 1; await LoadTransactions(); }), PageSize));
         builder.SetUpdatesAttributeName("value");
         builder.AddMarkupContent(14, "<option value=\"10\">10</option> <option value=\"25\">25</option> <option value=\"50\">50</option>");
         builder.CloseElement();

@@ -132,9 +132,10 @@ namespace TorsaVel.Views.Shared
                 board.IsSelectedBoard = selectedBoardIds.Contains(board.Id);
             }
 
-            // An existing CurrentBoard is kept. A first one is picked only when none is set. The
-            // header relies on CurrentBoard being non-null whenever SelectedBoards has items.
-            if (AccService.SelectedBoards.Count > 0 && AccService.CurrentBoard == null)
+            // An existing CurrentBoard is kept. A first one is picked only when none is set (or the
+            // blank one an account change leaves). The header relies on CurrentBoard being non-null
+            // whenever SelectedBoards has items.
+            if (AccService.SelectedBoards.Count > 0 && (AccService.CurrentBoard == null || AccService.CurrentBoard.Id == 0))
             {
                 AccService.CurrentBoard = AccService.SelectedBoards.First();
             }
@@ -316,7 +317,7 @@ namespace TorsaVel.Views.Shared
             // the order in which boards were ticked.
             AccService.SelectedBoards = AccService.Boards.Where(b => b.IsSelectedBoard).ToList();
 
-            if (AccService.CurrentBoard == null && AccService.SelectedBoards.Count > 0)
+            if ((AccService.CurrentBoard == null || AccService.CurrentBoard.Id == 0) && AccService.SelectedBoards.Count > 0)
             {
                 AccService.CurrentBoard = AccService.SelectedBoards.First();
             }

@@ -678,6 +678,7 @@ namespace TorsaVel.Views.Shared
         /// </summary>
         public async ValueTask DisposeAsync()
         {
+            Dispose();
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
 
         }

@@ -266,6 +266,7 @@ namespace TorsaVel.Views.Components.SubMenus
         /// </summary>
         public async ValueTask DisposeAsync()
         {
+            Dispose();
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }
 

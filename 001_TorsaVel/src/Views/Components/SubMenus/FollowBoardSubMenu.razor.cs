@@ -204,6 +204,7 @@ public partial class FollowBoardSubMenu : ComponentBase, IDisposable, IAsyncDisp
 
     public async ValueTask DisposeAsync()
     {
+        Dispose();
         await JSRuntime.InvokeVoidAsync("hideAllTooltips");
     }
 }

@@ -273,6 +273,7 @@ namespace TorsaVel.Views.Components.SubMenus
 
         public async ValueTask DisposeAsync()
         {
+            Dispose();
             // Hides any open tooltips so none stay on screen after this menu is removed.
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }

@@ -87,8 +87,8 @@ public class UnfollowUserSubMenu : ComponentBase, IDisposable
         if (NavService.SelectedPage == typeof(TorsaVel.Views.Pages.UnfollowUser.UnfUsers))
         {
             // The delete is limited to the current board and the selected account, so both must be
-            // set when Yes or Enter is used.
-            Db.UnfollowUserMgr.DeleteAlUnlFollowUsers(AccService.CurrentBoard.Id, AccService.SelectedAccount.Id, TaskType.UnfUser);
+            // set when Yes or Enter is used. The rows keep the type of the follow they copy.
+            Db.UnfollowUserMgr.DeleteAlUnlFollowUsers(AccService.CurrentBoard.Id, AccService.SelectedAccount.Id, TaskType.FollowUser);
         }
 
         await InvokeService.ShowAlert(Globals.Lang.Term("unfUser.cleared"), Globals.Lang.Term("unfUser.allUsersCleared"), "success");

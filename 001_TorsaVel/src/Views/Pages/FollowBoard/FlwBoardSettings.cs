@@ -70,12 +70,11 @@ namespace TorsaVel.Views.Pages.FollowBoard
             // selected. The lookups then use those objects' ids.
             var currentBoard = AccService.CurrentBoard ?? new(); 
             var selectedAccount = AccService.SelectedAccount ?? new(); 
-            // A missing record gives a fresh settings object, so the switches load as their
-            // defaults.
-            var postSettings = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, selectedAccount.Id, TaskType.FollowBoard) ?? new();
+            // A missing record loads the switches off and the gaps at 20 and 30 minutes.
+            var postSettings = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, selectedAccount.Id, TaskType.FollowBoard);
 
-            IsAutoFolllow = postSettings.IsAutomatically;
-            IsAutoQueue = postSettings.IsAutoQueue;
+            IsAutoFolllow = postSettings?.IsAutomatically ?? false;
+            IsAutoQueue = postSettings?.IsAutoQueue ?? false;
             MinimumGap = postSettings?.MinimumGap ?? 20;
             MaximumGap = postSettings?.MaximumGap ?? 30;
             var minGapOptions = GetMinGapOptions().Select(g => g.Value);

@@ -304,6 +304,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
         /// </summary>
         public async ValueTask DisposeAsync()
         {
+            NavService.OnClearRecords -= NavService_OnUpdatePage;
             // Hide tooltips before disposing.
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }

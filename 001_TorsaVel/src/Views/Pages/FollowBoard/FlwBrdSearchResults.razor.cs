@@ -373,6 +373,7 @@ public class FlwBoardSearchResults : ComponentBase, IDisposable, IAsyncDisposabl
 
     public async ValueTask DisposeAsync()
     {
+        Dispose();
         await this.JSRuntime.InvokeVoidAsync("hideAllTooltips");
     }
 
@@ -489,9 +490,7 @@ public class FlwBoardSearchResults : ComponentBase, IDisposable, IAsyncDisposabl
 
                 builder.OpenElement(62, "button");
                 builder.AddAttribute(63, "class", "btn btn-theme-3 btn-width-200");
-                // The tasks are discarded. The render that follows this click happens before they
-                // finish, and the callback never sees their exceptions.
-                builder.AddAttribute(64, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _ = HideTooltips(); _ = FollowBoardNow(followBoard); }));
+                builder.AddAttribute(64, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () => { _ = HideTooltips(); await FollowBoardNow(followBoard); }));
                 builder.AddAttribute(65, "data-bs-toggle", "tooltip");
                 builder.AddAttribute(66, "data-bs-placement", "right");
                 builder.AddAttribute(67, "data-bs-title", Globals.Lang.Term("button.followNow"));

@@ -169,6 +169,7 @@ public class FlwUsersPending : ComponentBase, IAsyncDisposable
                 LastUpdated = DateTime.Now,
                 NextUpdatedOn = DateTime.Now,
                 FollowedDate = DateTime.Now,
+                UserId = followUser.UserId,
             };
             Db.FollowedUserMgr.SaveFollowedUserDetails(_followedUser);
 
@@ -492,12 +493,11 @@ public class FlwUsersPending : ComponentBase, IAsyncDisposable
 
                 builder.OpenElement(71, "button");
                 builder.AddAttribute(72, "class", "btn btn-theme-3 btn-width-200");
-                builder.AddAttribute(73, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+                builder.AddAttribute(73, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () =>
                 {
-                    // Both calls start without being awaited. Tooltips are hidden first so none
-                    // stays visible over the list when it changes.
+                    // Tooltips are hidden first so none stays visible over the list when it changes.
                     _ = HideTooltips();
-                    _ = FollowNow(user);
+                    await FollowNow(user);
                 }));
                 builder.AddAttribute(74, "data-bs-toggle", "tooltip");
                 builder.AddAttribute(75, "data-bs-placement", "right");
@@ -509,10 +509,10 @@ public class FlwUsersPending : ComponentBase, IAsyncDisposable
 
                 builder.OpenElement(80, "button");
                 builder.AddAttribute(81, "class", "btn btn-theme-3 btn-width-200");
-                builder.AddAttribute(82, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+                builder.AddAttribute(82, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () =>
                 {
                     _ = HideTooltips();
-                    _ = FetchInfo(user);
+                    await FetchInfo(user);
                 }));
                 builder.AddAttribute(83, "data-bs-toggle", "tooltip");
                 builder.AddAttribute(84, "data-bs-placement", "right");

@@ -370,12 +370,15 @@ namespace TorsaVel.Views.Pages.FollowUser
         public void Dispose()
         {
             AccService.OnClickMove -= AccService_OnClickMove;
+            NavService.OnClearRecords -= NavService_OnUpdatePage;
+            AccService.OnRefreshRecords -= HandlePageRefresh;
         }
         /// <summary>
         /// Tooltips are hidden on disposal so none stay on screen after the page is left.
         /// </summary>
         public async ValueTask DisposeAsync()
         {
+            Dispose();
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }
         private async Task HideTooltips()

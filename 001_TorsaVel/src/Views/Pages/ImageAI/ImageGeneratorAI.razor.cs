@@ -276,7 +276,7 @@ public class ImageGeneratorAI : ComponentBase, IAsyncDisposable
 
         if (AppState.UserLevel is AppState.MembershipLevel.FREE)
         {
-            AppState.ToggleUpgradePopup(true, "AI features are available in the Free version.");
+            AppState.ToggleUpgradePopup(true, "AI features are not available in the Free version.");
             return;
         }
 

@@ -255,7 +255,7 @@ namespace TorsaVel.Views.Pages.Pin
         private async Task PostAIGeneratedImage(Pin pin, Account account, Board board, AISettings aiSettings)
         {
             pin.IsHide = true;
-            (bool success, string message) response = await Pinterest.PostImage(pin.Title, pin.Description, pin.RedirectLink, pin.ImageUrl, account, board);
+            (bool success, string message) response = await Pinterest.PostImage(pin.Title, pin.Description, pin.Link, pin.ImageUrl, account, board);
             if (response.success)
             {
                 pin.PostedOn = DateTime.Now;
@@ -462,6 +462,7 @@ namespace TorsaVel.Views.Pages.Pin
         #region Tooltips
         public async ValueTask DisposeAsync()
         {
+            NavService.OnClearRecords -= NavService_OnUpdatePage;
             // Hides any open tooltip so none stays on screen after leaving the page.
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }

@@ -311,7 +311,7 @@ public class PinSchedule : ComponentBase, IDisposable, IAsyncDisposable
     private async Task PostAIGeneratedImage(PinManager.Pin pin, AccountManager.Account account, BoardManager.Board board,AISettingsManager.AISettings aiSettings)
     {
         pin.IsHide = true;
-        var (success, message) = await Pinterest.PostImage(pin.Title, pin.Description, pin.RedirectLink, pin.ImageUrl, account, board);
+        var (success, message) = await Pinterest.PostImage(pin.Title, pin.Description, pin.Link, pin.ImageUrl, account, board);
         if (success)
         {
             pin.PostedOn = DateTime.Now;
@@ -462,6 +462,7 @@ public class PinSchedule : ComponentBase, IDisposable, IAsyncDisposable
     }
     public async ValueTask DisposeAsync()
     {
+        Dispose();
         // Hides any open tooltips so none stay on screen after the page is removed.
         await JSRuntime.InvokeVoidAsync("hideAllTooltips");
     }
@@ -696,10 +697,10 @@ public class PinSchedule : ComponentBase, IDisposable, IAsyncDisposable
                 builder.AddAttribute(129, "class", "d-flex gap-1 mt-2 align-items-center flex-wrap");
                 builder.OpenElement(130, "button");
                 builder.AddAttribute(131, "class", "btn btn-theme-3 btn-width-200");
-                builder.AddAttribute(132, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+                builder.AddAttribute(132, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () =>
                 {
                     _ = HideTooltips();
-                    _ = PinNowSchedule(pin);
+                    await PinNowSchedule(pin);
                 }));
                 builder.AddAttribute(133, "data-bs-toggle", "tooltip");
                 builder.AddAttribute(134, "data-bs-placement", "right");

@@ -291,7 +291,7 @@ namespace TorsaVel.Views.Pages.Pin;
             VelvotiaModels.BoardManager.Board board, VelvotiaModels.AISettingsManager.AISettings aiSettings)
         {
             pin.IsHide = true;
-            var (Success, Detial) = await Pinterest.PostImage(pin.Title, pin.Description, pin.RedirectLink, pin.ImageUrl, account, board);
+            var (Success, Detial) = await Pinterest.PostImage(pin.Title, pin.Description, pin.Link, pin.ImageUrl, account, board);
             if (Success)
             {
                 pin.PostedOn = DateTime.Now;
@@ -590,6 +590,7 @@ namespace TorsaVel.Views.Pages.Pin;
 
         public async ValueTask DisposeAsync()
         {
+            Dispose();
             await JSRuntime.InvokeVoidAsync("hideAllTooltips"); // Clean up on exit
         }
 

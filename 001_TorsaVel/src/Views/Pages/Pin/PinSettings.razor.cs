@@ -698,7 +698,7 @@ namespace TorsaVel.Views.Pages.Pin
             }
             else if (AppState.UserLevel == MembershipLevel.FREE)
             {
-                AppState.ToggleUpgradePopup(true, "AI features are available in the Free version.");
+                AppState.ToggleUpgradePopup(true, "AI features are not available in the Free version.");
                 return;
             }
 
@@ -755,7 +755,7 @@ namespace TorsaVel.Views.Pages.Pin
             }
             else if (AppState.UserLevel == MembershipLevel.FREE)
             {
-                AppState.ToggleUpgradePopup(true, "AI features are available in the Free version.");
+                AppState.ToggleUpgradePopup(true, "AI features are not available in the Free version.");
                 return;
             }
 

@@ -392,6 +392,7 @@ namespace TorsaVel.Views.Pages.Repin
 
         public async ValueTask DisposeAsync()
         {
+            NavService.OnClearRecords -= NavService_OnUpdatePage;
             // Tooltips are closed on teardown so they don't stay on screen after navigating away.
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }

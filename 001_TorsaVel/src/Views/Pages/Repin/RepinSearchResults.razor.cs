@@ -422,6 +422,7 @@ namespace TorsaVel.Views.Pages.Repin
 
         public async ValueTask DisposeAsync()
         {
+            Dispose();
             // Hides any open tooltip when the page goes away, so it does not stay on screen.
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }
@@ -578,10 +579,10 @@ namespace TorsaVel.Views.Pages.Repin
 
             builder.OpenElement(51, "button");
             builder.AddAttribute(52, "class", "btn btn-theme-3 btn-width-200");
-            builder.AddAttribute(53, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+            builder.AddAttribute(53, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () =>
             {
                 _ = HideTooltips();
-                _ = RepinNow(pin);
+                await RepinNow(pin);
             }));
             builder.AddAttribute(54, "data-bs-toggle", "tooltip");
             builder.AddAttribute(55, "data-bs-placement", "right");

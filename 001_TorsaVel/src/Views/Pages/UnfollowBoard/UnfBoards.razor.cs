@@ -205,6 +205,7 @@ namespace TorsaVel.Views.Pages.UnfollowBoard
 
         public async ValueTask DisposeAsync()
         {
+            NavService.OnClearRecords -= NavService_OnUpdatePage;
             // Hides any tooltip still shown so it does not stay on screen after the page is gone.
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }

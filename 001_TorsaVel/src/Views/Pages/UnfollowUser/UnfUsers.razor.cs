@@ -348,6 +348,8 @@ namespace TorsaVel.Views.Pages.UnfollowUser
         /// </summary>
         public async ValueTask DisposeAsync()
         {
+            NavService.OnClearRecords -= NavService_OnUpdatePage;
+            AccService.OnRefreshRecords -= HandlePageRefresh;
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
             return;
         }

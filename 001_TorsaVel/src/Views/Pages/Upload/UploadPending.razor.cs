@@ -371,6 +371,7 @@ namespace TorsaVel.Views.Pages.Upload
 
         public async ValueTask DisposeAsync()
         {
+            NavService.OnClearRecords -= NavService_OnUpdatePage;
             // Closes any open tooltip so it does not stay on screen after the page is left.
             await JSRuntime.InvokeVoidAsync("hideAllTooltips");
         }
@@ -482,12 +483,10 @@ namespace TorsaVel.Views.Pages.Upload
 
                     builder.OpenElement(45, "button");
                     builder.AddAttribute(46, "class", "btn btn-theme-3 btn-width-200");
-                    // Both tasks are discarded, so the handler returns at once. PinNowImage then
-                    // runs by itself and manages its own wait overlay and alert.
-                    builder.AddAttribute(47, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+                    builder.AddAttribute(47, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () =>
                     {
                         _ = HideTooltips();
-                        _ = PinNowImage(image);
+                        await PinNowImage(image);
                     }));
                     builder.AddAttribute(48, "data-bs-toggle", "tooltip");
                     builder.AddAttribute(49, "data-bs-placement", "right");

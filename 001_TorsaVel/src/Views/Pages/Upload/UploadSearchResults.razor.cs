@@ -596,10 +596,10 @@ namespace TorsaVel.Views.Pages.Upload
 
                     builder.OpenElement(99, "button");
                     builder.AddAttribute(100, "class", "btn btn-theme-3 btn-width-200");
-                    builder.AddAttribute(101, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
+                    builder.AddAttribute(101, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () =>
                     {
                         _ = HideTooltips();
-                        _ = PinNowImage(image);
+                        await PinNowImage(image);
                     }));
                     builder.AddAttribute(102, "data-bs-toggle", "tooltip");
                     builder.AddAttribute(103, "data-bs-placement", "right");

@@ -203,7 +203,6 @@ namespace TorsaVel.Views.Pages.Upload
                 var image = new VelvotiaModels.HarddriveImageManager.HarddriveImage
                 {
                     Title = ImageTitle,
-                    Description = ImageDescription,
                     IsAutoQueue = IsImageAutoQueue,
                     Type = VelvotiaModels.DBGlobals.TaskType.UploadImage,
                     ImageUrl = img,
