@@ -18,6 +18,7 @@ case "$(uname -m)" in
     *) arch=x64; chrome=chrome-linux64; shell=chrome-headless-shell-linux64 ;;
 esac
 if [ ! -x /usr/lib/chromium/chromium ] || ! command -v xvfb-run >/dev/null; then
+    apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq chromium xvfb >/dev/null
 fi
 

@@ -149,12 +149,6 @@ namespace VelvotiaModels
             public DateTime PostedOn { get; set; }
 
             public DBGlobals.TaskType Type { get; set; }
-
-            // Names the follow call sets; they are the flags and time above, not columns of their own.
-            [Ignore] public bool Unfollowed { get => IsUnfollowed; set => IsUnfollowed = value; }
-            [Ignore] public bool HasBeenFollowed { get => IsPosted; set => IsPosted = value; }
-            [Ignore] public DateTime Followed { get => PostedOn; set => PostedOn = value; }
-            [Ignore] public DateTime FollowedDateTime { get => PostedOn; set => PostedOn = value; }
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for WebView2 and BlazorWebView's WebView2WebViewManager: the same WebViewManager core, with a
 // browser over loopback as the web view. Kestrel serves the static content through TryGetResponseContent
 // and a WebSocket carries the messages; the host page gets the window.external shim that WebView2 would
-// inject (sendMessage / receiveMessage).
+// inject (sendMessage / receiveMessage). A click on a link to another origin is handed to the Launcher, as
+// the platform's web view opens such links in the system browser.
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading.Channels;
@@ -18,6 +19,7 @@ namespace Host;
 public sealed class BrowserWebViewManager : WebViewManager
 {
     public const string SocketPath = "/_host";
+    const string OpenPrefix = "__host:open:";
 
     // What the Windows web view manager injects, with a WebSocket in place of window.chrome.webview.
     const string Shim = """
@@ -32,6 +34,13 @@ public sealed class BrowserWebViewManager : WebViewManager
             sendMessage: function (message) { if (pending) pending.push(message); else socket.send(message); },
             receiveMessage: function (callback) { listeners.push(callback); }
           };
+          document.addEventListener('click', function (e) {
+            var a = e.target.closest && e.target.closest('a[href]');
+            if (a && /^https?:$/.test(a.protocol) && a.origin !== location.origin) {
+              e.preventDefault();
+              window.external.sendMessage('__host:open:' + a.href);
+            }
+          }, true);
           // The host page loads blazor.webview.js with autostart="false"; the platform starts it.
           window.addEventListener('DOMContentLoaded', function () { Blazor.start(); });
         })();
@@ -134,7 +143,10 @@ public sealed class BrowserWebViewManager : WebViewManager
                 var message = Encoding.UTF8.GetString(received.GetBuffer(), 0, (int)received.Length);
                 received.SetLength(0);
                 // In arrival order on the UI thread, as WebView2's WebMessageReceived arrives.
-                _dispatcher.Dispatch(() => MessageReceived(_baseUri, message));
+                if (message.StartsWith(OpenPrefix))
+                    _dispatcher.Dispatch(() => Microsoft.Maui.ApplicationModel.Launcher.Default.OpenAsync(new Uri(message[OpenPrefix.Length..])));
+                else
+                    _dispatcher.Dispatch(() => MessageReceived(_baseUri, message));
             }
         }
         catch (Exception e) when (e is WebSocketException or OperationCanceledException or ObjectDisposedException)

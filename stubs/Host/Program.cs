@@ -58,6 +58,8 @@ await web.StartAsync();
 var address = web.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
 var baseUri = new Uri(address.TrimEnd('/') + "/");
 var hostPageRelativePath = Path.GetRelativePath(Path.GetDirectoryName(webView.HostPage) ?? "", webView.HostPage);
+// Quit (Exit, "Install update", "Restart app") ends the Host, as the Windows head's application handler ends the app.
+MauiThread.Invoke(() => ((Microsoft.Maui.Controls.Element)mauiApp.Services.GetRequiredService<IApplication>()).Handler = new QuitHandler(web.Lifetime.StopApplication));
 manager = new BrowserWebViewManager(mauiApp.Services, dispatcher, baseUri, web.Environment.WebRootFileProvider, hostPageRelativePath);
 
 await MauiThread.Invoke(async () =>

@@ -259,6 +259,10 @@ public class MakerApiTests : AppTest
         Assert.True(await Globals.IsFeatureAllowed("followUser", 1, State, Db));
         Assert.False(await Globals.IsFeatureAllowed("followUser", 1, State, Db));
         Assert.Equal(DateTime.UtcNow.Date, Db.FreeUseMgr.GetFreeUse("followUser").DateUsed.Date);
+        var used = Db.FreeUseMgr.GetFreeUse("followUser");
+        used.DateUsed = DateTime.Now.AddDays(-1);
+        Db.FreeUseMgr.Update(used);
+        Assert.True(await Globals.IsFeatureAllowed("followUser", 1, State, Db));   // a new day gives the day's uses again
 
         await SignInApp(2, 0);
         Assert.True(await Globals.IsFeatureAllowed("followUser", 1, State, Db));

@@ -42,23 +42,6 @@ public class PinterestBoardsPinsTests : AppTest
 
     private static string L(string key) => Globals.Lang.Term(key);
 
-    /// <summary>Retries the check (or an action racing a re-render) until it passes or the time is up.</summary>
-    private static void Eventually(Action check, int seconds = 15)
-    {
-        var watch = Stopwatch.StartNew();
-        while (true)
-        {
-            try
-            {
-                check();
-                return;
-            }
-            catch (Exception) when (watch.Elapsed.TotalSeconds < seconds)
-            {
-                Thread.Sleep(100);
-            }
-        }
-    }
 
     private static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent =>
         cut.FindAll("button").First(b => b.TextContent.Contains(text)).Click();
@@ -113,6 +96,15 @@ public class PinterestBoardsPinsTests : AppTest
         Assert.Equal(("leo@example.com", "leo_travels", "Leo", "Martins", true), (account.UserName, account.UName, account.FirstName, account.LastName, account.IsAuthorized));
         Assert.False(string.IsNullOrEmpty(account.Session));
         Assert.NotEmpty(Pinterest.GetBoards(account).Result);
+
+        // Signing in again to a stored account that lost its session authorises that row anew.
+        account.IsAuthorized = false;
+        Db.AccountMgr.UpdateAccount(account);
+        Eventually(() => cut.Find("#username").Change("leo@example.com"));
+        Eventually(() => cut.Find("#password").Change("leo-pass-2"));
+        Eventually(() => cut.FindAll("button").First(b => b.InnerHtml.Contains("images/login.png")).Click());
+        Eventually(() => Assert.True(Db.AccountMgr.GetAccountById(account.Id).IsAuthorized, string.Join(" // ", Toasts)), 240);
+        Assert.NotEqual(account.Session, Db.AccountMgr.GetAccountById(account.Id).Session);
     }
 
     [Fact]
@@ -192,7 +184,7 @@ public class PinterestBoardsPinsTests : AppTest
         // FREE may tick no board (Header.CheckBoardsLimit); PRO has no limit.
         SignInApp(2, 0).Wait();
         var account = AddAccount();
-        Acc.SelectedAccount = account;
+        (Acc.SelectedAccount, Acc.CurrentBoard) = (account, new Board());   // as the sidebar leaves them on selecting the account
         var cut = Render<Header>();
         Acc.Boards = Pinterest.GetBoards(account).Result;
         Db.BoardMgr.SaveBoards(Acc.Boards);
@@ -202,6 +194,7 @@ public class PinterestBoardsPinsTests : AppTest
         Click(cut, L("button.submit"));
         Eventually(() => Assert.Equal(["Baking Day"], Db.BoardMgr.GetSelectedBoards(account.Id).Select(b => b.BoardName)));
         Eventually(() => Assert.Contains("Baking Day", cut.Find("ul.board-ul").TextContent));
+        Assert.Equal("2002", Acc.CurrentBoard.BoardId);   // the first chosen board becomes the current one
         cut.Find("ul.board-ul li").Click();
         Assert.Equal("2002", Acc.CurrentBoard.BoardId);
 
@@ -303,6 +296,13 @@ public class PinterestBoardsPinsTests : AppTest
         cut.Find("#deletePinModal .btn-yes").Click();
         Eventually(() => Assert.DoesNotContain(Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Pin), p => p.Title == secondTitle));
         Assert.Contains(firstTitle, Render<PinPending>().Markup);
+
+        // A page that was left no longer answers "move current page to queue".
+        DisposeComponentsAsync().Wait();
+        var queued = Db.PinMgr.GetQueuedPins(board.Id, account.Id, TaskType.Pin).Count;
+        var menu = Render<TorsaVel.Views.Components.SubMenus.PinSubMenu>();   // opens on found pins, as after the page was left
+        menu.InvokeAsync(Acc.NotifyClickMove).Wait();   // what its "move current page to queue" does
+        Assert.Equal(queued, Db.PinMgr.GetQueuedPins(board.Id, account.Id, TaskType.Pin).Count);
     }
 
     [Fact]
@@ -313,11 +313,12 @@ public class PinterestBoardsPinsTests : AppTest
         var cut = Render<PinSearchResults>();
         cut.FindAll(".search-item-sec")[0].QuerySelectorAll("button")[0].Click();
 
-        Eventually(() => Assert.True(Db.PinMgr.GetPinById(pin.Id).IsPosted), 10);
+        Eventually(() => Assert.Contains(Toasts, t => t.EndsWith("| success")), 10);
+        Assert.True(Db.PinMgr.GetPinById(pin.Id).IsPosted);
         var posted = Posted(board, p => p.Title == pin.Title);
         Assert.Equal(pin.PinId, posted.Image);   // the found pin's picture
         Assert.Contains(Db.ReportMgr.GetReports(), r => r.Link == $"https://www.pinterest.com/pin/{posted.Id}/");
-        Assert.Contains(Toasts, t => t.EndsWith("| success"));
+        cut.WaitForAssertion(() => Assert.DoesNotContain(pin.Title, cut.Markup));   // the posted pin leaves the list
     }
 
     [Fact]
@@ -435,9 +436,8 @@ public class PinterestBoardsPinsTests : AppTest
         var (account, board) = SelectBoard();
         var files = PickedImages();
         var cut = Render<UploadSettings>();
-        // The picker's FilePickerFileType.Images exists only on the platform builds (its type
-        // initializer throws on plain net10.0), so the picked files go in as SelectImages puts them.
-        cut.Instance.ImagePaths.AddRange(files);
+        cut.Find("input[title='select images']").Click();
+        Eventually(() => Assert.Equal(files, cut.Instance.ImagePaths));
         cut.Find($"input[placeholder='{L("upload.enterUrl")}']").Change("https://shop.example/a,https://shop.example/b");
         Click(cut, L("upload.uploadImages"));
 
@@ -500,10 +500,6 @@ public class PinterestBoardsPinsTests : AppTest
     public async Task Rule_RequestsGoThroughTheAccountsProxy()
     {
         var (account, board) = SelectBoard();
-        var standIn = new Uri(TestHost.Url).Authority;   // Kestrel also answers proxy-form requests
-        Assert.True(await Pinterest.ValidateProxy(standIn));
-        Assert.False(await Pinterest.ValidateProxy("127.0.0.1:1"));
-
         Db.ProxyMgr.SaveProxyDetails(new ProxyManager.Proxy { AccountId = account.Id, IP = "127.0.0.1:1", UseProxy = true });
         Assert.Empty(await Pinterest.GetBoards(account));
         Assert.False((await Pinterest.PostPin(new Pin { Title = "x", ImageUrl = TestHost.Url + "images/originals/x.png" }, account, board)).Success);

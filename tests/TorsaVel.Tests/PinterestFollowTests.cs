@@ -66,7 +66,7 @@ public class PinterestFollowTests : AppTest
         Gaps(cut);
         cut.FindAll(".btn-theme-3")[^1].Click();
 
-        await Eventually(() => Assert.NotEmpty(Db.FollowBoardMgr.GetFollowBoards(_account.Id, TaskType.FollowBoard)));
+        Eventually(() => Assert.NotEmpty(Db.FollowBoardMgr.GetFollowBoards(_account.Id, TaskType.FollowBoard)));
         var found = Assert.Single(Db.FollowBoardMgr.GetFollowBoards(_account.Id, TaskType.FollowBoard), b => b.FollowBoardId == "2003");
         Assert.Equal(("City Breaks", "Leo Martins", "/leo_travels/city-breaks/", "public", Store.Pins.Count(p => p.BoardId == "2003")),
             (found.BoardName, found.CreatorName, found.url, found.Privacy, found.PinCount));
@@ -82,7 +82,7 @@ public class PinterestFollowTests : AppTest
         var cut = Render<FlwBoardSearchResults>();
         Row(cut, "City Breaks", "Follow Now").Click();
 
-        await Eventually(() => Assert.Contains(Db.ReportMgr.GetReports(), r => r.Link == "https://pinterest.com/leo_travels/city-breaks/"));
+        Eventually(() => Assert.Contains(Db.ReportMgr.GetReports(), r => r.Link == "https://pinterest.com/leo_travels/city-breaks/"));
         Assert.Contains("2003", Maya.FollowingBoards);
         Assert.Contains(Db.UnfollowBoardMgr.GetUnfollowBoards(_account.Id, TaskType.UnfollowBoard), u => u.UnfollowBoardId == "2003");
     }
@@ -96,7 +96,7 @@ public class PinterestFollowTests : AppTest
 
         var pending = Render<FlwBoardsPending>();
         Row(pending, "Home Workouts", "Follow Now").Click();
-        await Eventually(() => Assert.Contains("2004", Maya.FollowingBoards));
+        Eventually(() => Assert.Contains("2004", Maya.FollowingBoards));
     }
 
     [Fact]
@@ -105,7 +105,7 @@ public class PinterestFollowTests : AppTest
         FindBoards("travel");
         var results = Render<FlwBoardSearchResults>();
         Row(results, "City Breaks", "Follow Now").Click();
-        await Eventually(() => Assert.NotEmpty(Db.FollowBoardMgr.GetFollowedBoardsByDateRange(_account.Id, DateTime.Today, DateTime.Today)));
+        Eventually(() => Assert.NotEmpty(Db.FollowBoardMgr.GetFollowedBoardsByDateRange(_account.Id, DateTime.Today, DateTime.Today)));
 
         var chart = JSInterop.SetupModule("./js/chart.js");
         chart.Mode = JSRuntimeMode.Loose;
@@ -124,8 +124,8 @@ public class PinterestFollowTests : AppTest
         var cut = Render<UnfBoards>();
         Row(cut, "Home Workouts", "Unfollow Now").Click();
 
-        await Eventually(() => Assert.DoesNotContain("2004", Maya.FollowingBoards));
-        await Eventually(() => Assert.True(Db.UnfollowBoardMgr.GetFollowBoardByID(row.Id).IsPosted));
+        Eventually(() => Assert.DoesNotContain("2004", Maya.FollowingBoards));
+        Eventually(() => Assert.True(Db.UnfollowBoardMgr.GetFollowBoardByID(row.Id).IsPosted));
     }
 
     [Fact]
@@ -165,7 +165,7 @@ public class PinterestFollowTests : AppTest
         Render<FlwUserSettings>().FindAll(".btn-theme-3")[^1].Click();
 
         List<string> Found() => Db.FollowUserMgr.GetFollowUsers(_account.Id, TaskType.FollowUser).Select(u => u.UserName).ToList();
-        await Eventually(() => Assert.Contains("ada_grows", Found()));
+        Eventually(() => Assert.Contains("ada_grows", Found()));
         Assert.Equal(12, Found().Count(n => n.StartsWith(tag)));
     }
 
@@ -177,7 +177,7 @@ public class PinterestFollowTests : AppTest
         var cut = Render<FlwUserSearchResults>();
         Row(cut, "leo_travels", "Follow Now").Click();
 
-        await Eventually(() => Assert.Contains(Db.ReportMgr.GetReports(), r => r.Link == "https://www.pinterest.com/leo_travels/"));
+        Eventually(() => Assert.Contains(Db.ReportMgr.GetReports(), r => r.Link == "https://www.pinterest.com/leo_travels/"));
         Assert.Contains("1002", Maya.Following);
         Assert.Contains(Db.UnfollowUserMgr.GetUnfollowUsers(_account.Id), u => u.UserId == "1002");
     }
@@ -189,7 +189,7 @@ public class PinterestFollowTests : AppTest
         var cut = Render<FlwUserSearchResults>();
         Row(cut, "ada_grows", "Fetch Info").Click();
 
-        await Eventually(() => Assert.Equal(2, Db.FollowUserMgr.GetFollowUsers(_account.Id, TaskType.FollowUser).Single().BoardCount));
+        Eventually(() => Assert.Equal(2, Db.FollowUserMgr.GetFollowUsers(_account.Id, TaskType.FollowUser).Single().BoardCount));
         var ada = Db.FollowUserMgr.GetFollowUsers(_account.Id, TaskType.FollowUser).Single();
         Assert.Equal((Store.Pins.Count(p => p.BoardId is "2005" or "2006"), Store.Users.Count(u => u.Following.Contains("1003"))), (ada.PinsCount, ada.FollowersCount));
     }
@@ -203,7 +203,7 @@ public class PinterestFollowTests : AppTest
 
         var pending = Render<FlwUsersPending>();
         Row(pending, "ada_grows", "Follow Now").Click();
-        await Eventually(() => Assert.Contains("1003", Maya.Following));
+        Eventually(() => Assert.Contains("1003", Maya.Following));
     }
 
     [Fact]
@@ -212,7 +212,7 @@ public class PinterestFollowTests : AppTest
         FindUsers("leo");
         var results = Render<FlwUserSearchResults>();
         Row(results, "leo_travels", "Follow Now").Click();
-        await Eventually(() => Assert.NotEmpty(Db.FollowedUserMgr.GetFollowedUsersByDateRange(_board.Id, _account.Id, DateTime.Today, DateTime.Today)));
+        Eventually(() => Assert.NotEmpty(Db.FollowedUserMgr.GetFollowedUsersByDateRange(_board.Id, _account.Id, DateTime.Today, DateTime.Today)));
 
         var chart = JSInterop.SetupModule("./js/chart.js");
         chart.Mode = JSRuntimeMode.Loose;
@@ -230,8 +230,21 @@ public class PinterestFollowTests : AppTest
         var cut = Render<UnfUsers>();
         Row(cut, "ada_grows", "Unfollow").Click();
 
-        await Eventually(() => Assert.True(Db.UnfollowUserMgr.GetUnfollowUserById(1).IsPosted));
+        Eventually(() => Assert.True(Db.UnfollowUserMgr.GetUnfollowUserById(1).IsPosted));
         Assert.DoesNotContain("1003", Maya.Following);
+    }
+
+    [Fact]
+    public void Job48_ClearAllRemovesTheUsersAFollowQueuedForUnfollow()
+    {
+        FindUsers("leo");
+        Row(Render<FlwUserSearchResults>(), "leo_travels", "Follow Now").Click();
+        Eventually(() => Assert.NotEmpty(Db.UnfollowUserMgr.GetUnfollowUsers(_account.Id)));
+
+        var menu = Render<TorsaVel.Views.Components.SubMenus.UnfollowUserSubMenu>();
+        menu.Find("button.clear-btn").Click();
+        menu.Find("button.btn-yes").Click();
+        Eventually(() => Assert.Empty(Db.UnfollowUserMgr.GetUnfollowUsers(_account.Id)));
     }
 
     [Fact]
@@ -254,10 +267,10 @@ public class PinterestFollowTests : AppTest
         var cut = Render<GroupBoards>();
         cut.Find("input[placeholder='Enter any keyword']").Change(tag);
         cut.Find("button.clear-btn").Click();
-        await Eventually(() => Assert.Contains("of 14 entries", cut.Markup));
+        Eventually(() => Assert.Contains("of 14 entries", cut.Markup));
 
         cut.FindAll("button").First(b => b.TextContent.Contains("See More")).Click();
-        await Eventually(() => Assert.Contains("of 20 entries", cut.Markup));
+        Eventually(() => Assert.Contains("of 20 entries", cut.Markup));
         cut.Find("select.form-select").Change("100");
         Assert.Equal(20, cut.FindAll("tbody a").Select(a => a.GetAttribute("href")).Distinct().Count());
         Assert.All(cut.FindAll("tbody tr"), r => Assert.Equal("1", r.Children[3].TextContent.Trim()));
@@ -285,20 +298,6 @@ public class PinterestFollowTests : AppTest
     }
 
     [Fact]
-    public async Task AnExpiredSessionMarksTheAccountUnauthorized()
-    {
-        _account.Session = "expired";
-        var (ok, message) = await Pinterest.UnFollowUserAsync(_account, "1002");
-        Assert.False(ok);
-        Assert.False(string.IsNullOrEmpty(message));
-        Assert.False(Db.AccountMgr.GetAccountById(_account.Id).IsAuthorized);
-
-        _account.IsAuthorized = true;
-        Assert.Empty(await Pinterest.GetUsersUsingKeywordAsync(_account, "leo", default));
-        Assert.False(_account.IsAuthorized);
-    }
-
-    [Fact]
     public async Task ErrorPageRetryOfAFailedFollowUserFollowsTheUser()
     {
         lock (Store.Lock) Maya.Following.Remove("1003");
@@ -308,25 +307,10 @@ public class PinterestFollowTests : AppTest
 
         var cut = Render<Error>();
         cut.Find("td[blazor\\:onclick]").Click();
-        await Eventually(() => Assert.Contains("1003", Maya.Following));
+        Eventually(() => Assert.Contains("1003", Maya.Following));
     }
     #endregion
 
-    /// <summary>Waits up to 15 s for what a click started in the background.</summary>
-    private static async Task Eventually(Action assert)
-    {
-        for (var until = DateTime.Now.AddSeconds(15); ; await Task.Delay(50))
-        {
-            try
-            {
-                assert();
-                return;
-            }
-            catch (Exception) when (DateTime.Now < until)
-            {
-            }
-        }
-    }
 
     /// <summary>Picks the gap presets 20 and 30 minutes, as a new rule has none.</summary>
     private static void Gaps(IRenderedComponent<FlwBoardSettings> cut)

@@ -70,15 +70,6 @@ public class ReportsAndBackgroundTests : AppTest
         }
     }
 
-    /// <summary>Background work renders nothing, so its outcome is polled for (up to 10 s).</summary>
-    private static async Task Eventually(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++)
-        {
-            await Task.Delay(50);
-        }
-        Assert.True(condition());
-    }
 
     private string LastToast(int argument) => (string)JSInterop.Invocations["addToast"].Last().Arguments[argument];
 
@@ -195,19 +186,24 @@ public class ReportsAndBackgroundTests : AppTest
         var log = new LogLines();
         Get<ILoggerFactory>().AddProvider(log);
 
-        await SignInApp(3, 0);
-        var free = Render<MainLayout>();
-        await Eventually(() => log.Lines.Contains("TaskRunnerService will not start in FREE version."));
+        const string NoRun = "TaskRunnerService will not start in FREE version.", Ended = "TaskRunnerService has been canceled.";
+        var layout = Render<MainLayout>();   // signed out (level 0), then FREE: neither runs a loop
+        Eventually(() => Assert.Contains(NoRun, log.Lines));
+        // The login page signs in on the UI's dispatcher, which the sidebar's level handler needs.
+        await layout.InvokeAsync(() => SignInApp(3, 0));
+        Render<MainLayout>();
+        Eventually(() => Assert.Equal(2, log.Lines.Count(l => l == NoRun)));
         Assert.False(Db.PinMgr.GetPinById(pin.Id).IsPosted);
 
-        // The login page signs in on the UI's dispatcher, which the sidebar's level handler needs.
-        await free.InvokeAsync(() => SignInApp(2, 0));
+        await layout.InvokeAsync(() => SignInApp(2, 0));
         Render<MainLayout>();
-        await Eventually(() => Db.PinMgr.GetPinById(pin.Id).IsPosted);
+        Eventually(() => Assert.True(Db.PinMgr.GetPinById(pin.Id).IsPosted));
+        Render<MainLayout>();   // a new start ends the loop before it
+        Eventually(() => Assert.Contains(Ended, log.Lines));
 
         _ = Get<IApplication>();   // the app the exit quits
         Render<Sidebar>().Find("#exitModal button.btn-yes").Click();
-        await Eventually(() => log.Lines.Contains("TaskRunnerService has been canceled."));
+        Eventually(() => Assert.Equal(2, log.Lines.Count(l => l == Ended)));
     }
 
     [Fact]
@@ -251,6 +247,10 @@ public class ReportsAndBackgroundTests : AppTest
         }
 
         // Nothing is left to do and no rule is due, so a second pass changes nothing.
+        await Pass();
+        Assert.Equal(7, Db.ReportMgr.GetReports().Count);
+        // Due again, the unfollow-board rule finds nothing: an unfollowed board is not picked again.
+        Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, 30, 60, true, false, "", "", "", 0, TaskType.UnFollowBoard);
         await Pass();
         Assert.Equal(7, Db.ReportMgr.GetReports().Count);
     }

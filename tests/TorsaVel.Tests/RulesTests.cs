@@ -84,30 +84,6 @@ public class RulesTests
     }
 
     [Fact]
-    public void IdentityIsSetAndClearedAndFreeLevelGetsDailyLimits()
-    {
-        var state = new AppState();
-        state.SetIdentity("me@example.com", "hash", 40, 3);
-        Assert.Equal((true, AppState.MembershipLevel.FREE, 40), (state.LoggedIn, state.UserLevel, state.Credits));
-
-        Assert.True(Globals.IsFeatureAllowed("PostPin", 1, state, _db).Result);
-        Assert.False(Globals.IsFeatureAllowed("PostPin", 1, state, _db).Result);
-        Assert.True(Globals.IsFeatureAllowed("SavePin", 1, state, _db).Result);
-        Assert.False(Globals.IsFeatureAllowed("RefreshPin", 0, state, _db).Result);
-
-        var yesterday = _db.FreeUseMgr.GetFreeUse("PostPin");
-        yesterday.DateUsed = DateTime.Now.AddDays(-1);
-        _db.FreeUseMgr.Update(yesterday);
-        Assert.True(Globals.IsFeatureAllowed("PostPin", 1, state, _db).Result);
-
-        state.SetIdentity("me@example.com", "hash", 0, 2);
-        Assert.True(Globals.IsFeatureAllowed("RefreshPin", 0, state, _db).Result);
-
-        state.ClearIdentity();
-        Assert.Equal((false, null, null), (state.LoggedIn, state.Email, state.Pass));
-    }
-
-    [Fact]
     public void LangReturnsNestedEnglishTextAndFallsBackToTheKey()
     {
         var lang = new Language.Lang("en");

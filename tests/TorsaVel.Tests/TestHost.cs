@@ -1,6 +1,7 @@
 // Shared set-up of the tests: the stand-in servers of stubs/Servers started in-process once on a
 // free loopback port, the app's settings pointed at them, the Essentials stand-ins of stubs/Host,
 // and for every test a fresh data folder (HOME) and the app's own MauiProgram.CreateMauiApp().
+using System.Diagnostics;
 using System.Net;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
@@ -75,6 +76,24 @@ public abstract class AppTest : BunitContext
     }
 
     protected T Get<T>() where T : notnull => App.Services.GetRequiredService<T>();
+
+    /// <summary>Retries the check (or an action racing a re-render) until it passes or the time is up.</summary>
+    protected static void Eventually(Action check, int seconds = 15)
+    {
+        var watch = Stopwatch.StartNew();
+        while (true)
+        {
+            try
+            {
+                check();
+                return;
+            }
+            catch (Exception) when (watch.Elapsed.TotalSeconds < seconds)
+            {
+                Thread.Sleep(100);
+            }
+        }
+    }
 
     /// <summary>Gives the maker account a level and credits (the test's own purchase) and signs the app in.</summary>
     protected async Task SignInApp(int level, int credits, string email = "demo@example.com", string password = "demo1234")

@@ -21,8 +21,16 @@ namespace TorsaVel.Api
                 throw new ArgumentNullException(nameof(searchQuery), "Keyword cannot be null or empty.");
             }
 
-            // A null list means this is the first page.
-            groupBoardInfo ??= new List<GroupBoard>();
+            // A null list means this is the first page. LastAddedBookmark is set on the nested
+            // calls that fetch later pages, and again once a page has been read.
+            if (groupBoardInfo == null)
+            {
+                groupBoardInfo = new List<GroupBoard>();
+            }
+            else
+            {
+                LastAddedBookmark = bookmark;
+            }
 
             // This is the target number of boards, not pages. For example, a searchCount of 4
             // stops paging once 20 boards are collected. A whole page is added before the check,

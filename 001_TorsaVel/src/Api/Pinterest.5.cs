@@ -83,10 +83,9 @@ namespace TorsaVel.Api
                         FollowUserManager.FollowUser followUser = new FollowUserManager.FollowUser();
                         if (content2["resource_response"]?["data"] is JObject data)
                         {
-                            followUser.Unfollowed = false;
-                            followUser.HasBeenFollowed = true;
-                            // Both timestamps get the same UTC instant.
-                            followUser.Followed = followUser.FollowedDateTime = DateTime.UtcNow;
+                            followUser.IsUnfollowed = false;
+                            followUser.IsPosted = true;
+                            followUser.PostedOn = DateTime.UtcNow;
                             followUser.UserId = data["id"]?.ToString() ?? string.Empty;
                         }
                         

@@ -28,15 +28,6 @@ public static class MakerEndpoints
                 : Results.Json(new { success = true, message = "Login successful." });
         });
 
-        // TEST-ONLY, for tries (README): stands in for a purchase, as MakerStore.SetPurchase does for
-        // the tests. Form email, level (1 ELITE, 2 PRO, 3 FREE), credits. The app never calls it.
-        app.MapPost("/test/purchase", async (HttpRequest req) =>
-        {
-            var form = await ReadForm(req);
-            MakerStore.SetPurchase(form["email"], int.Parse(form["level"]), int.Parse(form["credits"]));
-            return Results.Ok();
-        });
-
         // LoginMgr.GetUserInfoAsync and Header.UpdateCredits post the form email, pass and read
         // success, userInfo.name, userInfo.credits and userInfo.level.
         app.MapPost("/app/getuserinfo", async (HttpRequest req) =>

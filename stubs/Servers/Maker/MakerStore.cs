@@ -5,6 +5,7 @@
 // Level and credits are purchases: every account is FREE (level 3) with 0 credits until a test
 // calls SetPurchase.
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Servers.Maker
 {
@@ -14,8 +15,9 @@ namespace Servers.Maker
         public string Email { get; set; }
         public string Name { get; set; }
         public string Password { get; set; }
-        public int Level { get; set; } = 3;
-        public int Credits { get; set; }
+        // Purchases, never read from the data file: only SetPurchase changes them.
+        [JsonIgnore] public int Level { get; set; } = 3;
+        [JsonIgnore] public int Credits { get; set; }
         public List<MakerTransaction> Transactions { get; } = new();
     }
 
@@ -47,8 +49,7 @@ namespace Servers.Maker
         /// <summary>
         /// TEST-ONLY: stands in for a purchase. Tests call it in-process to give an account a level
         /// (1 ELITE, 2 PRO, 3 FREE) and a credit balance; a rise in credits is recorded as an Add
-        /// transaction. Only POST /test/purchase (for tries, named in the README) reaches it; no start
-        /// setting does.
+        /// transaction. Nothing else reaches it: no endpoint, data file or start setting.
         /// </summary>
         public static void SetPurchase(string email, int level, int credits)
         {

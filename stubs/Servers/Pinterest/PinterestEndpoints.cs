@@ -25,8 +25,9 @@ namespace Servers
             app.MapGet("/login/", () => LoginPage(""));
 
             // The form posts back here. A known email (or username) and password starts a session:
-            // the cookies are set and the page moves on to home a moment later, as a script-driven
-            // login does.
+            // the cookies are set and the page moves on to home a few seconds later, as a script-driven
+            // login does (the app's browser runs with SlowMo 1000 and waits for that navigation only
+            // after its click returns).
             app.MapPost("/login/", async (HttpContext ctx) =>
             {
                 var form = await ctx.Request.ReadFormAsync();
@@ -42,8 +43,8 @@ namespace Servers
                 ctx.Response.Cookies.Append("csrftoken", Guid.NewGuid().ToString("N"), options);
                 ctx.Response.Cookies.Append("_pinterest_sess", session, new CookieOptions { Path = "/", HttpOnly = true });
                 ctx.Response.Cookies.Append("_b", Guid.NewGuid().ToString("N").ToUpperInvariant(), options);
-                return Results.Content("<!DOCTYPE html><html><head><title>Pinterest</title><meta http-equiv=\"refresh\" content=\"2;url=/\"></head>"
-                    + "<body><p>Logging in...</p><script>setTimeout(function () { location.href = '/'; }, 1000);</script></body></html>", "text/html");
+                return Results.Content("<!DOCTYPE html><html><head><title>Pinterest</title><meta http-equiv=\"refresh\" content=\"6;url=/\"></head>"
+                    + "<body><p>Logging in...</p><script>setTimeout(function () { location.href = '/'; }, 5000);</script></body></html>", "text/html");
             });
 
             app.MapGet("/resource/UserSettingsResource/get/", (HttpRequest req) =>

@@ -120,7 +120,10 @@ namespace TorsaVel.Views.Pages.Upload
             var options = new PickOptions
             {
                 PickerTitle = "Select images",
-                FileTypes = FilePickerFileType.Images
+                FileTypes = new FilePickerFileType(new Dictionary<Microsoft.Maui.Devices.DevicePlatform, IEnumerable<string>>
+                {
+                    { Microsoft.Maui.Devices.DevicePlatform.WinUI, new[] { ".png", ".jpg", ".jpeg", ".gif", ".bmp" } }
+                })
             };
 
             var result = await FilePicker.Default.PickMultipleAsync(options);
