@@ -41,6 +41,7 @@ public class TaskRunnerService : IHostedService, IDisposable
 
     private async Task RunTasksAsync(CancellationToken token)
     {
+        var timer = _timer;   // this loop's own timer: a later start replaces the field
         try
         {
             // A do-while runs the jobs once immediately, then once after each five-minute tick.
@@ -59,7 +60,7 @@ public class TaskRunnerService : IHostedService, IDisposable
                     _logger.LogError(ex, "An error occurred while executing tasks.");
                 }
             }
-            while (await _timer.WaitForNextTickAsync(token));
+            while (await timer.WaitForNextTickAsync(token));
         }
         catch (OperationCanceledException)
         {

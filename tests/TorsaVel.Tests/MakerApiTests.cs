@@ -61,7 +61,7 @@ public class MakerApiTests : AppTest
         page.WaitForAssertion(() => Assert.Contains("Invalid email or password.", page.Markup));
         Assert.Null(Db.SettingsMgr.Get("email"));
 
-        page.Find("input[type=password]").Change(DemoPassword);
+        Eventually(() => page.Find("input[type=password]").Change(DemoPassword));   // the refusal re-renders the page
         page.Find("button.btn-login").Click();
         page.WaitForAssertion(() => Assert.Contains("/", Visited));
         Assert.Equal((Demo, Security.HashIt(DemoPassword)), (Db.SettingsMgr.Get("email").Value, Db.SettingsMgr.Get("password").Value));
@@ -130,7 +130,7 @@ public class MakerApiTests : AppTest
         Render<ImageGeneratorAI>().FindAll("button").Single(b => b.TextContent.Contains("Save Settings")).Click();
         layout.WaitForAssertion(() => Assert.Contains("low credits", layout.Markup));
         layout.FindAll("button").Single(b => b.TextContent == "Buy Credits").Click();
-        Assert.Equal("https://credits.example/credits/buycredits?email=demo@example.com&name=demo%20user&appname=velvotia", EssentialsStandIns.Launcher.Opened.Last());
+        Eventually(() => Assert.Equal("https://credits.example/credits/buycredits?email=demo@example.com&name=demo%20user&appname=velvotia", EssentialsStandIns.Launcher.Opened.Last()));
         Assert.DoesNotContain("low credits", layout.Markup);
     }
 
@@ -153,9 +153,11 @@ public class MakerApiTests : AppTest
         page.Find("button.btn-nxt").Click();
         page.WaitForAssertion(() => Assert.Contains("Showing 11 to 12 of 12 entries", page.Markup));
         Assert.Contains("Credits purchased", page.FindAll("tbody tr").Last().TextContent);
+        page.Find("select#results").Change("25");   // 25 a page, from page 1
+        page.WaitForAssertion(() => Assert.Contains("Showing 1 to 12 of 12 entries", page.Markup));
 
         page.FindAll("th").Single(th => th.TextContent.Contains("Credits")).Click();
-        page.WaitForAssertion(() => Assert.Contains("Showing 1 to 10 of 12 entries", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("Showing 1 to 12 of 12 entries", page.Markup));
         Assert.Contains("rewrite title", page.FindAll("tbody tr").First().TextContent);
         page.FindAll("th").Single(th => th.TextContent.Contains("Credits")).Click();
         page.WaitForAssertion(() => Assert.Contains("Credits purchased", page.FindAll("tbody tr").First().TextContent));
