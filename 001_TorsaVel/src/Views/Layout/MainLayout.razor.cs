@@ -665,7 +665,7 @@ public class MainLayout : LayoutComponentBase
 
     #region [BackgroundTask Runner]
     /// <summary>
-    /// Uses CancellationToken.None, so nothing here ever cancels the runner.
+    /// Uses CancellationToken.None: only a later start or Exit ends the runner's loop.
     /// </summary>
     async Task StartBackgroundTasks()
     {
