@@ -104,7 +104,7 @@ public class MakerApiTests : AppTest
         {
             await layout.InvokeAsync(() => SignInApp(level, 500));
             Render<ImageGeneratorAI>().FindAll("button").Single(b => b.TextContent.Contains("Save Settings")).Click();
-            layout.WaitForAssertion(() => Assert.Contains("AI features are", layout.Find("#upgradeModel").TextContent));
+            layout.WaitForAssertion(() => Assert.Contains("AI features are not available", layout.Find("#upgradeModel").TextContent));
             layout.Find("#upgradeModel button.btn-yes").Click();
             Assert.Equal(page, EssentialsStandIns.Launcher.Opened.Last());
             Assert.Empty(layout.FindAll("#upgradeModel"));
