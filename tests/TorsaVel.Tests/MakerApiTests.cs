@@ -61,7 +61,7 @@ public class MakerApiTests : AppTest
         page.WaitForAssertion(() => Assert.Contains("Invalid email or password.", page.Markup));
         Assert.Null(Db.SettingsMgr.Get("email"));
 
-        Eventually(() => page.Find("input[type=password]").Change(DemoPassword));   // the refusal re-renders the page
+        page.InvokeAsync(() => page.Find("input[type=password]").Change(DemoPassword)).Wait();   // the refusal re-renders the page
         page.Find("button.btn-login").Click();
         page.WaitForAssertion(() => Assert.Contains("/", Visited));
         Assert.Equal((Demo, Security.HashIt(DemoPassword)), (Db.SettingsMgr.Get("email").Value, Db.SettingsMgr.Get("password").Value));
@@ -154,12 +154,13 @@ public class MakerApiTests : AppTest
         page.WaitForAssertion(() => Assert.Contains("Showing 11 to 12 of 12 entries", page.Markup));
         Assert.Contains("Credits purchased", page.FindAll("tbody tr").Last().TextContent);
         page.Find("select#results").Change("25");   // 25 a page, from page 1
-        page.WaitForAssertion(() => Assert.Contains("Showing 1 to 12 of 12 entries", page.Markup));
+        page.WaitForAssertion(() => Assert.Equal(12, page.FindAll("tbody tr").Count));
+        Assert.Contains("Showing 1 to 12 of 12 entries", page.Markup);
 
-        page.FindAll("th").Single(th => th.TextContent.Contains("Credits")).Click();
-        page.WaitForAssertion(() => Assert.Contains("Showing 1 to 12 of 12 entries", page.Markup));
-        Assert.Contains("rewrite title", page.FindAll("tbody tr").First().TextContent);
-        page.FindAll("th").Single(th => th.TextContent.Contains("Credits")).Click();
+        // The reloads re-render the page: find and click on its dispatcher, so the click meets the newest handlers.
+        page.InvokeAsync(() => page.FindAll("th").Single(th => th.TextContent.Contains("Credits")).Click()).Wait();
+        page.WaitForAssertion(() => Assert.Contains("rewrite title", page.FindAll("tbody tr").First().TextContent));
+        page.InvokeAsync(() => page.FindAll("th").Single(th => th.TextContent.Contains("Credits")).Click()).Wait();
         page.WaitForAssertion(() => Assert.Contains("Credits purchased", page.FindAll("tbody tr").First().TextContent));
 
         page.Find("input.form-control").Input("purchased");
