@@ -41,7 +41,7 @@ namespace VelvotiaModels
         public int SaveFollowedUserDetails(FollowedUser followedUser)
         {
             // Existence is checked on UserId alone, across all accounts and boards. The update
-            // path writes by the Id primary key, so the object must carry the stored row's Id.
+            // path writes by the Id primary key, so the object takes the stored row's Id first.
             // Returns the number of rows affected.
             if (!IsUserExist(followedUser.UserId))
             {
@@ -49,6 +49,7 @@ namespace VelvotiaModels
             }
             else
             {
+                followedUser.Id = DbConn.Table<FollowedUser>().First(f => f.UserId == followedUser.UserId).Id;
                 return DbConn.Update(followedUser);
             }
         }

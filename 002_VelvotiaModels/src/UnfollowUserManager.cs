@@ -23,15 +23,14 @@ namespace VelvotiaModels
             // Returns the number of rows removed, zero when the account has none.
             return DbConn.Table<UnfollowUser>().Delete(uu => uu.AccountId == accountID);
         }
-        public int DeleteAlUnlFollowUsers(int boardId, int accountId, DBGlobals.TaskType taskType)
+        public int DeleteAlUnlFollowUsers(int accountId, DBGlobals.TaskType taskType)
         {
-            return DbConn.Table<UnfollowUser>().Delete(u => u.BoardId == boardId &&
+            return DbConn.Table<UnfollowUser>().Delete(u =>
             u.AccountId == accountId && u.Type == taskType);
         }
         /// <summary>
-        /// Existence is checked on UserId and the given accountId, but Update matches rows by the
-        /// primary key Id, so the entry passed in must carry the stored row's Id. Returns rows
-        /// affected.
+        /// Existence is checked on UserId and the given accountId. Update matches rows by the
+        /// primary key Id, so the entry takes the stored row's Id first. Returns rows affected.
         /// </summary>
         public int SaveUnFollowUsers(UnfollowUser unfollowUser, int accountId)
         {
@@ -43,6 +42,7 @@ namespace VelvotiaModels
             }
             else
             {
+                unfollowUser.Id = DbConn.Table<UnfollowUser>().First(u => u.UserId == unfollowUser.UserId && u.AccountId == accountId).Id;
                 return DbConn.Update(unfollowUser);
             }
         }

@@ -97,14 +97,17 @@ public class PinterestBoardsPinsTests : AppTest
         Assert.False(string.IsNullOrEmpty(account.Session));
         Assert.NotEmpty(Pinterest.GetBoards(account).Result);
 
-        // Signing in again to a stored account that lost its session authorises that row anew.
+        // Signing in again to a stored account that lost its session authorises that row anew,
+        // and the selected account becomes the new one.
         account.IsAuthorized = false;
         Db.AccountMgr.UpdateAccount(account);
+        cut.InvokeAsync(() => Get<AccountService>().SelectedAccount = account).Wait();
         Eventually(() => cut.Find("#username").Change("leo@example.com"));
         Eventually(() => cut.Find("#password").Change("leo-pass-2"));
         Eventually(() => cut.FindAll("button").First(b => b.InnerHtml.Contains("images/login.png")).Click());
         Eventually(() => Assert.True(Db.AccountMgr.GetAccountById(account.Id).IsAuthorized, string.Join(" // ", Toasts)), 240);
         Assert.NotEqual(account.Session, Db.AccountMgr.GetAccountById(account.Id).Session);
+        Assert.Equal(Db.AccountMgr.GetAccountById(account.Id).Session, Get<AccountService>().SelectedAccount.Session);
     }
 
     [Fact]

@@ -207,6 +207,24 @@ public class PinterestFollowTests : AppTest
     }
 
     [Fact]
+    public void AUserFollowedAgainAfterTheUnfollowIsQueuedAgainAndCountedOnTheNewBoard()
+    {
+        SignInApp(2, 0).Wait();   // PRO: a free plan follows one user a day
+        lock (Store.Lock) Maya.Following.Remove("1002");
+        FindUsers("leo");
+        Row(Render<FlwUserSearchResults>(), "leo_travels", "Follow Now").Click();
+        Eventually(() => Assert.NotEmpty(Db.UnfollowUserMgr.GetUnfollowUsers(_account.Id)));
+        Row(Render<UnfUsers>(), "leo_travels", "Unfollow").Click();
+        Eventually(() => Assert.Empty(Db.UnfollowUserMgr.GetUnfollowUsers(_account.Id)));
+
+        var other = Db.BoardMgr.GetBoards(_account.Id).First(b => b.Id != _board.Id);
+        FindUsers("leo", other);
+        Row(Render<FlwUserSearchResults>(), "leo_travels", "Follow Now").Click();
+        Eventually(() => Assert.NotEmpty(Db.UnfollowUserMgr.GetUnfollowUsers(_account.Id)));
+        Assert.NotEmpty(Db.FollowedUserMgr.GetFollowedUsersByDateRange(other.Id, _account.Id, DateTime.Today, DateTime.Today));
+    }
+
+    [Fact]
     public async Task Job47_GrowthChartShowsTheUsersFollowedToday()
     {
         FindUsers("leo");
@@ -240,6 +258,7 @@ public class PinterestFollowTests : AppTest
         FindUsers("leo");
         Row(Render<FlwUserSearchResults>(), "leo_travels", "Follow Now").Click();
         Eventually(() => Assert.NotEmpty(Db.UnfollowUserMgr.GetUnfollowUsers(_account.Id)));
+        Get<AccountService>().CurrentBoard = Db.BoardMgr.GetBoards(_account.Id).First(b => b.Id != _board.Id);   // the list is the account's
 
         var menu = Render<TorsaVel.Views.Components.SubMenus.UnfollowUserSubMenu>();
         menu.Find("button.clear-btn").Click();
@@ -336,10 +355,10 @@ public class PinterestFollowTests : AppTest
         Pinterest.GetBoardsToFollowFromWeb(_account, _board, false, TaskType.FollowBoard, Db, default).Wait();
     }
 
-    private void FindUsers(string keyword)
+    private void FindUsers(string keyword, Board board = null)
     {
         var users = Pinterest.GetUsersUsingKeywordAsync(_account, keyword, default).Result;
-        users.ForEach(u => (u.AccountId, u.BoardId, u.Type, u.CollectedOn) = (_account.Id, _board.Id, TaskType.FollowUser, DateTime.Now));
+        users.ForEach(u => (u.AccountId, u.BoardId, u.Type, u.CollectedOn) = (_account.Id, (board ?? _board).Id, TaskType.FollowUser, DateTime.Now));
         Db.FollowUserMgr.SaveFollowUsers(users);
     }
 

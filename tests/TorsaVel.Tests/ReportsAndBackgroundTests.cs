@@ -200,10 +200,15 @@ public class ReportsAndBackgroundTests : AppTest
         Eventually(() => Assert.True(Db.PinMgr.GetPinById(pin.Id).IsPosted));
         Render<MainLayout>();   // a new start ends the loop before it
         Eventually(() => Assert.Contains(Ended, log.Lines));
-
-        _ = Get<IApplication>();   // the app the exit quits
-        Render<Sidebar>().Find("#exitModal button.btn-yes").Click();
+        var sidebar = Render<Sidebar>();
+        sidebar.FindAll("button").Single(b => b.TextContent.Contains("Sign Out")).Click();
         Eventually(() => Assert.Equal(2, log.Lines.Count(l => l == Ended)));
+
+        await layout.InvokeAsync(() => SignInApp(2, 0));
+        Render<MainLayout>();
+        _ = Get<IApplication>();   // the app the exit quits
+        sidebar.Find("#exitModal button.btn-yes").Click();
+        Eventually(() => Assert.Equal(3, log.Lines.Count(l => l == Ended)));
     }
 
     [Fact]
@@ -241,6 +246,7 @@ public class ReportsAndBackgroundTests : AppTest
         Assert.DoesNotContain("2003", Ada.FollowingBoards);
         Assert.Single(Db.UnfollowBoardMgr.GetUnfollowBoards(account.Id, TaskType.UnfollowBoard));
         Assert.Single(Db.UnfollowUserMgr.GetUnfollowUsers(account.Id));
+        Assert.Equal("1002", Db.FollowedUserMgr.GetFollowedUsersByDateRange(board.Id, account.Id, DateTime.Today, DateTime.Today).Single().UserId);
         foreach (var type in types)
         {
             Assert.InRange(Db.AutoPostMgr.GetAutoPost(board.Id, account.Id, type).NextUpdatedOn, start.AddMinutes(30), DateTime.Now.AddMinutes(60));

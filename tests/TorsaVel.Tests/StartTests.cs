@@ -59,6 +59,8 @@ public class StartTests : AppTest
     public void Job9_LosingAndRegainingTheInternetShowsThePopupAndTheToast()
     {
         _ = Get<IApplication>();
+        Render<MainLayout>();
+        DisposeComponentsAsync().Wait();   // Sign Out drops the layout, and the next sign-in makes a new one
         var layout = Render<MainLayout>();
         EssentialsStandIns.Connectivity.Set(NetworkAccess.None);
         layout.WaitForAssertion(() => Assert.True(Acc.IsShowInternetConnectionIssuePopup));
@@ -66,6 +68,8 @@ public class StartTests : AppTest
 
         EssentialsStandIns.Connectivity.Set(NetworkAccess.Internet);
         layout.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations, i => i.Identifier == "addToast" && i.Arguments.Contains(Globals.Lang.Term("main.alert-online"))));
+        MauiThread.Invoke(() => 0);   // the connectivity event has run all its handlers
+        Assert.Single(JSInterop.Invocations, i => i.Identifier == "addToast" && i.Arguments.Contains(Globals.Lang.Term("main.alert-online")));
     }
 
     [Fact]

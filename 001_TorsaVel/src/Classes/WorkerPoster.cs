@@ -469,6 +469,7 @@ public class WorkerPoster
                 LastUpdated = DateTime.Now,
                 NextUpdatedOn = DateTime.Now,
                 FollowedDate = DateTime.Now,
+                UserId = user.UserId,
             };
             db.FollowedUserMgr.SaveFollowedUserDetails(saveFollowedUser);
             // These are reset so the UnfollowUser copy starts unposted and visible. The in-memory

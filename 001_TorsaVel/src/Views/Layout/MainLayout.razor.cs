@@ -37,7 +37,7 @@ namespace TorsaVel.Views.Layout;
 /// (add account, upgrade, internet loss, update, low credit), and it owns the login, update and
 /// credit flows behind them.
 /// </summary>
-public class MainLayout : LayoutComponentBase
+public class MainLayout : LayoutComponentBase, IDisposable
 {
     #region [HttpClientInterface]
 #pragma warning disable CS8618
@@ -111,6 +111,19 @@ public class MainLayout : LayoutComponentBase
         await CheckUpdate();
 
         await StartBackgroundTasks();
+    }
+
+    /// <summary>
+    /// Mirrors the subscriptions made in OnInitializedAsync, so a layout made after the next
+    /// sign-in is the only one that handles them.
+    /// </summary>
+    public void Dispose()
+    {
+        AccService.OnInternetConnected -= AppStateServices_OnInternetConnected;
+        AccService.OnSidebarToggle -= StateHasChanged;
+        AppState.ProgressChanged -= ProgressBar;
+        AppState.StateChanged -= AppState_StateChanged;
+        AppState.CreditPopupStateChanged -= AppState_CreditPopupStateChanged;
     }
     #endregion
 
@@ -301,6 +314,8 @@ public class MainLayout : LayoutComponentBase
                             {
                                 info.Id = Db.AccountMgr.GetAccountIdByUserId(info.UserID);
                                 Db.AccountMgr.UpdateAccount(info);
+                                if (AccService.SelectedAccount.UserID == info.UserID)
+                                    AccService.SelectedAccount = info;
                                 await InvokeService.ShowAlert(Globals.Lang.Term("main.alert-updated"), Globals.Lang.Term("main.alert-yourAccountDetailsUpdate"), "success");
                             }
                             else

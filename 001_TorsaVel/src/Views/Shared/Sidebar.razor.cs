@@ -630,10 +630,11 @@ namespace TorsaVel.Views.Shared
         }
         /// <summary>
         /// Stored login details are deleted before the identity is cleared and the login page
-        /// opens.
+        /// opens. The background runner stops, as on Exit.
         /// </summary>
         private void SignOut()
         {
+            TaskRunnerService.StopAsync(default);
             // Clear saved settings
             Db.SettingsMgr.Delete("email");
             Db.SettingsMgr.Delete("password");

@@ -86,9 +86,9 @@ public class UnfollowUserSubMenu : ComponentBase, IDisposable
         await InvokeService.HideModal("clearAllUnFollowUserModal");
         if (NavService.SelectedPage == typeof(TorsaVel.Views.Pages.UnfollowUser.UnfUsers))
         {
-            // The delete is limited to the current board and the selected account, so both must be
-            // set when Yes or Enter is used. The rows keep the type of the follow they copy.
-            Db.UnfollowUserMgr.DeleteAlUnlFollowUsers(AccService.CurrentBoard.Id, AccService.SelectedAccount.Id, TaskType.FollowUser);
+            // The delete covers the selected account's rows, as the list does, whatever board is
+            // current. The rows keep the type of the follow they copy.
+            Db.UnfollowUserMgr.DeleteAlUnlFollowUsers(AccService.SelectedAccount.Id, TaskType.FollowUser);
         }
 
         await InvokeService.ShowAlert(Globals.Lang.Term("unfUser.cleared"), Globals.Lang.Term("unfUser.allUsersCleared"), "success");
