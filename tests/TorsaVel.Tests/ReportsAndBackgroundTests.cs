@@ -206,6 +206,7 @@ public class ReportsAndBackgroundTests : AppTest
 
         await layout.InvokeAsync(() => SignInApp(2, 0));
         Render<MainLayout>();
+        Eventually(() => Assert.Equal(3, log.Lines.Count(l => l == "TaskRunnerService is starting.")));
         _ = Get<IApplication>();   // the app the exit quits
         sidebar.Find("#exitModal button.btn-yes").Click();
         Eventually(() => Assert.Equal(3, log.Lines.Count(l => l == Ended)));
