@@ -181,6 +181,9 @@ public class MakerApiTests : AppTest
         {
             Assert.Equal("placeholder.txt", zip.Entries.Single().Name);
         }
+        // A later layout's check (after Sign Out and sign in) removes that download and offers Download again.
+        var next = Render<MainLayout>();
+        next.WaitForAssertion(() => Assert.Contains(next.FindAll("#updateModal button"), b => b.TextContent == "Download"));
 
         // A feed that does not answer JSON is shown as an update error.
         var feed = Globals.APP_CAST_URL;

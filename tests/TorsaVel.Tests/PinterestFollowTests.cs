@@ -267,6 +267,22 @@ public class PinterestFollowTests : AppTest
     }
 
     [Fact]
+    public void SelectingAnotherAccountRestartsTheOpenPageForIt()
+    {
+        Db.UnfollowUserMgr.SaveUnFollowUsers(new UnfollowUserManager.UnfollowUser { AccountId = _account.Id, BoardId = _board.Id, UserId = "1003", UserName = "ada_grows", Type = TaskType.FollowUser }, _account.Id);
+        var leo = AddPinterestAccount("leo@example.com", "leo-pass-2");
+        var index = Render<TorsaVel.Views.Pages.Index>();
+        var sidebar = Render<TorsaVel.Views.Shared.Sidebar>();
+        sidebar.FindAll("li").First(li => li.TextContent.Contains(Globals.Lang.Term("menuBar.unfollowUser"))).Click();
+        index.WaitForAssertion(() => Assert.Contains("ada_grows", index.Markup));
+
+        sidebar.FindAll("li.nav-link").First(li => li.TextContent.Contains("Leo")).Click();
+        index.WaitForAssertion(() => Assert.Equal(leo.Id, Get<AccountService>().SelectedAccount.Id));
+        index.WaitForAssertion(() => Assert.DoesNotContain("ada_grows", index.Markup));
+        Assert.Empty(index.FindComponents<UnfUsers>());
+    }
+
+    [Fact]
     public void Job49_AutoUnfollowUserSettingsAreSaved()
     {
         var cut = Render<UnfUserSettings>();

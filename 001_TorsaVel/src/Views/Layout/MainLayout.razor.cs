@@ -526,6 +526,8 @@ public class MainLayout : LayoutComponentBase, IDisposable
         IsUpdateAvailResult = updateResult;
         if (updateResult.Equals("download"))
         {
+            // The check has removed any earlier download, so the dialog starts again from Download.
+            Globals.PercentUpdate = 0;
             IsUpdateAvailable = true;
         }
         else if (updateResult.Equals("install"))

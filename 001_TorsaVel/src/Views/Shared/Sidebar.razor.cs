@@ -292,8 +292,9 @@ namespace TorsaVel.Views.Shared
 
 
             // Listeners are notified last, once the account, boards and current board are all in
-            // place.
+            // place. The page is reset as a board pick does, so the view restarts for this account.
             AccService.NotifyClickAccount();
+            NavService.ResetToDefaultPage();
         }
         /// <summary>
         /// Also reached from AppState.OnClickExit, outside a UI event, so the render is dispatched
