@@ -269,6 +269,7 @@ public class PinterestFollowTests : AppTest
     [Fact]
     public void SelectingAnotherAccountRestartsTheOpenPageForIt()
     {
+        SignInApp(2, 0).Wait();   // PRO: a free plan keeps one account
         Db.UnfollowUserMgr.SaveUnFollowUsers(new UnfollowUserManager.UnfollowUser { AccountId = _account.Id, BoardId = _board.Id, UserId = "1003", UserName = "ada_grows", Type = TaskType.FollowUser }, _account.Id);
         var leo = AddPinterestAccount("leo@example.com", "leo-pass-2");
         var index = Render<TorsaVel.Views.Pages.Index>();
