@@ -172,7 +172,6 @@ public class MakerApiTests : AppTest
     public async Task Job8_StartOffersTheFeedsNewerVersionDownloadsItAndShowsAFeedError()
     {
         await SignInApp(3, 0);
-        Globals.PercentUpdate = 0;
         var layout = Render<MainLayout>();
         layout.WaitForAssertion(() => layout.Find("#updateModal"));
         layout.FindAll("#updateModal button").Single(b => b.TextContent == "Download").Click();
