@@ -120,7 +120,8 @@ namespace TorsaVel.Classes
             List<string> proxies = new List<string>();
             foreach (string proxyLine in proxyLines)
             {
-                proxies.Add(proxyLine);
+                if (!string.IsNullOrWhiteSpace(proxyLine))
+                    proxies.Add(proxyLine);
             }
 
             if (proxies.Count > 0)
