@@ -41,13 +41,18 @@ namespace TorsaVel.Classes
                     string pass = passSetting.Value;
 
                     // Validate login with API
-                    var (isValid, _) = await ValidateLoginAsync(email, pass);
+                    var (isValid, message) = await ValidateLoginAsync(email, pass);
 
                     if (isValid)
                     {
                         var (credits, level) = await GetUserInfoAsync(email, pass);
                         _appState.SetIdentity(email, pass, credits, level);
                         return true;
+                    }
+                    else if (message != null && (message.StartsWith("Login failed: ") || message.StartsWith("Invalid server response: ")))
+                    {
+                        // Server unreachable or unreadable; keep the saved credentials
+                        return false;
                     }
                     else
                     {
