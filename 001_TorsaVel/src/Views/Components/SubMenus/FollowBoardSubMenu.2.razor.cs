@@ -151,6 +151,7 @@ namespace TorsaVel.Views.Components.SubMenus
                 await Pinterest.GetPinFromWeb(account, board, pinSettings.IsAutoQueue, DBGlobals.TaskType.Pin, Db, cancellationToken: LoadService.CancellationTokenSource.Token);
                 var boardUrls = Db.RepinUrlMgr.GetBoardUrls(board.Id, account.Id, DBGlobals.TaskType.Pin);
                 await Pinterest.GetPinsFromBoardUrls(account, board, pinSettings.IsAutoQueue, boardUrls, DBGlobals.TaskType.Pin, Db, cancellationToken: LoadService.CancellationTokenSource.Token);
+                await InvokeService.ShowAlert(Globals.Lang.Term("main.refresh"), Globals.Lang.Term("main.pageRefreshNewDataUpdated"), "success");
             }
             catch (OperationCanceledException)
             {
@@ -159,7 +160,6 @@ namespace TorsaVel.Views.Components.SubMenus
             finally
             {
                 LoadService.HideWait();
-                await InvokeService.ShowAlert(Globals.Lang.Term("main.refresh"), Globals.Lang.Term("main.pageRefreshNewDataUpdated"), "success");
                 AccService.RefreshPage();
             }
         }
