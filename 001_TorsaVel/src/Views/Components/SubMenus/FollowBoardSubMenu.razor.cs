@@ -102,6 +102,7 @@ public partial class FollowBoardSubMenu : ComponentBase, IDisposable, IAsyncDisp
             // OperationCanceledException branch.
             await Pinterest.GetBoardsToFollowFromWeb(account, currentBoard, autoPost.IsAutoQueue, TaskType.FollowBoard, Db, LoadService.CancellationTokenSource.Token);
             AccService.RefreshPage();
+            await InvokeService.ShowAlert(Lang.Term("main.refresh"), Lang.Term("main.pageRefreshNewDataUpdated"), "success");
         }
         catch (OperationCanceledException)
         {
@@ -112,7 +113,6 @@ public partial class FollowBoardSubMenu : ComponentBase, IDisposable, IAsyncDisp
             // Runs in finally so the wait overlay closes whether the fetch finishes, is cancelled
             // or throws.
             LoadService.HideWait();
-            await InvokeService.ShowAlert(Lang.Term("main.refresh"), Lang.Term("main.pageRefreshNewDataUpdated"), "success");
         }
     }
 
