@@ -126,6 +126,7 @@ namespace TorsaVel.Views.Components.SubMenus
                 LoadService.ShowWait(Lang.Term("followUser.refreshingUserFromWeb"), Lang.Term("main.alert-fatchingdata"), true);
                 // Cancelling the wait overlay cancels the fetch through this token.
                 await GetFollowUser(account, board.Id, autoPost.IsAutoQueue, LoadService.CancellationTokenSource.Token);
+                await InvokeService.ShowAlert(Lang.Term("main.refresh"), Lang.Term("main.pageRefreshNewDataUpdated"), "success");
             }
             catch (OperationCanceledException)
             {
@@ -136,7 +137,6 @@ namespace TorsaVel.Views.Components.SubMenus
                 // This runs however the try ends, so the overlay is always hidden and the page is
                 // always refreshed. Exceptions other than cancellation still propagate afterwards.
                 LoadService.HideWait();
-                await InvokeService.ShowAlert(Lang.Term("main.refresh"), Lang.Term("main.pageRefreshNewDataUpdated"), "success");
                 AccService.RefreshPage();
             }
         }
