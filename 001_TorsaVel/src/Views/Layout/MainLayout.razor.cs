@@ -211,10 +211,10 @@ public class MainLayout : LayoutComponentBase, IDisposable
                     Username = username_proxy,
                     Password = password_proxy
                 };
-                var playwright = await Playwright.CreateAsync();                
+                using var playwright = await Playwright.CreateAsync();
                 // The browser is headful so the user sees the login window and can act in it.
                 // SlowMo delays each Playwright operation by 1000 ms.
-                var browser = string.IsNullOrEmpty(Proxy) ? await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions { Headless = false, SlowMo = 1000 }) :
+                await using var browser = string.IsNullOrEmpty(Proxy) ? await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions { Headless = false, SlowMo = 1000 }) :
                     await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions { Headless = false, SlowMo = 1000, Proxy = Pproxy });
 
                 var context = await browser.NewContextAsync();
