@@ -91,6 +91,8 @@ namespace TorsaVel.Views.Pages.FollowBoard
             QueuedFollowboard = Db.FollowBoardMgr.GetQueuedFollowBoards(AccService.SelectedAccount.Id, DBGlobals.TaskType.Follow); ;
             // Globals.TotalCounts gets the full queue size, not the size of the current page.
             Globals.TotalCounts = QueuedFollowboard.Count;
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
             NavService.NotifyPageChange();
         }
