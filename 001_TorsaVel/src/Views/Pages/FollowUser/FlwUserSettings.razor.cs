@@ -119,6 +119,11 @@ namespace TorsaVel.Views.Pages.FollowUser
             }
             var selectedAccount = AccService.SelectedAccount;
             var board = AccService.CurrentBoard;
+            if (selectedAccount is null || board is null)
+            {
+                await InvokeService.ShowAlert(Globals.Lang.Term("followUser.alert-info"), Globals.Lang.Term("followUser.alert-pleaseSelectAccountOrBoard"), "info");
+                return;
+            }
             // The keyword is added before saving because the whole list is passed to
             // SaveFollowKeywords, not just the new entry.
             Keywords.Add(Keyword);
@@ -143,6 +148,11 @@ namespace TorsaVel.Views.Pages.FollowUser
             }
             var selectedAccount = AccService.SelectedAccount;
             var board = AccService.CurrentBoard;
+            if (selectedAccount is null || board is null)
+            {
+                await InvokeService.ShowAlert(Globals.Lang.Term("followUser.alert-info"), Globals.Lang.Term("followUser.alert-pleaseSelectAccountOrBoard"), "info");
+                return;
+            }
             BoardsURLs.Add(BoardURL);
             Db.RepinUrlMgr.SaveBoardUrl(BoardsURLs, board.Id, selectedAccount.Id, 100, TaskType.FollowUser);
             BoardURL = string.Empty;
@@ -202,6 +212,12 @@ namespace TorsaVel.Views.Pages.FollowUser
             if (account is null)
             {
                 await InvokeService.ShowAlert(Globals.Lang.Term("followUser.alert-error"), Globals.Lang.Term("followUser.alert-pleaseSelectAccount"), "error");
+                return;
+            }
+
+            if (board is null)
+            {
+                await InvokeService.ShowAlert(Globals.Lang.Term("followUser.alert-error"), Globals.Lang.Term("followUser.alert-pleaseSelectAccountOrBoard"), "error");
                 return;
             }
 
@@ -337,7 +353,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                 var account = AccService.SelectedAccount;
                 var board = AccService.CurrentBoard;
 
-                if (account is null && board is null)
+                if (account is null)
                 {
                     await InvokeService.ShowAlert(Globals.Lang.Term("followUser.alert-error"), Globals.Lang.Term("followUser.alert-failedRemoveProfile"), "error");
                     ProfileURLs.Add(profileUrl);
