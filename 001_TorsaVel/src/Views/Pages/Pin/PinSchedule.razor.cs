@@ -140,6 +140,8 @@ public class PinSchedule : ComponentBase, IDisposable, IAsyncDisposable
         // The count is set before NotifyPageChange so listeners of that notification read the new
         // total.
         Globals.TotalCounts = ScheduledPins.Count;
+        if (CurrentPage > TotalPages && TotalPages > 0)
+            CurrentPage = TotalPages;
         UpdatePagedData();
         NavService.NotifyPageChange();
     }
