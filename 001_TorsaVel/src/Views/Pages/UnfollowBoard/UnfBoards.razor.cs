@@ -85,13 +85,15 @@ namespace TorsaVel.Views.Pages.UnfollowBoard
         /// <summary>
         /// Rebuilds the list from the store rather than patching it in memory, so it always shows
         /// what was saved. CurrentPage is kept across reloads. If the list shrinks so the current
-        /// page starts past its end, the page slice is empty and the no-result view is shown.
+        /// page starts past its end, CurrentPage moves back to the last page that still exists.
         /// </summary>
         private void LoadUnfollowBoards()
         {
             UnfollowBoards = Db.UnfollowBoardMgr.GetUnfollowBoards(AccService.SelectedAccount.Id, DBGlobals.TaskType.Unfollow_Board);
             // Set before NotifyPageChange so listeners read the new count.
             Globals.TotalCounts = UnfollowBoards.Count;
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
 
             NavService.NotifyPageChange();
