@@ -105,7 +105,9 @@ namespace TorsaVel.Views.Pages.Upload
             QueuedImages = Db.HarddriveImageMgr.GetQueuedImages(AccService.CurrentBoard.Id, AccService.SelectedAccount.Id);
             Globals.TotalCounts = QueuedImages.Count;
 
-            // CurrentPage is not changed here, so after a reload the page stays where it was.
+            // After a reload the page stays where it was, unless it is now past the last page.
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
             NavService.NotifyPageChange();
         }
