@@ -98,9 +98,9 @@ namespace VelvotiaModels
                     .FirstOrDefault();
         }
         /// <summary>
-        /// With certainTime 60 at 14:00 the cutoff is 13:00, so only users queued at or before
-        /// 13:00 qualify. The wait runs from QueuedOn, but the pick is the oldest PostedOn.
-        /// DateTime.Now is local time, so QueuedOn must be stored in local time as well. A followed
+        /// With certainTime 60 at 14:00 the cutoff is 13:00, so only users posted at or before
+        /// 13:00 qualify. The wait runs from PostedOn, and the pick is the oldest PostedOn.
+        /// DateTime.Now is local time, so PostedOn must be stored in local time as well. A followed
         /// user keeps IsHide false until the unfollow sets it, so each user is unfollowed once.
         /// </summary>
         public FollowUser GetUserToUnfollow(int accountId, int certainTime, DBGlobals.TaskType type)
@@ -112,7 +112,7 @@ namespace VelvotiaModels
             u.IsHide == false &&
             u.IsError == false &&
             u.IsUnfollowed == false &&
-            u.QueuedOn <= cutoffTime)
+            u.PostedOn <= cutoffTime)
             .OrderBy(u => u.PostedOn)
             .FirstOrDefault();
         }
