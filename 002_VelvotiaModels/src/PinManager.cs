@@ -176,7 +176,7 @@ namespace VelvotiaModels
         /// </summary>
         public List<Pin> GetScheduledPinForPost() 
         {
-            return DbConn.Table<Pin>().Where(p => p.IsSchedule && !p.IsError && !p.IsPosted && p.ScheduleFor <= DateTime.Now).ToList();
+            return DbConn.Table<Pin>().Where(p => p.IsSchedule && !p.IsError && !p.IsPosted && !p.IsHide && p.ScheduleFor <= DateTime.Now).ToList();
 		}
 
         /// <summary>
