@@ -102,6 +102,8 @@ public partial class Error : ComponentBase, IAsyncDisposable
         // The filtered list starts as a copy of the full list. After a reload the rows appear
         // unfiltered and unsorted until FilterData or SortData runs again.
         FilteredErrorList = new List<ReportManager.Report>(ErrorList);
+        if (CurrentPage > TotalPages && TotalPages > 0)
+            CurrentPage = TotalPages;
         UpdatePagedData();
         // The header total counts the full list, not the filtered one. A null result counts as 0.
         Classes.Globals.TotalCounts = ErrorList?.Count() ?? 0;

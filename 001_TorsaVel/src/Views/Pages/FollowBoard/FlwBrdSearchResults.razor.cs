@@ -148,6 +148,8 @@ public class FlwBoardSearchResults : ComponentBase, IDisposable, IAsyncDisposabl
         Globals.TotalCounts = this.FollowB.Count;
         this.NavService.NotifyPageChange();
         // Rebuilds the visible slice last, after FollowB has been replaced.
+        if (CurrentPage > TotalPages && TotalPages > 0)
+            CurrentPage = TotalPages;
         UpdatePagedData();
     }
 

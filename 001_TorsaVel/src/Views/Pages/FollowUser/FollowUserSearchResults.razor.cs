@@ -150,6 +150,8 @@ namespace TorsaVel.Views.Pages.FollowUser
             // The global total is the size of the full result list, not the size of the visible
             // page.
             Globals.TotalCounts = FollowUsers.Count;
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
             NavService.NotifyPageChange();
             StateHasChanged();

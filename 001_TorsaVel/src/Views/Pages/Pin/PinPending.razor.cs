@@ -78,7 +78,9 @@ namespace TorsaVel.Views.Pages.Pin
 
             // The count is updated before NotifyPageChange so listeners read the new total.
             Globals.TotalCounts = QueuedPins.Count;
-            // CurrentPage is kept across reloads.
+            // CurrentPage is kept across reloads, unless it is now past the last page.
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
             NavService.NotifyPageChange();
         }

@@ -128,6 +128,8 @@ namespace TorsaVel.Views.Pages.Pin;
                 NavService.NotifyPageChange();
                 // Must follow the reassignment of Pins; otherwise the page keeps showing objects
                 // from the previous load.
+                if (CurrentPage > TotalPages && TotalPages > 0)
+                    CurrentPage = TotalPages;
                 UpdatePagedData(); // IMPORTANT: Update pagination logic
         }
 

@@ -99,6 +99,8 @@ namespace TorsaVel.Views.Pages.Repin
             // This is the full queue count, not the size of the visible page.
             Globals.TotalCounts = QueuedPins.Count;
 
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
             NavService.NotifyPageChange();
         }

@@ -133,6 +133,8 @@ namespace TorsaVel.Views.Pages.Repin
             // The total is stored before NotifyPageChange is raised, so listeners read the new
             // count.
             Globals.TotalCounts = Pins.Count;
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
             NavService.NotifyPageChange();
         }

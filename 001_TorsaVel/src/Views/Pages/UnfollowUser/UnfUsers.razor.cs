@@ -176,11 +176,14 @@ namespace TorsaVel.Views.Pages.UnfollowUser
         /// </summary>
         private void LoadUnfollowUsers()
         {
-            // Replaces the whole list, but CurrentPage is kept as it was.
+            // Replaces the whole list, but CurrentPage is kept as it was unless it is now past the
+            // last page.
             UnfollowUsers = Db.UnfollowUserMgr.GetUnfollowUsers(AccService.SelectedAccount.Id);
             // This is the total for the account, not for the visible page. It is set before
             // NotifyPageChange so listeners read the new value.
             Globals.TotalCounts = UnfollowUsers.Count;
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
             NavService.NotifyPageChange();
         }

@@ -130,7 +130,9 @@ namespace TorsaVel.Views.Pages.Upload
             // The count covers all images for the board and account, not just the visible page.
             Globals.TotalCounts = Images.Count;
             // CurrentPage is kept across reloads, so posting, queuing or deleting leaves the user
-            // on the same page number.
+            // on the same page number, unless it is now past the last page.
+            if (CurrentPage > TotalPages && TotalPages > 0)
+                CurrentPage = TotalPages;
             UpdatePagedData();
             NavService.NotifyPageChange();
         }
