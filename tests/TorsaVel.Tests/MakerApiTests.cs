@@ -78,6 +78,11 @@ public class MakerApiTests : AppTest
         Assert.Equal((AppState.MembershipLevel.FREE, 75), (State.UserLevel, State.Credits));
         Assert.DoesNotContain("/login", Visited);
 
+        // A service that can't be reached is no refusal: the credentials stay for the next start.
+        var offline = new LoginMgr(Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>(), new HttpClient { Timeout = TimeSpan.FromTicks(1) }, Db, State);
+        Assert.False(offline.CheckLoggedIn().Result);
+        Assert.Equal(Demo, Db.SettingsMgr.Get("email").Value);
+
         var stored = Db.SettingsMgr.Get("password");
         stored.Value = Security.HashIt("an old password");
         Db.SettingsMgr.Update(stored);

@@ -154,6 +154,12 @@ public class PinterestFollowTests : AppTest
         Assert.True(Db.AutoPostMgr.GetAutoPost(_board.Id, _account.Id, TaskType.FollowUser).IsAutomatically);
         Assert.Equal(["travel"], Db.FollowKeywordMgr.GetKeywords(_account.Id, TaskType.FollowUser));
         Assert.Equal(["https://www.pinterest.com/leo_travels/"], Db.RepinUrlMgr.GetProfileUrls(_account.Id));
+
+        // With no board chosen (a free plan ticks none), a keyword is refused with a prompt.
+        Get<AccountService>().CurrentBoard = null;
+        Add(Render<FlwUserSettings>(), "Enter a keyword", "garden");
+        Assert.Equal(Globals.Lang.Term("followUser.alert-pleaseSelectAccountOrBoard"), JSInterop.Invocations["addToast"].Last().Arguments[1]);
+        Assert.Equal(["travel"], Db.FollowKeywordMgr.GetKeywords(_account.Id, TaskType.FollowUser));
     }
 
     [Fact]

@@ -263,6 +263,23 @@ public class ReportsAndBackgroundTests : AppTest
     }
 
     [Fact]
+    public async Task AFollowedUserWaitsTheUnfollowTimeFromItsFollowNotFromItsQueueing()
+    {
+        await SignInApp(2, 0);
+        var (account, board) = await SignInPinterest();
+        Db.FollowUserMgr.SaveFollowUsers([new FollowUser { AccountId = account.Id, BoardId = board.Id, UserName = "leo_travels", UserId = "1002", Type = TaskType.FollowUser, IsQueued = true, QueuedOn = DateTime.Now.AddDays(-1) }]);
+        Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, 30, 60, true, false, "", "", "", 0, TaskType.FollowUser);
+        Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, 30, 60, true, false, "", "", "", 60, TaskType.UnFollowUser);
+
+        await Pass();
+
+        var followed = Ada.Following.Contains("1002");
+        lock (PinterestStore.Current.Lock) Ada.Following.Remove("1002");
+        Assert.True(followed);
+        Assert.Equal(TaskType.FollowUser, Db.ReportMgr.GetReports().Single().Type);
+    }
+
+    [Fact]
     public async Task AQueuedPinIsPostedOnlyWhenItsRuleIsAutomaticAndDueAndTheAccountAutoPosts()
     {
         await SignInApp(2, 0);
@@ -301,11 +318,15 @@ public class ReportsAndBackgroundTests : AppTest
         }
         var due = Schedule("s1", -1);
         var later = Schedule("s2", 60);
+        var deleted = Schedule("s3", -1);
+        deleted.IsHide = true;   // as the schedule tab's delete leaves it
+        Db.PinMgr.UpdatePin(deleted);
 
         await Pass();
 
         Assert.True(Db.PinMgr.GetPinById(due.Id).IsPosted);
         Assert.False(Db.PinMgr.GetPinById(later.Id).IsPosted);
+        Assert.False(Db.PinMgr.GetPinById(deleted.Id).IsPosted);
         var report = Db.ReportMgr.GetReports().Single();
         Assert.Equal((TaskType.Pin, due.Id), (report.Type, report.TaskId));
         Assert.Equal(("2005", due.Title), (Pinned(report.Link).BoardId, Pinned(report.Link).Title));

@@ -71,6 +71,10 @@ public class RulesTests
         Assert.Equal(3128, withUser.Address.Port);
         var credential = withUser.Credentials.GetCredential(withUser.Address, "Basic");
         Assert.Equal(("user", "secret"), (credential.UserName, credential.Password));
+
+        // Blank lines of a typed list are no proxies: the one proxy is always the pick.
+        for (var i = 0; i < 20; i++)
+            Assert.Equal(plain.Address, Globals.GetProxy("\n10.0.0.1:8080\n\n").Address);
     }
 
     [Fact]
