@@ -74,7 +74,7 @@ public class PinterestBoardsPinsTests : AppTest
     [Fact]
     public void Job13_AddAccountSignsInThroughTheBrowserAndStoresTheProfile()
     {
-        // The run environment's part (PLAN.md): Playwright's browser folder laid out over Debian's
+        // The run environment's part: Playwright's browser folder laid out over Debian's
         // chromium; a headed launch needs a display (xvfb-run -a).
         var browsers = Path.Combine(Home, "ms-playwright");
         Environment.SetEnvironmentVariable("PLAYWRIGHT_BROWSERS_PATH", browsers);

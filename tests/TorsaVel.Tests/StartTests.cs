@@ -1,4 +1,4 @@
-// The start (issue 5) and the shell jobs: 4 navigation, 9 connectivity alerts, 10 exit
+// The start and the shell jobs: 4 navigation, 9 connectivity alerts, 10 exit
 // confirmation, 11 help links, through the app's own MauiProgram, App and rendered components.
 using Bunit;
 using Host;
