@@ -30,7 +30,7 @@ namespace TorsaVel.Api
             using (HttpClientHandler clientHandler = new HttpClientHandler())
             {
 
-                Uri myUri = new(Globals.PINTEREST_URL + "resource/UserFollowResource/create/");
+                Uri followUri = new(Globals.PINTEREST_URL + "resource/UserFollowResource/create/");
 
                 // Set proxy
                 ProxyManager.Proxy proxy = _db.ProxyMgr.GetProxy(account.Id);
@@ -45,14 +45,14 @@ namespace TorsaVel.Api
                 clientHandler.CookieContainer = new CookieContainer();
                 // The cookies are scoped to the request URI, so they are sent only to this
                 // endpoint.
-                clientHandler.CookieContainer.Add(myUri, new Cookie("_auth", "1"));
-                clientHandler.CookieContainer.Add(myUri, new Cookie("csrftoken", account.CsrfToken));
-                clientHandler.CookieContainer.Add(myUri, new Cookie("_b", account.Bparam));
-                clientHandler.CookieContainer.Add(myUri, new Cookie("_pinterest_sess", account.Session));
+                clientHandler.CookieContainer.Add(followUri, new Cookie("_auth", "1"));
+                clientHandler.CookieContainer.Add(followUri, new Cookie("csrftoken", account.CsrfToken));
+                clientHandler.CookieContainer.Add(followUri, new Cookie("_b", account.Bparam));
+                clientHandler.CookieContainer.Add(followUri, new Cookie("_pinterest_sess", account.Session));
 
                 using (HttpClient client = new HttpClient(clientHandler))
                 {
-                    var request = new HttpRequestMessage(HttpMethod.Post, myUri);
+                    var request = new HttpRequestMessage(HttpMethod.Post, followUri);
                     request.Headers.Add("Accept", "application/json, text/javascript, */*; q=0.01");
                     request.Headers.Add("Accept-Encoding", "gzip, deflate, br, zstd");
                     request.Headers.Add("Accept-Language", "en-NL,en;q=0.9,en-GB;q=0.8,en-US;q=0.7,nl;q=0.6");
@@ -75,13 +75,13 @@ namespace TorsaVel.Api
 
                     request.Content = content;
 
-                    var result = await client.SendAsync(request);
-                    if (result.IsSuccessStatusCode)
+                    var response = await client.SendAsync(request);
+                    if (response.IsSuccessStatusCode)
                     {
-                        var content2 = JObject.Parse(await result.Content.ReadAsStringAsync());
+                        var responseJson = JObject.Parse(await response.Content.ReadAsStringAsync());
 
                         FollowUserManager.FollowUser followUser = new FollowUserManager.FollowUser();
-                        if (content2["resource_response"]?["data"] is JObject data)
+                        if (responseJson["resource_response"]?["data"] is JObject data)
                         {
                             followUser.IsUnfollowed = false;
                             followUser.IsPosted = true;
@@ -97,7 +97,7 @@ namespace TorsaVel.Api
                     {
                         // Both 401 and 429 mark the account as unauthorised and save it. Other
                         // failure codes leave the account as it was.
-                        if (result.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.TooManyRequests)
+                        if (response.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.TooManyRequests)
                         {
                             account.IsAuthorized = false;
                             _db.AccountMgr.UpdateAccount(account);
@@ -113,7 +113,7 @@ namespace TorsaVel.Api
         #endregion
 
         #region Pinterest + Pin
-        public async Task<List<Pin>> GetPinsFromBoardUrl(AccountManager.Account userInfo, string boardUrl, CancellationToken token = default, string? bookmark = null, List<Pin>? pinInfo = null)
+        public async Task<List<Pin>> GetPinsFromBoardUrl(AccountManager.Account account, string boardUrl, CancellationToken token = default, string? bookmark = null, List<Pin>? pinInfo = null)
         {
             // One list is shared by the first call and every recursive page call. Callers normally
             // leave pinInfo null.
@@ -128,7 +128,7 @@ namespace TorsaVel.Api
             // Get board url
             string path = Globals.GetPathFromUrl(boardUrl);
 
-            string boardId = await GetBoardIdFromBoardUrlAsync(userInfo, path);
+            string boardId = await GetBoardIdFromBoardUrlAsync(account, path);
             if (string.IsNullOrEmpty(boardId))
             {
                 throw new Exception("Could not retrieve board ID from the URL");
@@ -138,10 +138,10 @@ namespace TorsaVel.Api
             {
                 using (HttpClientHandler clientHandler = new HttpClientHandler())
                 {
-                    Uri myUri = new Uri(Globals.PINTEREST_URL + "resource/BoardFeedResource/get/");
+                    Uri boardFeedUri = new Uri(Globals.PINTEREST_URL + "resource/BoardFeedResource/get/");
 
                     // Set proxy
-                    ProxyManager.Proxy proxy = _db.ProxyMgr.GetProxy(userInfo.Id);
+                    ProxyManager.Proxy proxy = _db.ProxyMgr.GetProxy(account.Id);
                     if (proxy?.UseProxy == true)
                     {
                         clientHandler.Proxy = Globals.GetProxy(proxy.IP);
@@ -150,20 +150,20 @@ namespace TorsaVel.Api
 
                     // Set cookies
                     clientHandler.CookieContainer = new CookieContainer();
-                    clientHandler.CookieContainer.Add(myUri, new Cookie("_auth", "1"));
-                    clientHandler.CookieContainer.Add(myUri, new Cookie("csrftoken", userInfo.CsrfToken));
-                    clientHandler.CookieContainer.Add(myUri, new Cookie("_b", userInfo.Bparam));
-                    clientHandler.CookieContainer.Add(myUri, new Cookie("_pinterest_sess", userInfo.Session));
+                    clientHandler.CookieContainer.Add(boardFeedUri, new Cookie("_auth", "1"));
+                    clientHandler.CookieContainer.Add(boardFeedUri, new Cookie("csrftoken", account.CsrfToken));
+                    clientHandler.CookieContainer.Add(boardFeedUri, new Cookie("_b", account.Bparam));
+                    clientHandler.CookieContainer.Add(boardFeedUri, new Cookie("_pinterest_sess", account.Session));
 
                     using (HttpClient client = new HttpClient(clientHandler))
                     {
-                        var request = new HttpRequestMessage(HttpMethod.Post, myUri);
+                        var request = new HttpRequestMessage(HttpMethod.Post, boardFeedUri);
                         request.Headers.Add("Accept", "application/json,text/javascript,*/*; q=0.01");
                         request.Headers.Add("Accept-Language", "en-US,en;q=0.5");
                         request.Headers.Add("Cache-Control", "no-cache");
                         request.Headers.Add("DNT", "1");
                         request.Headers.Add("X-APP-VERSION", "18733c1");
-                        request.Headers.Add("X-CSRFToken", userInfo.CsrfToken);
+                        request.Headers.Add("X-CSRFToken", account.CsrfToken);
                         request.Headers.Add("X-NEW-APP", "1");
                         request.Headers.Add("X-Pinterest-AppState", "active");
                         request.Headers.Add("x-pinterest-pws-handler", "www/board.js");
@@ -187,10 +187,9 @@ namespace TorsaVel.Api
                         var response = await client.SendAsync(request, token);
                         if (response.IsSuccessStatusCode)
                         {
-                            string jsonResponse = await response.Content.ReadAsStringAsync();
-                            JObject content2 = JObject.Parse(jsonResponse);
+                            JObject responseJson = JObject.Parse(await response.Content.ReadAsStringAsync());
 
-                            if (content2["resource_response"]?["data"] is JArray data)
+                            if (responseJson["resource_response"]?["data"] is JArray data)
                             {
                                 foreach (var pin in data)
                                 {
@@ -217,20 +216,20 @@ namespace TorsaVel.Api
                             // the total to 160. A first page of 100 pins makes no further request.
                             if (bookmark != "-end-" && pinInfo.Count < 100)
                             {
-                                var newBookmark = content2["resource"]?["options"]?["bookmarks"]?[0]?.ToString();
+                                var newBookmark = responseJson["resource"]?["options"]?["bookmarks"]?[0]?.ToString();
                                 if (!string.IsNullOrEmpty(newBookmark))
                                 {
                                     // The recursive call fills the same pinInfo list, so its
                                     // return value isn't needed. Each level fetches one more page
                                     // and resolves the board id again.
-                                    await GetPinsFromBoardUrl(userInfo, boardUrl, token, newBookmark, pinInfo);
+                                    await GetPinsFromBoardUrl(account, boardUrl, token, newBookmark, pinInfo);
                                 }
                             }
                         }
                         else if (response.StatusCode == HttpStatusCode.Unauthorized)
                         {
-                            userInfo.IsAuthorized = false;
-                            _db.AccountMgr.UpdateAccount(userInfo);
+                            account.IsAuthorized = false;
+                            _db.AccountMgr.UpdateAccount(account);
                         }
 
                         // Any non-success status returns the pins gathered by earlier pages

@@ -144,10 +144,10 @@ $"{{\"options\":{{\"bookmarks\":[\"{bookmark}\"],\"query\":\"{searchQuery}\",\"s
                             {
                                 if (resultJson.resource_response.bookmark != null)
                                 {
-                                    string gb = resultJson.resource_response.bookmark.ToString();
+                                    string nextBookmark = resultJson.resource_response.bookmark.ToString();
                                     // The nested call's flag is not used. Boards it finds are
                                     // added to the same list, so the caller still sees them.
-                                    await SearchGroupBoardsInternal(account, searchQuery, gb, searchCount, groupBoardInfo);
+                                    await SearchGroupBoardsInternal(account, searchQuery, nextBookmark, searchCount, groupBoardInfo);
                                 }
                             }
                         }

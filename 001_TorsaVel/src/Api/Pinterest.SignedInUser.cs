@@ -13,7 +13,7 @@ namespace TorsaVel.Api
 {
     public partial class Pinterest
     {
-        public async Task<List<User>> GetUserInfoAsync(Account userInfo, string proxy = "")
+        public async Task<List<User>> GetUserInfoAsync(Account account, string proxy = "")
         {
             // Holds at most one user. It stays empty on a non-success status or an
             // HttpRequestException.
@@ -30,7 +30,7 @@ namespace TorsaVel.Api
             request.Headers.Add("x-pinterest-pws-handler", "www/settings.js");
             request.Headers.Add("x-pinterest-source-url", "/settings/");
             request.Headers.Add("x-requested-with", "XMLHttpRequest");
-            request.Headers.Add("Cookie", $@"_auth=1; _b='{userInfo.Bparam}'; csrftoken={userInfo.CsrfToken}; _pinterest_sess={userInfo.Session}");
+            request.Headers.Add("Cookie", $@"_auth=1; _b='{account.Bparam}'; csrftoken={account.CsrfToken}; _pinterest_sess={account.Session}");
 
             try
             {

@@ -10,18 +10,18 @@ namespace TorsaVel.Api
 {
     public partial class Pinterest
     {
-        private async Task<UserPageResult> GetUsersPageAsync(VelvotiaModels.AccountManager.Account userInfo, string keyword, string cursor, CancellationToken token)
+        private async Task<UserPageResult> GetUsersPageAsync(VelvotiaModels.AccountManager.Account account, string keyword, string cursor, CancellationToken token)
         {
             List<FollowUser> users = new List<FollowUser>();
 
             var cookies = new CookieContainer();
             var uri = new Uri(TorsaVel.Classes.Globals.PINTEREST_URL);
-            cookies.Add(uri, new System.Net.Cookie("csrftoken", userInfo.CsrfToken));
+            cookies.Add(uri, new System.Net.Cookie("csrftoken", account.CsrfToken));
             cookies.Add(uri, new System.Net.Cookie("g_state", "{\"i_l\":0}"));
-            cookies.Add(uri, new System.Net.Cookie("_b", userInfo.Bparam));
+            cookies.Add(uri, new System.Net.Cookie("_b", account.Bparam));
             cookies.Add(uri, new System.Net.Cookie("sessionFunnelEventLogged", "1"));
             cookies.Add(uri, new System.Net.Cookie("_auth", "1"));
-            cookies.Add(uri, new System.Net.Cookie("_pinterest_sess", userInfo.Session));
+            cookies.Add(uri, new System.Net.Cookie("_pinterest_sess", account.Session));
 
             var handler = new HttpClientHandler()
             {
@@ -29,7 +29,7 @@ namespace TorsaVel.Api
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate
             };
 
-            var proxy = _db.ProxyMgr.GetProxy(userInfo.Id);
+            var proxy = _db.ProxyMgr.GetProxy(account.Id);
             if (proxy is not null && proxy.UseProxy)
             {
                 handler.Proxy = TorsaVel.Classes.Globals.GetProxy(proxy.IP);
@@ -56,7 +56,7 @@ namespace TorsaVel.Api
             request.Headers.TryAddWithoutValidation("sec-fetch-dest", "empty");
             request.Headers.TryAddWithoutValidation("sec-fetch-mode", "cors");
             request.Headers.TryAddWithoutValidation("sec-fetch-site", "same-origin");
-            request.Headers.TryAddWithoutValidation("x-csrftoken", userInfo.CsrfToken);
+            request.Headers.TryAddWithoutValidation("x-csrftoken", account.CsrfToken);
             request.Headers.TryAddWithoutValidation("x-pinterest-appstate", "active");
 
             if (string.IsNullOrEmpty(cursor))
@@ -70,8 +70,8 @@ namespace TorsaVel.Api
 
             request.Headers.TryAddWithoutValidation("x-pinterest-pws-handler", "www/search/[scope].js");
 
-            var xpintsrc = "/search/users/?q=" + keyword;
-            request.Headers.TryAddWithoutValidation("x-pinterest-source-url", xpintsrc);
+            var sourceUrl = "/search/users/?q=" + keyword;
+            request.Headers.TryAddWithoutValidation("x-pinterest-source-url", sourceUrl);
             request.Headers.TryAddWithoutValidation("x-requested-with", "XMLHttpRequest");
 
             string reqBody;
@@ -93,8 +93,8 @@ namespace TorsaVel.Api
                 {
                     if (responseMessage.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        userInfo.IsAuthorized = false;
-                        _db.AccountMgr.UpdateAccount(userInfo);
+                        account.IsAuthorized = false;
+                        _db.AccountMgr.UpdateAccount(account);
                     }
 
                     return new UserPageResult() { Users = users, NextCursor = null };

@@ -30,15 +30,13 @@ namespace TorsaVel.Api
             var request = new HttpRequestMessage(HttpMethod.Post, uri);
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            var clientContent = new FormUrlEncodedContent(new Dictionary<string, string>
+            request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
                 {
                     { "title", title },
                     { "textAIModel", textAIModel },
                     { "email", _appState.Email },
                     { "pass", _appState.Pass },
                 });
-
-            request.Content = clientContent;
 
             try
             {
@@ -82,15 +80,13 @@ namespace TorsaVel.Api
             var request = new HttpRequestMessage(HttpMethod.Post, uri);
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            var clientContent = new FormUrlEncodedContent(new Dictionary<string, string>
+            request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
                 {
                     { "description", description },
                     { "textAIModel", textAIModel },
                     { "email", _appState.Email },
                     { "pass", _appState.Pass },
                 });
-
-            request.Content = clientContent;
 
             try
             {
@@ -118,24 +114,22 @@ namespace TorsaVel.Api
                 return (false, ex.Message, 0);
             }
         }
-        public async Task<(bool, string, string, string, int)> GenImageWithTitleDesc(string imagePrompt, string imageStyle, string imageRatio, string textAIModel, string imageAIModal, CancellationToken token = default)
+        public async Task<(bool, string, string, string, int)> GenImageWithTitleDesc(string imagePrompt, string imageStyle, string imageRatio, string textAIModel, string imageAIModel, CancellationToken token = default)
         {
             string uri = Globals.AI_URL + "genImageWithTitleDesc";
             var request = new HttpRequestMessage(HttpMethod.Post, uri);
             request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            var clientContent = new FormUrlEncodedContent(new Dictionary<string, string>
+            request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
                 {
                     { "prompt", imagePrompt },
                     { "imageStyle", imageStyle },
                     { "imageRatio", imageRatio },
                     { "textAIModel", textAIModel },
-                    { "imageAIModel", imageAIModal },
+                    { "imageAIModel", imageAIModel },
                     { "email", _appState.Email},
                     { "pass", _appState.Pass },
                 });
-
-            request.Content = clientContent;
 
             try
             {
@@ -149,7 +143,7 @@ namespace TorsaVel.Api
                    
                     // Only "GPT_Image_1" returns the image inline as base64. Every other model
                     // returns a URL that has to be downloaded.
-                    if(imageAIModal == "GPT_Image_1")
+                    if(imageAIModel == "GPT_Image_1")
                     {
                         string base64Image = json["image"]!.ToString();
                         var (isSaved, imageFilePath) = await SaveImageFromBase64(base64Image, token);
@@ -227,7 +221,7 @@ namespace TorsaVel.Api
                 return (false, ex.Message);
             }
         }
-        private async Task<(bool, string)> SaveImageFromBase64(string b64Json, CancellationToken token)
+        private async Task<(bool, string)> SaveImageFromBase64(string base64Image, CancellationToken token)
         {
             try
             {
@@ -239,7 +233,7 @@ namespace TorsaVel.Api
                 }
 
                 // Malformed base64 throws FormatException, which is returned as (false, message).
-                byte[] imageBytes = Convert.FromBase64String(b64Json);
+                byte[] imageBytes = Convert.FromBase64String(base64Image);
                 // The file is always named .png, whatever format the decoded bytes are in.
                 string fileExtension = ".png";
                 string guid = Guid.NewGuid().ToString();
@@ -258,7 +252,7 @@ namespace TorsaVel.Api
                 return (false, ex.Message);
             }
         }
-        public async Task<(bool success, string response, int credits)> AnalyzeAndCreateUniqueImage(string imagePath, string imageRatio, string imageStyle, string imageAIModal, CancellationToken token = default)
+        public async Task<(bool success, string response, int credits)> AnalyzeAndCreateUniqueImage(string imagePath, string imageRatio, string imageStyle, string imageAIModel, CancellationToken token = default)
         {
             string uri = Globals.AI_URL + "genUniqueImage";
             var req = new HttpRequestMessage(HttpMethod.Post, uri);
@@ -278,13 +272,12 @@ namespace TorsaVel.Api
                     { "imageType" , imageType },
                     { "imageRatio" , imageRatio },
                     { "imageStyle" , imageStyle },
-                    { "imageAIModel" , imageAIModal },
+                    { "imageAIModel" , imageAIModel },
                     { "email", _appState.Email},
                     { "pass", _appState.Pass }
                 };
 
-                var req_content = new FormUrlEncodedContent(values);
-                req.Content = req_content;
+                req.Content = new FormUrlEncodedContent(values);
 
                 HttpResponseMessage response = await _client.SendAsync(req, token);
                 if (response.IsSuccessStatusCode)
@@ -292,7 +285,7 @@ namespace TorsaVel.Api
                     string responseContent = await response.Content.ReadAsStringAsync(token);
                     var json = JObject.Parse(responseContent);
                   
-                    if(imageAIModal == "GPT_Image_1")
+                    if(imageAIModel == "GPT_Image_1")
                     {
                         var base64Image = json["image"]!.ToString();
                         var (isSaved, imageFilePath) = await SaveImageFromBase64(base64Image, token);
@@ -330,9 +323,7 @@ namespace TorsaVel.Api
         {
             byte[] imageBytes = await _client.GetByteArrayAsync(imageUrl, token);
 
-            var imgBase64 = Convert.ToBase64String(imageBytes);
-
-            return imgBase64;
+            return Convert.ToBase64String(imageBytes);
         }
         private string GetMimeTypeFromUrl(string url)
         {
