@@ -72,9 +72,9 @@ public class AISettingsManager
         // back from here.
         return DbConn.Table<AISettings>().Where(a => a.IsAutoPost && a.Type == DBGlobals.TaskType.ImageAI).ToList();
     }
-    public bool UpdateAISettings(AISettings aISettings)
+    public bool UpdateAISettings(AISettings settings)
     {
-        return DbConn.Update(aISettings) > 0;
+        return DbConn.Update(settings) > 0;
     }
 
     public bool TurnOffAI()

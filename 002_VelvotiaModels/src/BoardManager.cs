@@ -74,13 +74,13 @@ namespace VelvotiaModels
                 .OrderBy(b => b.Id)
                 .ToList();
         }
-        public List<Board> GetSelectedBoards(int accid)
+        public List<Board> GetSelectedBoards(int accountId)
         {
-            return DbConn.Table<Board>().Where(b => b.AccountId == accid && b.IsSelectedBoard).OrderBy(b => b.Id).ToList();
+            return DbConn.Table<Board>().Where(b => b.AccountId == accountId && b.IsSelectedBoard).OrderBy(b => b.Id).ToList();
         }
-        public List<Board> GetBoards(int accid)
+        public List<Board> GetBoards(int accountId)
         {
-            return DbConn.Table<Board>().Where(b => b.AccountId == accid).OrderBy(b => b.Id).ToList();
+            return DbConn.Table<Board>().Where(b => b.AccountId == accountId).OrderBy(b => b.Id).ToList();
         }
         public Board GetBoardById(int id)
         {

@@ -61,11 +61,11 @@ namespace VelvotiaModels
             // inside the list itself are all inserted. The insert runs as one transaction.
             var newBoards = new List<FollowBoard>();
 
-           foreach (var builder in boards)
+           foreach (var board in boards)
             {
-               if (!IsFollowBoardExisting(builder.BoardId, builder.AccountId, builder.FollowBoardId, builder.Type))
+               if (!IsFollowBoardExisting(board.BoardId, board.AccountId, board.FollowBoardId, board.Type))
                 {
-                    newBoards.Add(builder);
+                    newBoards.Add(board);
                 }
             }
            return DbConn.InsertAll(newBoards, true);
@@ -152,20 +152,20 @@ namespace VelvotiaModels
                 .FirstOrDefault();
         }
 
-        public FollowBoard GetBoardToUnfollow(int acountId, int certainTime, DBGlobals.TaskType type)
+        public FollowBoard GetBoardToUnfollow(int accountId, int certainTime, DBGlobals.TaskType type)
         {
             // Example: certainTime 30 at 14:00 gives a cutoff of 13:30. Only rows posted at or
             // before then qualify, oldest first. With certainTime 0, every posted and hidden row
             // qualifies.
-            var currentDateTime = DateTime.Now.AddMinutes(-certainTime);
+            var cutoffTime = DateTime.Now.AddMinutes(-certainTime);
 
             return DbConn.Table<FollowBoard>()
                 .Where(fb =>
-                    fb.AccountId == acountId &&
+                    fb.AccountId == accountId &&
                     fb.Type == type &&
                     fb.IsPosted == true &&
                     fb.IsHide == true &&
-                    fb.PostedOn <= currentDateTime)
+                    fb.PostedOn <= cutoffTime)
                 .OrderBy(fb => fb.PostedOn)
                 .FirstOrDefault();
         }

@@ -37,16 +37,16 @@ namespace VelvotiaModels
         /// </summary>
         public int SaveFollowKeywords(List<string> keywords, int boardId, int accountId, DBGlobals.TaskType keywordType)
         {
-            List<FollowKeyword> keyword = new List<FollowKeyword>();
+            List<FollowKeyword> newKeywords = new List<FollowKeyword>();
             //check for duplicate keywords
-            foreach (var i in keywords)
+            foreach (var keywordText in keywords)
             {
-                if (!IsKeywordExist(i, boardId, accountId, keywordType))
+                if (!IsKeywordExist(keywordText, boardId, accountId, keywordType))
                 {
-                    keyword.Add(new FollowKeyword { Keywords = i, BoardId = boardId, AccountId = accountId, Type = keywordType });
+                    newKeywords.Add(new FollowKeyword { Keywords = keywordText, BoardId = boardId, AccountId = accountId, Type = keywordType });
                 }
             }
-            return DbConn.InsertAll(keyword, true);
+            return DbConn.InsertAll(newKeywords, true);
 
         }
         public bool IsKeywordExist(string keyword, int boardId, int accountId, DBGlobals.TaskType taskType)
@@ -69,9 +69,8 @@ namespace VelvotiaModels
 
         public int ClearAllKeywords(int boardId, int accountId, DBGlobals.TaskType taskType)
         {
-            var result = DbConn.Table<FollowKeyword>()
+            return DbConn.Table<FollowKeyword>()
            .Delete(k => k.BoardId == boardId && k.AccountId == accountId && k.Type == taskType);
-            return result;
         }
 
         public FollowKeyword GetBookmark(string keyword, int boardId, int accountId, DBGlobals.TaskType type)
@@ -84,15 +83,15 @@ namespace VelvotiaModels
         /// </summary>
         public void SaveBookmark(string keyword, int boardId, int accountId, DBGlobals.TaskType type, string bookmark)
         {
-            var keywordExists = GetBookmark(keyword, boardId, accountId, type);
-            if (keywordExists == null)
+            var existingKeyword = GetBookmark(keyword, boardId, accountId, type);
+            if (existingKeyword == null)
             {
                 var newKeyword = new FollowKeyword() { Keywords = keyword, BoardId = boardId, AccountId = accountId, Type = type, Bookmark = bookmark };
                 DbConn.Insert(newKeyword);
                 return;
             }
-            keywordExists.Bookmark = bookmark;
-            DbConn.Update(keywordExists);
+            existingKeyword.Bookmark = bookmark;
+            DbConn.Update(existingKeyword);
         }
         public class FollowKeyword
         {

@@ -26,16 +26,16 @@ namespace VelvotiaModels
         /// </summary>
         public int SaveFollowUsers(List<FollowUser> users)
         {
-            List<FollowUser> user = new List<FollowUser>();
+            List<FollowUser> newUsers = new List<FollowUser>();
             //do duplicate check
-            foreach (var i in users)
+            foreach (var user in users)
             {
-                if (!IsUserExist(i.BoardId, i.AccountId, i.UserId, i.Type))
+                if (!IsUserExist(user.BoardId, user.AccountId, user.UserId, user.Type))
                 {
-                    user.Add(i);
+                    newUsers.Add(user);
                 }
             }
-            return DbConn.InsertAll(user, true);
+            return DbConn.InsertAll(newUsers, true);
         }
         public bool IsUserExist(int boardId, int accountId, string userId, DBGlobals.TaskType type)
         {
@@ -51,9 +51,8 @@ namespace VelvotiaModels
         /// </summary>
         public int DeleteAllFollowUsers(int boardId, int accountId, DBGlobals.TaskType taskType)
         {
-            var result = DbConn.Table<FollowUser>().Delete(u => u.BoardId == boardId && u.AccountId == accountId && u.Type == taskType
+            return DbConn.Table<FollowUser>().Delete(u => u.BoardId == boardId && u.AccountId == accountId && u.Type == taskType
             && u.IsQueued == false && u.IsAutoQueue == false);
-            return result;
         }
         /// <summary>
         /// Deletes queued users that have not been posted, hidden or failed. Rows that reached any
@@ -61,9 +60,8 @@ namespace VelvotiaModels
         /// </summary>
         public int DeletePendingFollowUsers(int boardId, int accountId, DBGlobals.TaskType taskType)
         {
-            int result = DbConn.Table<FollowUser>().Delete(u => u.BoardId == boardId && u.AccountId == accountId && u.Type == taskType
+            return DbConn.Table<FollowUser>().Delete(u => u.BoardId == boardId && u.AccountId == accountId && u.Type == taskType
             && u.IsHide == false && u.IsError == false && u.IsPosted == false && (u.IsQueued == true || u.IsAutoQueue == true));
-            return result;
         }
         /// <summary>
         /// Not filtered by board. This returns the unqueued, unposted, visible users across all of

@@ -37,15 +37,15 @@ namespace VelvotiaModels
         /// </summary>
         public int SaveImages(List<HarddriveImage> images)
         {
-            List<HarddriveImage> image = new List<HarddriveImage>();
-            foreach (var i in images)
+            List<HarddriveImage> newImages = new List<HarddriveImage>();
+            foreach (var image in images)
             {
-                if (!IsImageExist(i))
+                if (!IsImageExist(image))
                 {
-                    image.Add(i);
+                    newImages.Add(image);
                 }
             }
-            return DbConn.InsertAll(image, true);
+            return DbConn.InsertAll(newImages, true);
         }
         public int UpdateImage(HarddriveImage image)
         {

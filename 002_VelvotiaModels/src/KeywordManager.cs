@@ -36,16 +36,16 @@ namespace VelvotiaModels
         /// </summary>
         public int SaveKeywords(List<string> keywords, int boardId, int accountId, DBGlobals.TaskType keywordType)
         {
-            List<Keyword> keyword = new List<Keyword>();
+            List<Keyword> newKeywords = new List<Keyword>();
             //check for duplicate keywords
-            foreach (var i in keywords)
+            foreach (var keywordText in keywords)
             {
-                if (!IsKeywordExist(i, boardId, accountId, keywordType))
+                if (!IsKeywordExist(keywordText, boardId, accountId, keywordType))
                 {
-                    keyword.Add(new Keyword { Keywords = i, BoardId = boardId, AccountId = accountId, KeywordType = keywordType });
+                    newKeywords.Add(new Keyword { Keywords = keywordText, BoardId = boardId, AccountId = accountId, KeywordType = keywordType });
                 }
             }
-            return DbConn.InsertAll(keyword, true);
+            return DbConn.InsertAll(newKeywords, true);
         }
         public int DeleteKeyword(int accountID)
         {
@@ -66,9 +66,8 @@ namespace VelvotiaModels
 
         public int ClearAllKeywords(int boardId, int accountId, DBGlobals.TaskType taskType)
         {
-            var result = DbConn.Table<Keyword>()
+            return DbConn.Table<Keyword>()
             .Delete(k => k.BoardId == boardId && k.AccountId == accountId && k.KeywordType == taskType);
-            return result;
         }
         public Keyword GetBookmark(string keyword, int boardId, int accountId, DBGlobals.TaskType type)
         {
@@ -80,15 +79,15 @@ namespace VelvotiaModels
         /// </summary>
         public void SaveBookmark(string keyword, int boardId, int accountId, DBGlobals.TaskType type, string bookmark)
         {
-            var keywordExists = GetBookmark(keyword, boardId, accountId, type);
-            if (keywordExists == null)
+            var existingKeyword = GetBookmark(keyword, boardId, accountId, type);
+            if (existingKeyword == null)
             {
                 var newKeyword = new Keyword() { Keywords = keyword, BoardId = boardId, AccountId = accountId, KeywordType = type, Bookmark = bookmark };
                 DbConn.Insert(newKeyword);
                 return;
             }
-            keywordExists.Bookmark = bookmark;
-            DbConn.Update(keywordExists);
+            existingKeyword.Bookmark = bookmark;
+            DbConn.Update(existingKeyword);
         }
         public class Keyword
         {

@@ -113,10 +113,10 @@ namespace VelvotiaModels
             // Unset ScheduleFor values hold DateTime.MinValue, and the one-minute floor filters
             // them out. For example, 0001-01-01 00:00 is not later than 00:01, so that row is
             // skipped.
-            DateTime currentDate = DateTime.MinValue.AddMinutes(1);
+            DateTime unsetDateFloor = DateTime.MinValue.AddMinutes(1);
 
             return DbConn.Table<Pin>().Delete(p => p.BoardId == boardId &&
-            p.AccountId == accountId && p.Type == taskType && p.ScheduleFor > currentDate && p.IsSchedule && !p.IsError && p.IsSchedule && !p.IsPosted && !p.IsHide);
+            p.AccountId == accountId && p.Type == taskType && p.ScheduleFor > unsetDateFloor && p.IsSchedule && !p.IsError && p.IsSchedule && !p.IsPosted && !p.IsHide);
          
         }
 
@@ -154,9 +154,9 @@ namespace VelvotiaModels
 		/// </summary>
 		public List<Pin> GetScheduledPins(int boardId, int accountId, DBGlobals.TaskType taskType)
 		{
-			DateTime currentDate = DateTime.MinValue.AddMinutes(1);
+			DateTime unsetDateFloor = DateTime.MinValue.AddMinutes(1);
 			return DbConn.Table<Pin>().Where(p => p.BoardId == boardId && p.AccountId == accountId &&
-			p.Type == taskType && p.ScheduleFor > currentDate 
+			p.Type == taskType && p.ScheduleFor > unsetDateFloor 
 			&& p.IsSchedule && !p.IsError && p.IsSchedule && !p.IsPosted && !p.IsHide).OrderByDescending(p=>p.ScheduleFor).ToList();
 		}
 

@@ -42,16 +42,14 @@ namespace VelvotiaModels
                 return null;
             }
 
-            var orderedProxy = proxies.First();
-		   var proxy = new Proxy()
+            var firstProxy = proxies.First();
+		   return new Proxy()
 		   {
-				   Id = orderedProxy.Id,
+				   Id = firstProxy.Id,
 				   AccountId = accountId,
 				   IP = string.Join("\n", proxies.Select(p => p.IP)),
 				   UseProxy = proxies.Any(p => p.UseProxy)
 		   };
-
-			return proxy;
 
 		}
 

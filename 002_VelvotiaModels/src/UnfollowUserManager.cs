@@ -46,9 +46,9 @@ namespace VelvotiaModels
                 return DbConn.Update(unfollowUser);
             }
         }
-        public bool IsExist(String UserId, int accountId)
+        public bool IsExist(String userId, int accountId)
         {
-            return DbConn.Table<UnfollowUser>().Any(u => u.UserId == UserId && u.AccountId == accountId);
+            return DbConn.Table<UnfollowUser>().Any(u => u.UserId == userId && u.AccountId == accountId);
         }
         public List<UnfollowUser> GetUnfollowUsers(int accountId)
         {

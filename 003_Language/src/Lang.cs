@@ -58,16 +58,15 @@ namespace Language
         }
 
         // Get a resourc
-        private string GetResourceFileData(string resName)
+        private string GetResourceFileData(string fileName)
         {
             string res, resourcePath;
-            Assembly _assembly = Assembly.GetExecutingAssembly();
+            Assembly assembly = Assembly.GetExecutingAssembly();
 
             // Embedded resource names are namespace plus folder, e.g. "en" gives
             // "Language.Langs.en.json".
-            resourcePath = "Language.Langs." + resName;
-            _assembly.GetManifestResourceNames();
-            using (Stream stream = _assembly.GetManifestResourceStream(resourcePath))
+            resourcePath = "Language.Langs." + fileName;
+            using (Stream stream = assembly.GetManifestResourceStream(resourcePath))
             using (StreamReader reader = new StreamReader(stream))
             {
                 res = reader.ReadToEnd();
