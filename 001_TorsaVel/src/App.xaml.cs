@@ -33,7 +33,7 @@ public partial class App : Application
 
     InternetConnectivityService _internetConnectivityService;
     AccountService _accountService;
-    AppState _appSatate;
+    AppState _appState;
     AppTask _appTask;
     /// <summary>
     /// Starts as Internet so that starting online raises no "connected" alert. Only a change from
@@ -51,7 +51,7 @@ public partial class App : Application
 
         _accountService = accountService;
         _internetConnectivityService = internetConnectivityService;
-        _appSatate = appState;
+        _appState = appState;
         _appTask = appTask;
 
         _internetConnectivityService.ConnectivityChanged += OnConnectivityChanged;
@@ -97,15 +97,15 @@ public partial class App : Application
                 var windowHandle = WinRT.Interop.WindowNative.GetWindowHandle(window.Handler.PlatformView);
                 var windowId = Microsoft.UI.Win32Interop.GetWindowIdFromWindow(windowHandle);
                 var appWindow = Microsoft.UI.Windowing.AppWindow.GetFromWindowId(windowId);
-                appWindow.Closing += (a, b) =>
+                appWindow.Closing += (sender, args) =>
                 {
                     // The native close is always cancelled here. The app exits only through Quit
                     // below, or the UI decides after NotifyClickExit.
-                    b.Cancel = true;
+                    args.Cancel = true;
 
-                    if (_appSatate.LoggedIn && _appTask.IsTaskRunning)
+                    if (_appState.LoggedIn && _appTask.IsTaskRunning)
                     {
-                        _appSatate.NotifyClickExit();
+                        _appState.NotifyClickExit();
                     }
                     else
                     {
@@ -127,7 +127,7 @@ public partial class App : Application
     {
         if (sender is Window window)
         {
-            ResizeWindows(window);
+            RestoreWindowState(window);
 
             if (_shouldMaximize)
             {
@@ -143,7 +143,7 @@ public partial class App : Application
     /// Globals.FormState holds "x, y, width, height, maximized". Fewer than five parts, or a blank
     /// among the first four, resets everything to the default, which also starts maximized.
     /// </summary>
-    void ResizeWindows(Window window)
+    void RestoreWindowState(Window window)
     {
         var segments = Globals.FormState.Split(',').Select(str => str.Trim()).ToArray();
 

@@ -66,12 +66,12 @@ namespace TorsaVel.Classes
         {
             _logger.LogInformation("Executing posting tasks.");
 
-            List<AutoPostDBMgr.AutoPost>? autoPostTaskArray = _db.AutoPostMgr.GetAutoPosts();
+            List<AutoPostDBMgr.AutoPost>? autoPosts = _db.AutoPostMgr.GetAutoPosts();
 
             // A null or empty list means there is nothing to do, and nothing is logged.
-            if (autoPostTaskArray is not null and { Count: > 0 })
+            if (autoPosts is not null and { Count: > 0 })
             {
-                foreach (AutoPostDBMgr.AutoPost autoPost in autoPostTaskArray)
+                foreach (AutoPostDBMgr.AutoPost autoPost in autoPosts)
                 {
                     // Due times are not checked here. Every row GetAutoPosts returns is acted on,
                     // in list order.
@@ -251,9 +251,9 @@ namespace TorsaVel.Classes
 
         private async Task AssignPostingImageAI(CancellationToken cancellationToken)
         {
-            List<AISettingsManager.AISettings>? taskArray = _db.AISettingsMgr.GetAISettings();
+            List<AISettingsManager.AISettings>? aiSettingsList = _db.AISettingsMgr.GetAISettings();
 
-            if (taskArray is not null && taskArray.Any())
+            if (aiSettingsList is not null && aiSettingsList.Any())
             {
                 // Credits are checked once, before the loop. Credits spent by earlier items in
                 // this pass are not checked again. Exactly 250 is enough to continue.
@@ -266,18 +266,18 @@ namespace TorsaVel.Classes
                     return;
                 }
 
-                foreach (AISettingsManager.AISettings? taskAI in taskArray)
+                foreach (AISettingsManager.AISettings? aiSettings in aiSettingsList)
                 {
                     // This uses <= now, unlike the strict check for scheduled pins.
-                    if (taskAI.NextUpdatedOn <= DateTime.Now)
+                    if (aiSettings.NextUpdatedOn <= DateTime.Now)
                     {
                         await Task.Run(async () =>
                         {
-                            await _worker.GenAndPostImageAI(taskAI, _db);
+                            await _worker.GenAndPostImageAI(aiSettings, _db);
                         }, cancellationToken);
                         // The next AI run is scheduled only after generation and posting return
                         // without throwing.
-                        SetNextAIUpdate(taskAI);
+                        SetNextAIUpdate(aiSettings);
                     }
                 }
             }
@@ -285,13 +285,13 @@ namespace TorsaVel.Classes
                 _logger.LogWarning("No AI task found");
         }
 
-        private void SetNextAIUpdate(AISettingsManager.AISettings aISettings)
+        private void SetNextAIUpdate(AISettingsManager.AISettings aiSettings)
         {
             // MinGap and MaxGap are in minutes, the same as the auto-post gaps.
-            int randomtime = Globals.GetRandomTime(aISettings.MinGap, aISettings.MaxGap);
-            aISettings.NextUpdatedOn = DateTime.Now.AddMinutes(randomtime);
-            aISettings.LastUpdatedOn = DateTime.Now;
-            _db.AISettingsMgr.UpdateAISettings(aISettings);
+            int randomInterval = Globals.GetRandomTime(aiSettings.MinGap, aiSettings.MaxGap);
+            aiSettings.NextUpdatedOn = DateTime.Now.AddMinutes(randomInterval);
+            aiSettings.LastUpdatedOn = DateTime.Now;
+            _db.AISettingsMgr.UpdateAISettings(aiSettings);
         }
     }
 }

@@ -115,7 +115,6 @@ namespace TorsaVel.Classes
 
         public static WebProxy GetProxy(string proxy)
         {
-            Random random = new Random();
             string[] proxyLines = proxy.Split('\n');
             List<string> proxies = new List<string>();
             foreach (string proxyLine in proxyLines)
@@ -137,12 +136,12 @@ namespace TorsaVel.Classes
 
                     if (selectedProxy.Contains("(") && selectedProxy.EndsWith(")"))
                     {
-                        string temp = selectedProxy.Substring(selectedProxy.IndexOf("(") + 1);
-                        temp = temp.Substring(0, temp.Length - 1);
+                        string credentialText = selectedProxy.Substring(selectedProxy.IndexOf("(") + 1);
+                        credentialText = credentialText.Substring(0, credentialText.Length - 1);
 
-                        string[] t = temp.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-                        username = t[0];
-                        password = t[1];
+                        string[] credentialParts = credentialText.Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                        username = credentialParts[0];
+                        password = credentialParts[1];
                         selectedProxy = selectedProxy.Substring(0, selectedProxy.IndexOf("("));
                     }
                     // Split the proxy into parts
@@ -224,7 +223,7 @@ namespace TorsaVel.Classes
             {
             }
 
-            return Convert.ToInt32(70);
+            return 70;
         }
 
 

@@ -407,33 +407,33 @@ public class WorkerPoster
     /// <summary>
     /// Takes a FollowBoard record, and the outcome is saved back through FollowBoardMgr.
     /// </summary>
-    public async Task UnfollowBoard(FollowBoard unfollowBoard, AutoPost autoPost, DBManager db)
+    public async Task UnfollowBoard(FollowBoard followedBoard, AutoPost autoPost, DBManager db)
     {
-        var account = db.AccountMgr.GetAccountById(unfollowBoard.AccountId);
+        var account = db.AccountMgr.GetAccountById(followedBoard.AccountId);
         if (!account.IsAutoPost)
         {
             return;
         }
-        var board = db.BoardMgr.GetBoardById(unfollowBoard.BoardId);
-        unfollowBoard.PostedOn = DateTime.Now;
-        unfollowBoard.IsPosted = true;
-        unfollowBoard.IsHide = true;
-        var (isPosted, result) = await _pinterest.UnFollowBoard(account, unfollowBoard.FollowBoardId);
+        var board = db.BoardMgr.GetBoardById(followedBoard.BoardId);
+        followedBoard.PostedOn = DateTime.Now;
+        followedBoard.IsPosted = true;
+        followedBoard.IsHide = true;
+        var (isPosted, result) = await _pinterest.UnFollowBoard(account, followedBoard.FollowBoardId);
         if (isPosted)
         {
             // Posted but no longer hidden: GetBoardToUnfollow, which takes posted and hidden
             // rows, does not pick an unfollowed board again.
-            unfollowBoard.IsHide = false;
-            db.FollowBoardMgr.UpdateFollowBoard(unfollowBoard);
-            db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowBoard, false, unfollowBoard.Id);
+            followedBoard.IsHide = false;
+            db.FollowBoardMgr.UpdateFollowBoard(followedBoard);
+            db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowBoard, false, followedBoard.Id);
         }
         else
         {
-            unfollowBoard.IsError = true;
-            unfollowBoard.ErrorName = result;
-            unfollowBoard.IsPosted = false;
-            db.FollowBoardMgr.UpdateFollowBoard(unfollowBoard);
-            db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowBoard, true, unfollowBoard.Id);
+            followedBoard.IsError = true;
+            followedBoard.ErrorName = result;
+            followedBoard.IsPosted = false;
+            db.FollowBoardMgr.UpdateFollowBoard(followedBoard);
+            db.ReportMgr.SaveReport(result, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.UnFollowBoard, true, followedBoard.Id);
         }
     }
     #endregion
@@ -544,18 +544,18 @@ public class WorkerPoster
     /// <summary>
     /// A failed generation posts nothing and writes no report.
     /// </summary>
-    public async Task GenAndPostImageAI(AISettings taskAI, DBManager db)
+    public async Task GenAndPostImageAI(AISettings aiSettings, DBManager db)
     {
-        var account = db.AccountMgr.GetAccountById(taskAI.AccountId);
+        var account = db.AccountMgr.GetAccountById(aiSettings.AccountId);
         if (!account.IsAutoPost)
         {
             return;
         }
-        var board = db.BoardMgr.GetBoardById(taskAI.BoardId);
-        var (result, img) = await GenerateImage(taskAI, db);
-        if (result)
+        var board = db.BoardMgr.GetBoardById(aiSettings.BoardId);
+        var (isGenerated, imageAI) = await GenerateImage(aiSettings, db);
+        if (isGenerated)
         {
-            await PostImageAI(img, account, board, db);
+            await PostImageAI(imageAI, account, board, db);
         }
     }
 
@@ -587,25 +587,25 @@ public class WorkerPoster
     /// <summary>
     /// Topics are split on commas as they stand. Entries are not trimmed and empty ones are kept.
     /// </summary>
-    async Task<(bool, ImageAI)> GenerateImage(AISettings taskAI, DBManager db)
+    async Task<(bool, ImageAI)> GenerateImage(AISettings aiSettings, DBManager db)
     {
-        var topics = taskAI.ImageTopics.Split(',').ToList();
+        var topics = aiSettings.ImageTopics.Split(',').ToList();
         var topic = GetRandomTopic(topics);
-        var (isGenerate, path, title, desc, cost) = await _velvotiaAI.GenImageWithTitleDesc(topic, taskAI.ImageStyle, taskAI.ImageRatio, taskAI.TextAIModel, taskAI.ImageAIModel);
-        if (isGenerate)
+        var (isGenerated, path, title, desc, cost) = await _velvotiaAI.GenImageWithTitleDesc(topic, aiSettings.ImageStyle, aiSettings.ImageRatio, aiSettings.TextAIModel, aiSettings.ImageAIModel);
+        if (isGenerated)
         {
             // Credits are deducted only when generation succeeds.
             _appState.Credits -= cost;
 
             var imageAI = new ImageAI()
             {
-                AISettingsId = taskAI.Id,
+                AISettingsId = aiSettings.Id,
                 Title = title,
                 Description = desc,
                 ImagePath = path,
                 Cost = cost,
-                IsAutoPost = taskAI.IsAutoPost,
-                WebsiteLink = taskAI.WebsiteLink,
+                IsAutoPost = aiSettings.IsAutoPost,
+                WebsiteLink = aiSettings.WebsiteLink,
                 IsPosted = false,
                 IsHide = false,
                 IsError = false,

@@ -84,14 +84,10 @@ namespace TorsaVel.Update
 
         public async Task DownloadUpdate(string filePath)
         {
-            var _httpClient2 = new HttpClient();
+            var downloadClient = new HttpClient();
             ReadyToInstall = false;
 
-            var downloadURL = string.Empty;
-
-            downloadURL = Info.WinDownloadURL;
-
-            using var response = await _httpClient2.GetAsync(downloadURL, HttpCompletionOption.ResponseHeadersRead);
+            using var response = await downloadClient.GetAsync(Info.WinDownloadURL, HttpCompletionOption.ResponseHeadersRead);
             response.EnsureSuccessStatusCode();
 
             var totalBytes = response.Content.Headers.ContentLength;
