@@ -94,9 +94,9 @@ public class MainLayout : LayoutComponentBase, IDisposable
     protected override async Task OnInitializedAsync()
     {
         Globals.Lang = new Lang("en");
-        AccService.OnInternetConnected += AppStateServices_OnInternetConnected;
+        AccService.OnInternetConnected += AccService_OnInternetConnected;
         AccService.OnSidebarToggle += StateHasChanged;
-        AppState.ProgressChanged += ProgressBar;
+        AppState.ProgressChanged += AppState_ProgressChanged;
         AppState.StateChanged += AppState_StateChanged;
         AppState.CreditPopupStateChanged += AppState_CreditPopupStateChanged;
 
@@ -119,9 +119,9 @@ public class MainLayout : LayoutComponentBase, IDisposable
     /// </summary>
     public void Dispose()
     {
-        AccService.OnInternetConnected -= AppStateServices_OnInternetConnected;
+        AccService.OnInternetConnected -= AccService_OnInternetConnected;
         AccService.OnSidebarToggle -= StateHasChanged;
-        AppState.ProgressChanged -= ProgressBar;
+        AppState.ProgressChanged -= AppState_ProgressChanged;
         AppState.StateChanged -= AppState_StateChanged;
         AppState.CreditPopupStateChanged -= AppState_CreditPopupStateChanged;
     }
@@ -182,8 +182,8 @@ public class MainLayout : LayoutComponentBase, IDisposable
                 }
 
                 // Now create an instance of the browser and load Pinterest
-                string username_proxy = "";
-                string password_proxy = "";
+                string proxyUsername = "";
+                string proxyPassword = "";
                 string server = "";
 
                 if (!string.IsNullOrEmpty(Proxy))
@@ -191,31 +191,31 @@ public class MainLayout : LayoutComponentBase, IDisposable
                     var proxy = Proxy;
                     if (proxy.Contains("(") && proxy.EndsWith(")"))
                     {
-                        var up = proxy.Substring(proxy.IndexOf("(") + 1);
-                        up = up.Substring(0, up.Length - 1);
-                        var u_p = up.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                        var proxyCredentials = proxy.Substring(proxy.IndexOf("(") + 1);
+                        proxyCredentials = proxyCredentials.Substring(0, proxyCredentials.Length - 1);
+                        var credentialParts = proxyCredentials.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
-                        username_proxy = u_p[0];
-                        password_proxy = u_p[1];
+                        proxyUsername = credentialParts[0];
+                        proxyPassword = credentialParts[1];
 
                         proxy = proxy.Substring(0, proxy.IndexOf("("));
                     }
-                    var s = proxy.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
-                    server = $"{s[0]}:{s[1]}";
+                    var hostAndPort = proxy.Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+                    server = $"{hostAndPort[0]}:{hostAndPort[1]}";
                 }
 
                 // Built even without a proxy, but passed to Chromium only when Proxy is non-empty.
-                var Pproxy = new Microsoft.Playwright.Proxy
+                var browserProxy = new Microsoft.Playwright.Proxy
                 {
                     Server = server,
-                    Username = username_proxy,
-                    Password = password_proxy
+                    Username = proxyUsername,
+                    Password = proxyPassword
                 };
                 using var playwright = await Playwright.CreateAsync();
                 // The browser is headful so the user sees the login window and can act in it.
                 // SlowMo delays each Playwright operation by 1000 ms.
                 await using var browser = string.IsNullOrEmpty(Proxy) ? await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions { Headless = false, SlowMo = 1000 }) :
-                    await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions { Headless = false, SlowMo = 1000, Proxy = Pproxy });
+                    await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions { Headless = false, SlowMo = 1000, Proxy = browserProxy });
 
                 var context = await browser.NewContextAsync();
                 var page = await context.NewPageAsync();
@@ -241,7 +241,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
                 
                 // Cookies are read from Contexts[0], the only context this browser has, before the
                 // browser closes. IsAuthorized is set before the cookies are checked.
-                Account info = new Account
+                Account account = new Account
                 {
                     Password = Password,
                     UserName = Email,
@@ -264,7 +264,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
                             if (csrfToken == null)
                             {
                                 csrfToken = cookie.Value.Replace("\"", "");
-                                info.CsrfToken = csrfToken;
+                                account.CsrfToken = csrfToken;
                             }
                         }
                         else if (cookie.Name == "_pinterest_sess")
@@ -272,7 +272,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
                             if (session == null)
                             {
                                 session = cookie.Value.Replace("\"", "");
-                                info.Session = session;
+                                account.Session = session;
                             }
                         }
                         else if (cookie.Name == "_b")
@@ -280,63 +280,63 @@ public class MainLayout : LayoutComponentBase, IDisposable
                             if (bParam == null)
                             {
                                 bParam = cookie.Value.Replace("\"", "");
-                                info.Bparam = bParam;
+                                account.Bparam = bParam;
                             }
                         }
                     }
                 
                     // A csrftoken and a _pinterest_sess cookie are both required. _b is optional
                     // and defaults to an empty string.
-                    if (!string.IsNullOrEmpty(info.CsrfToken) && !string.IsNullOrEmpty(info.Session))
+                    if (!string.IsNullOrEmpty(account.CsrfToken) && !string.IsNullOrEmpty(account.Session))
                     {
-                        if (string.IsNullOrEmpty(info.Bparam))
+                        if (string.IsNullOrEmpty(account.Bparam))
                         {
-                            info.Bparam = "";
+                            account.Bparam = "";
                         }
-                        dynamic loginValue = await Pinterest.GetUserInfoAsync(info, Proxy);
+                        dynamic loginValue = await Pinterest.GetUserInfoAsync(account, Proxy);
                         // Profile data comes only from the first entry. An empty result counts as
                         // a failed login.
                         if (loginValue.Count > 0)
                         {
-                            info.UserName = loginValue[0].Email;
-                            info.FirstName = loginValue[0].FirstName;
-                            info.LastName = loginValue[0].LastName;
-                            info.AccountUrl = loginValue[0].Url;
-                            info.UserID = loginValue[0].ID;
-                            info.ProfileImage = loginValue[0].ProfileImage;
-                            info.UName = loginValue[0].UName;
-                            info.IsAutoPost = true;
+                            account.UserName = loginValue[0].Email;
+                            account.FirstName = loginValue[0].FirstName;
+                            account.LastName = loginValue[0].LastName;
+                            account.AccountUrl = loginValue[0].Url;
+                            account.UserID = loginValue[0].ID;
+                            account.ProfileImage = loginValue[0].ProfileImage;
+                            account.UName = loginValue[0].UName;
+                            account.IsAutoPost = true;
 
                             // UserID is the key for existing accounts: a match is updated in
                             // place, otherwise a new row is added. The row id is then read back so
                             // the proxy can be linked to it.
-                            if (Db.AccountMgr.IsAccountExist(info.UserID))
+                            if (Db.AccountMgr.IsAccountExist(account.UserID))
                             {
-                                info.Id = Db.AccountMgr.GetAccountIdByUserId(info.UserID);
-                                Db.AccountMgr.UpdateAccount(info);
-                                if (AccService.SelectedAccount.UserID == info.UserID)
-                                    AccService.SelectedAccount = info;
+                                account.Id = Db.AccountMgr.GetAccountIdByUserId(account.UserID);
+                                Db.AccountMgr.UpdateAccount(account);
+                                if (AccService.SelectedAccount.UserID == account.UserID)
+                                    AccService.SelectedAccount = account;
                                 await InvokeService.ShowAlert(Globals.Lang.Term("main.alert-updated"), Globals.Lang.Term("main.alert-yourAccountDetailsUpdate"), "success");
                             }
                             else
                             {
-                                Db.AccountMgr.AddAccount(info);
+                                Db.AccountMgr.AddAccount(account);
                             }
 
-                            var accountId = Db.AccountMgr.GetAccountIdByUserId(info.UserID);
+                            var accountId = Db.AccountMgr.GetAccountIdByUserId(account.UserID);
                             AccService.RefreshPage();
 
                             // The full proxy string, credentials included, is stored for the
                             // account.
                             if (!string.IsNullOrEmpty(Proxy))
                             {
-                                VelvotiaModels.ProxyManager.Proxy proddProxy = new VelvotiaModels.ProxyManager.Proxy
+                                VelvotiaModels.ProxyManager.Proxy accountProxy = new VelvotiaModels.ProxyManager.Proxy
                                 {
                                     IP = Proxy,
                                     UseProxy = true,
                                     AccountId = accountId
                                 };
-                                Db.ProxyMgr.SaveProxyDetails(proddProxy);
+                                Db.ProxyMgr.SaveProxyDetails(accountProxy);
                                 await InvokeAsync(StateHasChanged);
                             }
                         }
@@ -395,11 +395,11 @@ public class MainLayout : LayoutComponentBase, IDisposable
 
         }
 
-        using var Client = new HttpClient(handler);
-        Client.DefaultRequestHeaders.Add("Accept", "application/json,text/javascript,*/*; q=0.01");
+        using var client = new HttpClient(handler);
+        client.DefaultRequestHeaders.Add("Accept", "application/json,text/javascript,*/*; q=0.01");
         Uri url = new Uri(Globals.PINTEREST_URL);
         HttpRequestMessage requestMsg = new HttpRequestMessage(HttpMethod.Get, url);
-        var response = await Client.SendAsync(requestMsg);
+        var response = await client.SendAsync(requestMsg);
         if (response.StatusCode == HttpStatusCode.OK)
         {
             List<System.Net.Cookie> cookies = new List<System.Net.Cookie>();
@@ -451,9 +451,9 @@ public class MainLayout : LayoutComponentBase, IDisposable
                 }
                 else
                 {
-                    var msg1 = (errorResult.Length > 121 ? errorResult.Substring(121) : "").Replace("</h3></body></html>", "");
-                    var msg2 = "(Internal Error:-" + msg1 + ")";
-                    System.Net.Cookie cookie = new System.Net.Cookie("Message", (response.ReasonPhrase + Environment.NewLine + msg2));
+                    var errorDetail = (errorResult.Length > 121 ? errorResult.Substring(121) : "").Replace("</h3></body></html>", "");
+                    var errorMessage = "(Internal Error:-" + errorDetail + ")";
+                    System.Net.Cookie cookie = new System.Net.Cookie("Message", (response.ReasonPhrase + Environment.NewLine + errorMessage));
                     cookies.Add(cookie);
                 }
             }
@@ -462,9 +462,9 @@ public class MainLayout : LayoutComponentBase, IDisposable
                 // This branch matches the reason phrase text, not a status code. It fires only
                 // when the server sends exactly "Too Many Requests".
                 dynamic resData = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync());
-                var msg1 = resData.resource_response.error.message;
-                string msg2 = "(Internal Error:-" + msg1 + ")";
-                System.Net.Cookie cookie = new System.Net.Cookie("Message", (response.ReasonPhrase + Environment.NewLine + msg2));
+                var errorDetail = resData.resource_response.error.message;
+                string errorMessage = "(Internal Error:-" + errorDetail + ")";
+                System.Net.Cookie cookie = new System.Net.Cookie("Message", (response.ReasonPhrase + Environment.NewLine + errorMessage));
                 cookies.Add(cookie);
             }
             else
@@ -482,7 +482,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
     private void RestartApp_Click()
     {
         string exeName = Process.GetCurrentProcess().MainModule.FileName;
-        Process p1 = System.Diagnostics.Process.Start(exeName);
+        System.Diagnostics.Process.Start(exeName);
         Microsoft.Maui.Controls.Application.Current.Quit();
     }
 
@@ -496,7 +496,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
     /// connectivity events may arrive off the renderer's thread. The "back online" alert appears
     /// only when AccService asks for it.
     /// </summary>
-    private async void AppStateServices_OnInternetConnected()
+    private async void AccService_OnInternetConnected()
     {
         await InvokeAsync(StateHasChanged);
         if(AccService.IsShowInternetIsBackAlert)
@@ -547,7 +547,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
 
     /// <summary>
     /// Acts only when the last check reported "download". The download runs in the background and
-    /// this method returns at once. The dialog follows Globals.PercentUpdate, which ProgressBar
+    /// this method returns at once. The dialog follows Globals.PercentUpdate, which AppState_ProgressChanged
     /// sets.
     /// </summary>
     public async Task Update()
@@ -593,7 +593,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
     /// before showing the Install button. The rerender in finally uses InvokeAsync because progress
     /// can arrive from a background thread.
     /// </summary>
-    private async void ProgressBar(double progress)
+    private async void AppState_ProgressChanged(double progress)
     {
         try
         {
@@ -697,12 +697,12 @@ public class MainLayout : LayoutComponentBase, IDisposable
     /// </summary>
     async Task BuyCredits()
     {
-        var UserName = AppState.UserName.ToLower();
-        var Email = AppState.Email.ToLower();
+        var userName = AppState.UserName.ToLower();
+        var email = AppState.Email.ToLower();
         
         AppState.HideCreditPopup();
 
-        if(Uri.TryCreate($"https://credits.example/credits/buycredits?email={Email}&name={UserName}&appname=velvotia", UriKind.Absolute, out var uri))
+        if(Uri.TryCreate($"https://credits.example/credits/buycredits?email={email}&name={userName}&appname=velvotia", UriKind.Absolute, out var uri))
         {
             await Launcher.OpenAsync(uri); 
         }

@@ -213,9 +213,9 @@ namespace TorsaVel.Views.Shared
                 return;
             }
 
-            bool result = await this.Pinterest.CreateBoard(AccService.SelectedAccount, this.BoardName, this.BoardDescription);
+            bool isCreated = await this.Pinterest.CreateBoard(AccService.SelectedAccount, this.BoardName, this.BoardDescription);
 
-            if (result == true)
+            if (isCreated == true)
             {
                 await this.InvokeService.ShowAlert(Globals.Lang.Term("header.alert-success"), Globals.Lang.Term("header.alert-boardCreated"), "success");
                 await this.FetchBoards();
@@ -299,15 +299,15 @@ namespace TorsaVel.Views.Shared
 
             // Only boards ticked since the last save are written. Boards that were already
             // selected are matched on BoardId and left alone.
-            List<Board> newlyInserted = AccService.Boards.Where(b => b.IsSelectedBoard && !AccService.SelectedBoards.Any(sb => sb.BoardId == b.BoardId)).ToList();
+            List<Board> newlySelected = AccService.Boards.Where(b => b.IsSelectedBoard && !AccService.SelectedBoards.Any(sb => sb.BoardId == b.BoardId)).ToList();
 
-            if (newlyInserted.Count == 0)
+            if (newlySelected.Count == 0)
             {
                 await this.InvokeService.ShowAlert(Globals.Lang.Term("header.alert-noChange"), Globals.Lang.Term("header.alert-selectedBoardAlredySaved"), "info");
                 return;
             }
 
-            foreach (Board item in newlyInserted)
+            foreach (Board item in newlySelected)
             {
                 item.IsSelectedBoard = true;
                 this.Db.BoardMgr.UpdateBoardSelection(item);

@@ -34,8 +34,8 @@ namespace TorsaVel.Views.Shared
         /// <summary>
         /// Null until the first render captures the modal elements.
         /// </summary>
-        private ElementReference? _accountModel = null;
-        private ElementReference? _deleteAccountModel = null;
+        private ElementReference? _accountSettingsModal = null;
+        private ElementReference? _deleteAccountModal = null;
         /// <summary>
         /// One id shared by the delete and settings modals. Each sets it right before opening, so
         /// it always refers to the modal opened last.
@@ -47,10 +47,10 @@ namespace TorsaVel.Views.Shared
         public List<Account> Accounts { get; set; } = new List<Account>();
         bool IsUseProxies { get; set; } = false;
         private bool IsAutoPosting { get; set; } = true;
-        private string ProxyAddresses { get; set; } = string.Empty;
+        private string ProxyInput { get; set; } = string.Empty;
         public List<string> ProxyAddress { get; set; } = new List<string>();
         bool IsValidatingProxy { get; set; } = false;
-        private List<string> _proxyForRemove = new List<string>();
+        private List<string> _proxiesToRemove = new List<string>();
         #endregion
         #region Handlers
         /// <summary>
@@ -148,7 +148,7 @@ namespace TorsaVel.Views.Shared
         /// <summary>
         /// If the URL cannot be opened, nothing happens and no message is shown.
         /// </summary>
-        private async Task OpenAccountInBrower(string url)
+        private async Task OpenAccountInBrowser(string url)
         {
             // CanOpenAsync guards against URLs with no handler on this platform.
             if (await Launcher.CanOpenAsync(url))
@@ -163,11 +163,11 @@ namespace TorsaVel.Views.Shared
             // The reference is captured during render, so it is still null if focus is tried
             // before the modal has rendered; the null check skips focusing in that case.
             await Task.Delay(50); // i need to wait because modal render after we need to wait the render of thr delete Modal
-            if (_deleteAccountModel != null)
-                await _deleteAccountModel.Value.FocusAsync();
+            if (_deleteAccountModal != null)
+                await _deleteAccountModal.Value.FocusAsync();
 
         }
-        private async Task cancelDeleteAccount()
+        private async Task CancelDeleteAccount()
         {
 
             await InvokeService.HideModal("deleteAccountModal");
@@ -219,7 +219,7 @@ namespace TorsaVel.Views.Shared
             }
             else if (e.Key == "Escape")
             {
-                await cancelDeleteAccount();
+                await CancelDeleteAccount();
             }
         }
         private async Task OpenAccountSettings(int accountId)
@@ -231,8 +231,8 @@ namespace TorsaVel.Views.Shared
             // can be focused. Focus on the modal is what lets AccountHandleKeyDown receive Enter
             // and Escape.
             await Task.Delay(50);
-            if (_accountModel != null)
-                await _accountModel.Value.FocusAsync();
+            if (_accountSettingsModal != null)
+                await _accountSettingsModal.Value.FocusAsync();
         }
         /// <summary>
         /// An account that is not authorized clears the current selection and opens the login modal
@@ -334,7 +334,7 @@ namespace TorsaVel.Views.Shared
                 NoExit();
             }
         }
-        private async Task closeSettings()
+        private async Task CloseAccountSettings()
         {
             await InvokeService.HideModal("accountSettingsModal");
         }
@@ -375,7 +375,7 @@ namespace TorsaVel.Views.Shared
                     // With no proxy row for the account, proxies are shown as off and the text
                     // input is cleared.
                     IsUseProxies = false;
-                    ProxyAddresses = string.Empty;
+                    ProxyInput = string.Empty;
                 }
 
             }
@@ -412,7 +412,7 @@ namespace TorsaVel.Views.Shared
 
                 // handel removeProxy records
 
-                foreach (var proxyToRemove in _proxyForRemove)
+                foreach (var proxyToRemove in _proxiesToRemove)
                 {
 
                     var proxy = proxies.FirstOrDefault(p => p.IP == proxyToRemove);
@@ -423,7 +423,7 @@ namespace TorsaVel.Views.Shared
                 }
                 // The removal queue is emptied only after a save reaches this point. An early
                 // return or exception leaves it intact.
-                _proxyForRemove.Clear(); // clear temporory record
+                _proxiesToRemove.Clear(); // clear temporory record
 
 
                 // Save new proxy addresses
@@ -448,7 +448,7 @@ namespace TorsaVel.Views.Shared
 
                 // The input box is cleared after a successful save, even if it still held unadded
                 // text.
-                ProxyAddresses = string.Empty;
+                ProxyInput = string.Empty;
                 await InvokeService.ShowAlert(Globals.Lang.Term("sidebar.alert-success"), Globals.Lang.Term("sidebar.alert-proxySettingsUpdated"), "success") ;
             }
             catch (Exception ex)
@@ -465,7 +465,7 @@ namespace TorsaVel.Views.Shared
         private async Task AddProxy()
         {
 
-            if (string.IsNullOrEmpty(ProxyAddresses))
+            if (string.IsNullOrEmpty(ProxyInput))
             {
                 await InvokeService.ShowAlert(Globals.Lang.Term("sidebar.alert-canNotEmpty"), Globals.Lang.Term("sidebar.alert-pleaseEnterProxyaddress"), "info");
                 return;
@@ -474,11 +474,11 @@ namespace TorsaVel.Views.Shared
             try
             {
                 // Validate proxy format before adding
-                if (!IsValidProxyFormat(ProxyAddresses))
+                if (!IsValidProxyFormat(ProxyInput))
                 {
                     // A malformed entry is cleared from the input box. An entry that is well
                     // formed but fails validation (below) is left in the box so it can be edited.
-                    ProxyAddresses = string.Empty;
+                    ProxyInput = string.Empty;
                     await InvokeService.ShowAlert(Globals.Lang.Term("sidebar.alert-invalidFormat"), Globals.Lang.Term("sidebar.alert-proxyFormatInvalid"), "error");
                     return;
                 }
@@ -489,16 +489,16 @@ namespace TorsaVel.Views.Shared
                 LoadService.ShowWait(Globals.Lang.Term("sidebar.pleaseWaitValidatingProxy"));
                 // Validation goes over the network and may take a while; the wait overlay covers
                 // it.
-                var isValid = await Pinterest.ValidateProxy(ProxyAddresses);
+                var isValid = await Pinterest.ValidateProxy(ProxyInput);
                 LoadService.HideWait();
                 if (isValid)
                 {
 
                     // No duplicate check is made here, so adding the same address twice lists it
                     // twice.
-                    ProxyAddress.Add(ProxyAddresses);
+                    ProxyAddress.Add(ProxyInput);
 
-                    ProxyAddresses = string.Empty;
+                    ProxyInput = string.Empty;
                     await InvokeService.ShowAlert(Globals.Lang.Term("sidebar.alert-success"), Globals.Lang.Term("sidebar.alert-proxyValidated"), "success");
                 }
                 else
@@ -565,14 +565,14 @@ namespace TorsaVel.Views.Shared
             {
 
                 ProxyAddress.Remove(proxy);
-                _proxyForRemove.Add(proxy);
+                _proxiesToRemove.Add(proxy);
             }
 
         }
         /// <summary>
         /// Re-checks a listed proxy without changing the list or the database.
         /// </summary>
-        private async Task validateAgain(string proxy)
+        private async Task RevalidateProxy(string proxy)
         {
             if (string.IsNullOrWhiteSpace(proxy))
             {
@@ -625,7 +625,7 @@ namespace TorsaVel.Views.Shared
             }
             else if (e.Key == "Escape")
             {
-                await closeSettings();
+                await CloseAccountSettings();
             }
 
         }
@@ -865,7 +865,7 @@ namespace TorsaVel.Views.Shared
                 // Stops the click on the avatar from reaching the list item, so opening the
                 // profile in the browser does not also select the account.
                 builder.AddEventStopPropagationAttribute(11, "onclick", true);
-                builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenAccountInBrower(account.AccountUrl)));
+                builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenAccountInBrowser(account.AccountUrl)));
                 builder.CloseElement();
             }
             else
@@ -1079,7 +1079,7 @@ namespace TorsaVel.Views.Shared
             builder.AddAttribute(5, "aria-modal", "true");
             builder.AddAttribute(6, "role", "dialog");
             builder.AddAttribute(7, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleAccountDeleteKeyDown));
-            builder.AddElementReferenceCapture(8, element => _deleteAccountModel = element);
+            builder.AddElementReferenceCapture(8, element => _deleteAccountModal = element);
             builder.OpenElement(9, "div");
             builder.AddAttribute(10, "class", "modal-dialog modal-dialog-centered");
             builder.OpenElement(11, "div");
@@ -1104,7 +1104,7 @@ namespace TorsaVel.Views.Shared
             builder.AddAttribute(27, "src", "images/close.png");
             builder.AddAttribute(28, "width", "18");
             builder.AddAttribute(29, "alt", "close icon");
-            builder.AddAttribute(30, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, cancelDeleteAccount));
+            builder.AddAttribute(30, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelDeleteAccount));
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseElement();
@@ -1124,7 +1124,7 @@ namespace TorsaVel.Views.Shared
             builder.OpenElement(39, "div");
             builder.AddAttribute(40, "class", "modal-footer text-end");
             builder.OpenRegion(41);
-            RenderModalButton(builder, "btn btn-cls m-0 me-1", cancelDeleteAccount, true, "button.no");
+            RenderModalButton(builder, "btn btn-cls m-0 me-1", CancelDeleteAccount, true, "button.no");
             builder.CloseRegion();
             builder.OpenRegion(42);
             RenderModalButton(builder, "btn btn-sch m-0", Yes_DeleteAccount, true, "button.yes");
@@ -1177,7 +1177,7 @@ namespace TorsaVel.Views.Shared
             builder.CloseElement();
             builder.OpenElement(14, "button");
             builder.AddAttribute(15, "class", "btn btn-transparent p-0 cursor-pointer");
-            builder.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => validateAgain(proxy)));
+            builder.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => RevalidateProxy(proxy)));
             builder.OpenElement(17, "img");
             builder.AddAttribute(18, "src", "images/validate.png");
             builder.AddAttribute(19, "width", "24");
@@ -1201,7 +1201,7 @@ namespace TorsaVel.Views.Shared
             // keydown bubbles up from the proxy input as well, so Enter typed in that box saves
             // the settings rather than running AddProxy.
             builder.AddAttribute(7, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, AccountHandleKeyDown));
-            builder.AddElementReferenceCapture(8, element => _accountModel = element);
+            builder.AddElementReferenceCapture(8, element => _accountSettingsModal = element);
             builder.OpenElement(9, "div");
             builder.AddAttribute(10, "class", "modal-dialog modal-dialog-centered modal-lg");
             builder.OpenElement(11, "div");
@@ -1220,7 +1220,7 @@ namespace TorsaVel.Views.Shared
             builder.OpenElement(21, "button");
             builder.AddAttribute(22, "class", "btn btn-transparent py-0 px-0");
             builder.AddAttribute(23, "type", "button");
-            builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, closeSettings));
+            builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CloseAccountSettings));
             builder.AddAttribute(25, "aria-label", "Close");
             builder.AddMarkupContent(26, "<img src=\"images/close-dark.png\" width=\"18\" alt=\"Close\">");
             builder.CloseElement();
@@ -1257,10 +1257,10 @@ namespace TorsaVel.Views.Shared
             builder.AddAttribute(47, "type", "text");
             builder.AddAttribute(48, "class", "form-control int-pro");
             builder.AddAttribute(49, "placeholder", Globals.Lang.Term("sidebar.enterProxyAddressHere"));
-            builder.AddAttribute(50, "value", BindConverter.FormatValue(ProxyAddresses));
-            // Bound on change, not on input, so ProxyAddresses is updated when the field loses
+            builder.AddAttribute(50, "value", BindConverter.FormatValue(ProxyInput));
+            // Bound on change, not on input, so ProxyInput is updated when the field loses
             // focus, not on every keystroke.
-            builder.AddAttribute(51, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => ProxyAddresses = value, ProxyAddresses));
+            builder.AddAttribute(51, "onchange", EventCallback.Factory.CreateBinder(this, (string value) => ProxyInput = value, ProxyInput));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
             builder.OpenElement(52, "button");
