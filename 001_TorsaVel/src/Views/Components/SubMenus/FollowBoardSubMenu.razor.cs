@@ -160,8 +160,8 @@ public partial class FollowBoardSubMenu : ComponentBase, IDisposable, IAsyncDisp
         // straight to the dialog.
         if (NavService.SelectedPage == typeof(FlwBoardSearchResults))
         {
-            List<FollowBoard> followedBoards = Db.FollowBoardMgr.GetFollowBoards(account.Id, TaskType.FollowBoard);
-            if (followedBoards == null || followedBoards.Count == 0)
+            List<FollowBoard> foundBoards = Db.FollowBoardMgr.GetFollowBoards(account.Id, TaskType.FollowBoard);
+            if (foundBoards == null || foundBoards.Count == 0)
             {
                 await InvokeService.ShowAlert(Lang.Term("followBoard.noRecord"), Lang.Term("followBoard.noFollowboardsFound"), "info");
                 return;
@@ -169,8 +169,8 @@ public partial class FollowBoardSubMenu : ComponentBase, IDisposable, IAsyncDisp
         }
         else if (NavService.SelectedPage == typeof(FlwBoardsPending))
         {
-            List<FollowBoard> followedBoards = Db.FollowBoardMgr.GetQueuedFollowBoards(account.Id, TaskType.FollowBoard);
-            if (followedBoards == null || followedBoards.Count == 0)
+            List<FollowBoard> queuedBoards = Db.FollowBoardMgr.GetQueuedFollowBoards(account.Id, TaskType.FollowBoard);
+            if (queuedBoards == null || queuedBoards.Count == 0)
             {
                 await InvokeService.ShowAlert(Lang.Term("followBoard.noRecord"), Lang.Term("followBoard.noFollowPendingboardsFound"), "info");
                 return;

@@ -125,7 +125,7 @@ namespace TorsaVel.Views.Components.SubMenus
             {
                 LoadService.ShowWait(Lang.Term("followUser.refreshingUserFromWeb"), Lang.Term("main.alert-fatchingdata"), true);
                 // Cancelling the wait overlay cancels the fetch through this token.
-                await GetFollowUser(account, board.Id, autoPost.IsAutoQueue, LoadService.CancellationTokenSource.Token);
+                await GetFollowUsersFromWeb(account, board.Id, autoPost.IsAutoQueue, LoadService.CancellationTokenSource.Token);
                 await InvokeService.ShowAlert(Lang.Term("main.refresh"), Lang.Term("main.pageRefreshNewDataUpdated"), "success");
             }
             catch (OperationCanceledException)
@@ -146,7 +146,7 @@ namespace TorsaVel.Views.Components.SubMenus
         /// empty list, so nothing is fetched. Users are saved after each keyword, so results from
         /// earlier keywords stay stored if a later keyword throws or is cancelled.
         /// </summary>
-        private async Task GetFollowUser(Account account, int boardId, bool isAutoQueue, CancellationToken token)
+        private async Task GetFollowUsersFromWeb(Account account, int boardId, bool isAutoQueue, CancellationToken token)
         {
             Keywords = Db.FollowKeywordMgr.GetKeywords(account.Id, TaskType.FollowUser);
             if (Keywords == null)

@@ -216,8 +216,8 @@ namespace TorsaVel.Views.Components.SubMenus
             }
             else if (NavService.SelectedPage == typeof(PinPending))
             {
-                var timelines = Db.PinMgr.GetQueuedPins(board.Id, account.Id, DBGlobals.TaskType.Pin);
-                if (timelines == null || timelines.Count == 0)
+                var queuedPins = Db.PinMgr.GetQueuedPins(board.Id, account.Id, DBGlobals.TaskType.Pin);
+                if (queuedPins == null || queuedPins.Count == 0)
                 {
                     await InvokeService.ShowAlert(Globals.Lang.Term("pin.noRecord"), Globals.Lang.Term("pin.noPendingPinFound"), "info");
                     return;

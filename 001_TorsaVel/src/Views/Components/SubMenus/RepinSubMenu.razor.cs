@@ -78,7 +78,7 @@ namespace TorsaVel.Views.Components.SubMenus
             NavService.NotifyPageChange();
         }
 
-        private async Task RefreshRepinin()
+        private async Task RefreshRepins()
         {
             // The feature gate runs before anything else, so a plan without RefreshRepin gets the
             // upgrade popup and no fetch starts.
@@ -115,7 +115,6 @@ namespace TorsaVel.Views.Components.SubMenus
                 // caught below.
                 LoadService.ShowWait(Globals.Lang.Term("pin.refreshingRepinFromWeb"), Globals.Lang.Term("main.alert-fatchingdata"), true);
                 // 1. Fetch pins from keywords
-                var keywordMgr = Db.KeywordMgr;
                 // Keywords are fetched first, then board URLs. IsAutoQueue is passed to both
                 // fetches.
                 await Pinterest.GetPinFromWeb(
@@ -316,7 +315,7 @@ namespace TorsaVel.Views.Components.SubMenus
                 builder.AddAttribute(35, "data-bs-toggle", "tooltip");
                 builder.AddAttribute(36, "data-bs-placement", "right");
                 builder.AddAttribute(37, "data-bs-title", Globals.Lang.Term("button.refresh"));
-                builder.AddAttribute(38, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RefreshRepinin));
+                builder.AddAttribute(38, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, RefreshRepins));
                 builder.CloseElement();
                 builder.CloseElement();
                 builder.AddMarkupContent(39, "\r\n        ");

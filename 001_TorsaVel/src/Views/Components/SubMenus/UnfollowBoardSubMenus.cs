@@ -67,7 +67,7 @@ public class UnfollowBoardSubMenus : ComponentBase, IDisposable
     /// </summary>
     protected override void OnInitialized()
     {
-        LoadFollowBoards();
+        LoadUnfollowBoardCount();
         if (NavService.SelectedPage == null || NavService.SelectedPage != typeof(TorsaVel.Views.Pages.UnfollowBoard.UnfBoards))
         {
             NavService.SetPage(typeof(TorsaVel.Views.Pages.UnfollowBoard.UnfBoards));
@@ -75,7 +75,7 @@ public class UnfollowBoardSubMenus : ComponentBase, IDisposable
         NavService.OnChangePage += StateHasChanged;
     }
 
-    void LoadFollowBoards()
+    void LoadUnfollowBoardCount()
     {
         // Globals.TotalCounts is one shared value read by the "Total" label. This needs a selected
         // account. For example, 12 queued boards gives "Total : 12".
@@ -108,7 +108,7 @@ public class UnfollowBoardSubMenus : ComponentBase, IDisposable
         await InvokeService.ShowAlert(Globals.Lang.Term("unfBoard.cleared"), Globals.Lang.Term("unfBoard.allBoardsClear"), "success");
         // The total is recounted after the delete, so an emptied queue shows "Total : 0".
         // RefreshPage then reloads the list rows.
-        LoadFollowBoards();
+        LoadUnfollowBoardCount();
         NavService.RefreshPage();
         StateHasChanged();
     }

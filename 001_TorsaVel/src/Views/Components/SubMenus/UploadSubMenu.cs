@@ -83,7 +83,7 @@ namespace TorsaVel.Views.Components.SubMenus
             NavService.RefreshPage();
             this.StateHasChanged();
         }
-        public async Task ShowClearAllUploadsModel()
+        public async Task ShowClearAllUploadsModal()
         {
             var account = AccService.SelectedAccount;
             var board = AccService.CurrentBoard;
@@ -184,7 +184,7 @@ namespace TorsaVel.Views.Components.SubMenus
 
                 builder.OpenElement(26, "button");
                 builder.AddAttribute(27, "class", "btn btn-theme-2 btn-width-200 clear-btn");
-                builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ShowClearAllUploadsModel));
+                builder.AddAttribute(28, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ShowClearAllUploadsModal));
                 builder.AddAttribute(29, "data-bs-toggle", "tooltip");
                 builder.AddAttribute(30, "data-bs-placement", "right");
                 builder.AddAttribute(31, "data-bs-title", Lang.Term("upload.clearAll"));
