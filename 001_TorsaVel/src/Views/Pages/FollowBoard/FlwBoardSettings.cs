@@ -40,7 +40,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
         
         public int MinimumGap { get; set; } = 20;
         public int MaximumGap { get; set; } = 30;
-        public bool IsAutoFolllow { get; set; }
+        public bool IsAutoFollow { get; set; }
         public bool IsAutoQueue { get; set; }
         public string Keyword { get; set; } = string.Empty;
         public List<string> Keywords { get; set; } = new List<string>();
@@ -73,7 +73,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
             // A missing record loads the switches off and the gaps at 20 and 30 minutes.
             var postSettings = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, selectedAccount.Id, TaskType.FollowBoard);
 
-            IsAutoFolllow = postSettings?.IsAutomatically ?? false;
+            IsAutoFollow = postSettings?.IsAutomatically ?? false;
             IsAutoQueue = postSettings?.IsAutoQueue ?? false;
             MinimumGap = postSettings?.MinimumGap ?? 20;
             MaximumGap = postSettings?.MaximumGap ?? 30;
@@ -105,7 +105,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
                 return;
             }
             // The empty strings and zero fill auto-post fields that this page has no inputs for.
-            Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, MinimumGap, MaximumGap, IsAutoFolllow, IsAutoQueue, "", "", "", 0, TaskType.FollowBoard);
+            Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, MinimumGap, MaximumGap, IsAutoFollow, IsAutoQueue, "", "", "", 0, TaskType.FollowBoard);
             await InvokeService.ShowAlert(Lang.Term("followBoard.alert-success"), Lang.Term("followBoard.alert-savedMessage"), "success");
 
         }
@@ -180,7 +180,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
         /// The duplicate check ignores case, so "Cats" is refused once "cats" is stored. On a
         /// duplicate the field is cleared, but on a missing account or board it keeps its text.
         /// </summary>
-        private async void Addkeyword()
+        private async void AddKeyword()
         {
             if (string.IsNullOrEmpty(Keyword))
             {
@@ -350,8 +350,8 @@ namespace TorsaVel.Views.Pages.FollowBoard
             builder.AddAttribute(20, "class", "form-check-input cust-check-input ");
             builder.AddAttribute(21, "height", "2.5em");
             builder.AddAttribute(22, "width", "2.5em");
-            builder.AddAttribute(23, "checked", BindConverter.FormatValue(IsAutoFolllow));
-            builder.AddAttribute(24, "onchange", EventCallback.Factory.CreateBinder(this, value => IsAutoFolllow = value, IsAutoFolllow));
+            builder.AddAttribute(23, "checked", BindConverter.FormatValue(IsAutoFollow));
+            builder.AddAttribute(24, "onchange", EventCallback.Factory.CreateBinder(this, value => IsAutoFollow = value, IsAutoFollow));
             // This marks "checked" as changed by the browser, so the renderer compares against the
             // live checkbox state when diffing.
             builder.SetUpdatesAttributeName("checked");
@@ -502,7 +502,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
             builder.CloseElement();
             builder.OpenElement(156, "button");
             builder.AddAttribute(157, "class", "btn btn-theme-2 btn-width-50 clear-btn");
-            builder.AddAttribute(158, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Addkeyword()));
+            builder.AddAttribute(158, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddKeyword()));
             builder.AddMarkupContent(159, "<img src=\"images/addicon.png\" width=\"25\" alt=\"image\">");
             builder.CloseElement();
             builder.CloseElement();

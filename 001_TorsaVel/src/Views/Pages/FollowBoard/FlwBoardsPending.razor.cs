@@ -88,7 +88,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
         {
             // Always loads the Follow task type for the selected account. The whole queue is kept
             // in memory and sliced afterwards.
-            QueuedFollowboard = Db.FollowBoardMgr.GetQueuedFollowBoards(AccService.SelectedAccount.Id, DBGlobals.TaskType.Follow); ;
+            QueuedFollowboard = Db.FollowBoardMgr.GetQueuedFollowBoards(AccService.SelectedAccount.Id, DBGlobals.TaskType.Follow);
             // Globals.TotalCounts gets the full queue size, not the size of the current page.
             Globals.TotalCounts = QueuedFollowboard.Count;
             if (CurrentPage > TotalPages && TotalPages > 0)
@@ -195,8 +195,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
         private int DeleteBoard(FollowBoard board)
         {
             board.IsHide = true;
-            var deleted = Db.FollowBoardMgr.UpdateFollowBoard(board);
-            return deleted;
+            return Db.FollowBoardMgr.UpdateFollowBoard(board);
         }
 
         #endregion
@@ -206,7 +205,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
         /// Remembers the board for ConfirmDeleteFollowBoard, then opens the modal. It pauses
         /// briefly before moving focus into it.
         /// </summary>
-        public async Task ShowDeleteShowDeleteFollowBoardModalModal(FollowBoard board)
+        public async Task ShowDeleteFollowBoardModal(FollowBoard board)
         {
             _selectedBoard = board;
             await InvokeService.ShowModal("deleteFollowBoardModal");
@@ -441,7 +440,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
                     builder.AddAttribute(80, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
                     {
                         _ = HideTooltips();
-                        _ = ShowDeleteShowDeleteFollowBoardModalModal(board);
+                        _ = ShowDeleteFollowBoardModal(board);
                     }));
                     builder.AddAttribute(81, "data-bs-toggle", "tooltip");
                     builder.AddAttribute(82, "data-bs-placement", "right");

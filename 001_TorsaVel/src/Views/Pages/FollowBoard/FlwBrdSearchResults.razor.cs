@@ -269,7 +269,7 @@ public class FlwBoardSearchResults : ComponentBase, IDisposable, IAsyncDisposabl
         return Db.FollowBoardMgr.UpdateFollowBoard(board);
     }
 
-    public async Task ShowDeleteShowDeleteFollowBoardModalModal(VelvotiaModels.FollowBoardManager.FollowBoard board)
+    public async Task ShowDeleteFollowBoardModal(VelvotiaModels.FollowBoardManager.FollowBoard board)
     {
         this._selectedBoard = board;
         await this.InvokeService.ShowModal("deleteFollowBoardModal");
@@ -512,7 +512,7 @@ public class FlwBoardSearchResults : ComponentBase, IDisposable, IAsyncDisposabl
 
                 builder.OpenElement(78, "button");
                 builder.AddAttribute(79, "class", "btn btn-theme-2 btn-width-200");
-                builder.AddAttribute(80, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _ = HideTooltips(); _ = ShowDeleteShowDeleteFollowBoardModalModal(followBoard); }));
+                builder.AddAttribute(80, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { _ = HideTooltips(); _ = ShowDeleteFollowBoardModal(followBoard); }));
                 builder.AddAttribute(81, "data-bs-toggle", "tooltip");
                 builder.AddAttribute(82, "data-bs-placement", "right");
                 builder.AddAttribute(83, "data-bs-title", Globals.Lang.Term("button.delete"));

@@ -355,9 +355,7 @@ namespace TorsaVel.Views.Pages.FollowUser
 			{
 				// Swaps the backing fields rather than the properties so the setters do not start
 				// a second reload.
-				var temp = _startDate;
-				_startDate = _endDate;
-				_endDate = temp;
+				(_startDate, _endDate) = (_endDate, _startDate);
 				StateHasChanged();
 			}
 

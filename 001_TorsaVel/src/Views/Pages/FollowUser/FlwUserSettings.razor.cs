@@ -88,10 +88,10 @@ namespace TorsaVel.Views.Pages.FollowUser
             // A stored gap outside the preset values switches its dropdown to "Other" and shows
             // the number box. For example, MaxGap 500 is not a preset, so showCustomMaxInput
             // becomes true.
-            var minValues = GetMaxGapOptions().Select(g => g.Value);
-            showCustomMaxInput = !minValues.Contains(MaxGap);
-            var maxValues = GetMinGapOptions().Select(g => g.Value);
-            showCustomInput = !maxValues.Contains(MinGap);
+            var maxGapValues = GetMaxGapOptions().Select(g => g.Value);
+            showCustomMaxInput = !maxGapValues.Contains(MaxGap);
+            var minGapValues = GetMinGapOptions().Select(g => g.Value);
+            showCustomInput = !minGapValues.Contains(MinGap);
 
             // The `?? new()` keeps the three lists non-null, so Add, Remove and Count below need
             // no null checks.
@@ -241,7 +241,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                 // The wait overlay owns the cancellation source whose token is passed below.
                 // Cancelling it ends up in the OperationCanceledException branch.
                 LoadService.ShowWait(Globals.Lang.Term("followUser.alert-fatchingUser"), Globals.Lang.Term("main.alert-fatchingdata"), true);
-                await GetFollowUser(account, board.Id, IsAutoQueue, LoadService.CancellationTokenSource.Token);
+                await GetFollowUsersFromWeb(account, board.Id, IsAutoQueue, LoadService.CancellationTokenSource.Token);
                 await InvokeService.ShowAlert(Globals.Lang.Term("followUser.alert-searchCoplete"), Globals.Lang.Term("followUser.alert-userLoaded"), "success");
             }
             catch (OperationCanceledException)
@@ -261,7 +261,7 @@ namespace TorsaVel.Views.Pages.FollowUser
         /// is saved as soon as it arrives, so a cancel partway keeps the batches already saved.
         /// Only the keyword searches receive the token.
         /// </summary>
-        private async Task GetFollowUser(VelvotiaModels.AccountManager.Account account, int boardId, bool isAutoQueue, CancellationToken token)
+        private async Task GetFollowUsersFromWeb(VelvotiaModels.AccountManager.Account account, int boardId, bool isAutoQueue, CancellationToken token)
         {
             foreach (string keyword in Keywords)
             {
@@ -284,8 +284,8 @@ namespace TorsaVel.Views.Pages.FollowUser
 
             foreach (string boardUrl in BoardsURLs)
             {
-                string extractedUsername = Globals.GetPathFromUrl(boardUrl);
-                await Pinterest.GetBoardIdFromBoardUrlAsync(account, extractedUsername);
+                string boardPath = Globals.GetPathFromUrl(boardUrl);
+                await Pinterest.GetBoardIdFromBoardUrlAsync(account, boardPath);
             }
 
             foreach (string url in ProfileURLs)
@@ -376,11 +376,11 @@ namespace TorsaVel.Views.Pages.FollowUser
             }
             else
             {
-                var clrRes = Db.FollowKeywordMgr.ClearAllKeywords(board.Id, account.Id, TaskType.FollowUser);
+                var removedCount = Db.FollowKeywordMgr.ClearAllKeywords(board.Id, account.Id, TaskType.FollowUser);
                 // The in-memory list is cleared only when the database reports removed rows. When
                 // nothing was removed, the list and the screen stay as they were and no alert
                 // shows.
-                if (clrRes > 0)
+                if (removedCount > 0)
                 {
                     Keywords.Clear();
                     await InvokeService.ShowAlert("Success", Globals.Lang.Term("followUser.alert-clearedKeywords"), "success");
@@ -400,8 +400,8 @@ namespace TorsaVel.Views.Pages.FollowUser
             }
             else
             {
-                var clrRes = Db.RepinUrlMgr.ClearAllBoardUrls(board.Id, account.Id, TaskType.FollowUser);
-                if (clrRes > 0)
+                var removedCount = Db.RepinUrlMgr.ClearAllBoardUrls(board.Id, account.Id, TaskType.FollowUser);
+                if (removedCount > 0)
                 {
                     BoardsURLs.Clear();
                     await InvokeService.ShowAlert("Success", Globals.Lang.Term("followUser.alert-clearedBoardUrl"), "success");
@@ -423,8 +423,8 @@ namespace TorsaVel.Views.Pages.FollowUser
             {
                 // Profile URLs are cleared by account alone, though an account and a board must
                 // both be selected to get here.
-                var clrRes = Db.RepinUrlMgr.ClearAllProfileUrls(account.Id, TaskType.FollowUser);
-                if (clrRes > 0)
+                var removedCount = Db.RepinUrlMgr.ClearAllProfileUrls(account.Id, TaskType.FollowUser);
+                if (removedCount > 0)
                 {
                     ProfileURLs.Clear();
                     await InvokeService.ShowAlert("Success", Globals.Lang.Term("followUser.alert-clearedProfile"), "success");

@@ -157,7 +157,7 @@ public class FlwUsersPending : ComponentBase, IAsyncDisposable
             // afterwards, so those resets never reach this row.
             Db.FollowUserMgr.UpdateFollowUser(followUser);
 
-            var _followedUser = new FollowedUserManager.FollowedUser()
+            var followedUser = new FollowedUserManager.FollowedUser()
             {
                 FirstName = followUser.FirstName,
                 LastName = followUser.LastName,
@@ -171,14 +171,14 @@ public class FlwUsersPending : ComponentBase, IAsyncDisposable
                 FollowedDate = DateTime.Now,
                 UserId = followUser.UserId,
             };
-            Db.FollowedUserMgr.SaveFollowedUserDetails(_followedUser);
+            Db.FollowedUserMgr.SaveFollowedUserDetails(followedUser);
 
             // The unfollow entry is built from these values, so it starts out not posted and not
             // hidden, while keeping the follow time in PostedOn.
             followUser.IsPosted = false;
             followUser.IsHide = false;
             // Takes the same Id as the queued follow user.
-            var _unfollowUser = new UnfollowUserManager.UnfollowUser()
+            var unfollowUser = new UnfollowUserManager.UnfollowUser()
             {
                 Id = followUser.Id,
                 FirstName = followUser.FirstName,
@@ -202,14 +202,14 @@ public class FlwUsersPending : ComponentBase, IAsyncDisposable
                 BoardsCount = followUser.BoardCount.ToString(),
                 Type = followUser.Type,
             };
-            Db.UnfollowUserMgr.SaveUnFollowUsers(_unfollowUser, AccService.SelectedAccount.Id);
+            Db.UnfollowUserMgr.SaveUnFollowUsers(unfollowUser, AccService.SelectedAccount.Id);
 
 
             // The success report passes false where the failure report passes true, and it is
             // keyed by the followed-user record instead of the queued user.
-            var _isSaved = Db.ReportMgr.SaveReport(error, AccService.SelectedAccount.Id, AccService.CurrentBoard.Id,
+            Db.ReportMgr.SaveReport(error, AccService.SelectedAccount.Id, AccService.CurrentBoard.Id,
                         AccService.SelectedAccount.FirstName + " " + AccService.SelectedAccount.LastName, AccService.CurrentBoard.BoardName,
-                        DBGlobals.TaskType.FollowUserFromFollowUser, false, _followedUser.Id);
+                        DBGlobals.TaskType.FollowUserFromFollowUser, false, followedUser.Id);
 
             // Reloaded before the alert so the followed user has already left the visible list
             // when the alert shows.
@@ -225,7 +225,7 @@ public class FlwUsersPending : ComponentBase, IAsyncDisposable
             followUser.IsPosted = false;
             Db.FollowUserMgr.UpdateFollowUser(followUser);
 
-            var _isSaved = Db.ReportMgr.SaveReport(error, AccService.SelectedAccount.Id, AccService.CurrentBoard.Id,
+            Db.ReportMgr.SaveReport(error, AccService.SelectedAccount.Id, AccService.CurrentBoard.Id,
                 AccService.SelectedAccount.FirstName + " " + AccService.SelectedAccount.LastName, AccService.CurrentBoard.BoardName, 
                 DBGlobals.TaskType.FollowUserFromFollowUser, true, followUser.Id);
             

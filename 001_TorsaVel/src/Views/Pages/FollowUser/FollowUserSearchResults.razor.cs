@@ -188,7 +188,7 @@ namespace TorsaVel.Views.Pages.FollowUser
             if (isSuccess)
             {
                 Db.FollowUserMgr.UpdateFollowUser(user);
-                var flUser = new FollowedUser
+                var followedUser = new FollowedUser
                 {
                     FirstName = user.FirstName,
                     LastName = user.LastName,
@@ -203,7 +203,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                     UserId = user.UserId,
                 };
 
-                Db.FollowedUserMgr.SaveFollowedUserDetails(flUser);
+                Db.FollowedUserMgr.SaveFollowedUserDetails(followedUser);
                 // These flags are reset only after the follow record is saved. They feed the
                 // UnfollowUser copy below, so that copy is stored with IsPosted and IsHide both
                 // false, while the database row written above keeps IsPosted true.
@@ -213,7 +213,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                 // The unfollow entry reuses the follow user's Id and copies the remaining fields
                 // one by one. BoardsCount is a string here, so the integer BoardCount is converted
                 // to text.
-                var unfUser = new UnfollowUser
+                var unfollowUser = new UnfollowUser
                 {
                     Id = user.Id,
                     FirstName = user.FirstName,
@@ -235,7 +235,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                     BoardsCount = user.BoardCount.ToString(),
                     Type = user.Type
                 };
-                Db.UnfollowUserMgr.SaveUnFollowUsers(unfUser, AccService.SelectedAccount.Id);
+                Db.UnfollowUserMgr.SaveUnFollowUsers(unfollowUser, AccService.SelectedAccount.Id);
 
                 Db.ReportMgr.SaveReport(message, AccService.SelectedAccount.Id, AccService.CurrentBoard.Id,
                     AccService.SelectedAccount.FirstName + " " + AccService.SelectedAccount.LastName, AccService.CurrentBoard.BoardName, TaskType.Search_Users, false, user.Id);
@@ -465,7 +465,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                     builder.AddMarkupContent(44, "\r\n                                        ");
                     builder.OpenElement(45, "div");
                     builder.AddAttribute(46, "class", "search-con");
-                    builder.AddContent(47, (object)user.FollowersCount);
+                    builder.AddContent(47, user.FollowersCount);
                     builder.CloseElement();
                     builder.CloseElement();
                     builder.AddMarkupContent(48, "\r\n                                    ");
@@ -601,11 +601,11 @@ namespace TorsaVel.Views.Pages.FollowUser
                 builder.AddContent(122, "Showing ");
                 // The range is 1-based and the upper end is capped at the list size. For example,
                 // with 120 users at 50 per page, page 3 reads "Showing 101 to 120 of 120 entries".
-                builder.AddContent(123, (object)((CurrentPage - 1) * PageSize + 1));
+                builder.AddContent(123, (CurrentPage - 1) * PageSize + 1);
                 builder.AddContent(124, " to ");
-                builder.AddContent(125, (object)Math.Min(CurrentPage * PageSize, FollowUsers.Count));
+                builder.AddContent(125, Math.Min(CurrentPage * PageSize, FollowUsers.Count));
                 builder.AddContent(126, " of ");
-                builder.AddContent(127, (object)FollowUsers.Count);
+                builder.AddContent(127, FollowUsers.Count);
                 builder.AddContent(128, " entries");
                 builder.CloseElement();
                 builder.CloseElement();
@@ -635,7 +635,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                         builder.OpenElement(136, "button");
                         builder.AddAttribute(137, "class", "btn " + (CurrentPage == page ? "btn-page" : "btn-page-dis"));
                         builder.AddAttribute(138, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToPage(page)));
-                        builder.AddContent(139, (object)page);
+                        builder.AddContent(139, page);
                         builder.CloseElement();
                     }
                 }
@@ -663,7 +663,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                         builder.OpenElement(145, "button");
                         builder.AddAttribute(146, "class", "btn " + (CurrentPage == page ? "btn-page" : "btn-page-dis"));
                         builder.AddAttribute(147, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToPage(page)));
-                        builder.AddContent(148, (object)page);
+                        builder.AddContent(148, page);
                         builder.CloseElement();
                     }
 
@@ -675,7 +675,7 @@ namespace TorsaVel.Views.Pages.FollowUser
                     builder.OpenElement(150, "button");
                     builder.AddAttribute(151, "class", "btn " + (CurrentPage == TotalPages ? "btn-page" : "btn-page-dis"));
                     builder.AddAttribute(152, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToPage(TotalPages)));
-                    builder.AddContent(153, (object)TotalPages);
+                    builder.AddContent(153, TotalPages);
                     builder.CloseElement();
                 }
 

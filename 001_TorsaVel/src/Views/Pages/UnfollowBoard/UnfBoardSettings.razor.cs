@@ -88,15 +88,15 @@ namespace TorsaVel.Views.Pages.UnfollowBoard
             var currentBoard = AccService.CurrentBoard ?? new Board();
             Account selectedAccount = AccService.SelectedAccount ?? new Account();
 
-            var existingUnfBoard = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, selectedAccount.Id, DBGlobals.TaskType.UnfollowBoard);
+            var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, selectedAccount.Id, DBGlobals.TaskType.UnfollowBoard);
             // A null result means nothing is saved for this board, account and task type. The
             // defaults stay in place.
-            if (existingUnfBoard != null)
+            if (autoPost != null)
             {
-                IsAutoUnfollow = existingUnfBoard.IsAutomatically;
-                MinimumGap = existingUnfBoard.MinimumGap;
-                MaximumGap = existingUnfBoard.MaximumGap;
-                UnfollowAfterTimeDuration = existingUnfBoard.CertainTime;
+                IsAutoUnfollow = autoPost.IsAutomatically;
+                MinimumGap = autoPost.MinimumGap;
+                MaximumGap = autoPost.MaximumGap;
+                UnfollowAfterTimeDuration = autoPost.CertainTime;
             }
             // ✅ Ensure custom input fields appear if needed
             var minGapValues = GetMinGapOptions().Select(g => g.Value);

@@ -114,7 +114,7 @@ namespace TorsaVel.Views.Pages.UnfollowUser
             // their default Ids and normally finds nothing, leaving the defaults in place.
             var currentBoard = AccService.CurrentBoard ?? new Board();
             var currentAccount = AccService.SelectedAccount ?? new Account();
-            // This reads the record under TaskType.UnFollowUser, the same key SavedSettings writes
+            // This reads the record under TaskType.UnFollowUser, the same key SaveSettings writes
             // and AppTask reads, so the page reloads what it saved.
             var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, currentAccount.Id, TaskType.UnFollowUser);
 
@@ -146,7 +146,7 @@ namespace TorsaVel.Views.Pages.UnfollowUser
         /// The checks run in order: selection, then minimum below maximum, then plan. Any failure
         /// returns before anything is written.
         /// </summary>
-        private async Task SavedSettings()
+        private async Task SaveSettings()
         {
             
             var account =  AccService.SelectedAccount;
@@ -379,7 +379,7 @@ namespace TorsaVel.Views.Pages.UnfollowUser
             builder.AddAttribute(65, "class", "form-int flex-wrap");
             builder.OpenElement(66, "button");
             builder.AddAttribute(67, "class", "btn btn-theme-3 btn-width-200");
-            builder.AddAttribute(68, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, SavedSettings));
+            builder.AddAttribute(68, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveSettings));
             builder.AddMarkupContent(69, "<img src=\"images/save-icon.png\" width=\"22\" alt=\"image\"> ");
             builder.AddContent(70, Lang.Term("button.saveSettings"));
             builder.CloseElement();

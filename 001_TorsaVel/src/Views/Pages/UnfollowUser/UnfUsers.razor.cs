@@ -203,12 +203,11 @@ namespace TorsaVel.Views.Pages.UnfollowUser
 
             // UseShellExecute must be true so the URL opens in the default browser. Without it,
             // Process.Start treats the URL as a program to run.
-            var psi = new ProcessStartInfo
+            Process.Start(new ProcessStartInfo
             {
                 FileName = $"https://www.pinterest.com/{username}/",
                 UseShellExecute = true
-            };
-            Process.Start(psi);
+            });
         }
 
         #endregion
@@ -245,7 +244,7 @@ namespace TorsaVel.Views.Pages.UnfollowUser
                 if (result.Success)
                 {
                     // Saves PostedOn, IsPosted and IsHide as set above.
-                    Db.UnfollowUserMgr.UpdateUnfollowUser((unfollowUser));
+                    Db.UnfollowUserMgr.UpdateUnfollowUser(unfollowUser);
 
                     // The false argument marks this report as a success. The failure branch passes
                     // true. Both record the account's current board.
