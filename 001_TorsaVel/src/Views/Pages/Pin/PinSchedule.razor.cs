@@ -115,7 +115,7 @@ public class PinSchedule : ComponentBase, IDisposable, IAsyncDisposable
     
     protected override void OnInitialized()
     {
-        NavService.OnClearRecords += NavService_OnDelete;
+        NavService.OnClearRecords += NavService_OnUpdatePage;
         LoadScheduledPins();
     }
    
@@ -129,7 +129,7 @@ public class PinSchedule : ComponentBase, IDisposable, IAsyncDisposable
         }
     }
 
-    private void NavService_OnDelete()
+    private void NavService_OnUpdatePage()
     {
         LoadScheduledPins();
         StateHasChanged();
@@ -337,12 +337,12 @@ public class PinSchedule : ComponentBase, IDisposable, IAsyncDisposable
     {
         // Removes the handler added in OnInitialized so the navigation service no longer calls
         // into this page.
-        NavService.OnClearRecords -= NavService_OnDelete;
+        NavService.OnClearRecords -= NavService_OnUpdatePage;
     }
     private int DeletePin(PinManager.Pin pin)
     {
         pin.IsHide = true;
-        return (Db.PinMgr.UpdatePin(pin));
+        return Db.PinMgr.UpdatePin(pin);
     }
     private async Task StartEditing(PinManager.Pin pin, string fieldName, string currentValue)
     {

@@ -14,7 +14,7 @@ namespace TorsaVel.Views.Pages.Pin;
     {
         private int? _editingPinId = null;
         private int? currentBoardId = null; 
-        private CancellationTokenSource? refreshToken; 
+        private CancellationTokenSource? refreshCancellation; 
         public ElementReference? _deleteSelectedPinModalRef;
         public ElementReference? _scheduleSelectedPinModalRef;
         private ElementReference _editingInputRef; // Focus handle for this specific field
@@ -105,8 +105,7 @@ namespace TorsaVel.Views.Pages.Pin;
         /// </summary>
         private void MoveCurrPageToQueue()
         {
-            var pins = PagedPinsList;
-            foreach (var pin in pins)
+            foreach (var pin in PagedPinsList)
             {
                 pin.IsQueued = true;
                 Db.PinMgr.UpdatePin(pin);
@@ -161,18 +160,18 @@ namespace TorsaVel.Views.Pages.Pin;
             {
                 pin.Title = autopost.Title ?? string.Empty;
             }
-            var newDesc = autopost.Description;
+            var autoPostDescription = autopost.Description;
             // The auto-post description is appended to the pin's own text. If the joined text
             // exceeds 500 characters, the pin's text is dropped. For example, 450 + 1 + 60 = 511,
             // so only the 60-character auto-post text is kept.
-            var fullLength = (pin.Description + " " + newDesc).Trim();
-            if (fullLength.Length > 500)
+            var combinedDescription = (pin.Description + " " + autoPostDescription).Trim();
+            if (combinedDescription.Length > 500)
             {
-                pin.Description = newDesc;
+                pin.Description = autoPostDescription;
             }
             else
             {
-                pin.Description = fullLength;
+                pin.Description = combinedDescription;
             }
 
             if (!string.IsNullOrWhiteSpace(autopost.Link))
@@ -268,24 +267,24 @@ namespace TorsaVel.Views.Pages.Pin;
             // Set before posting so that whichever branch runs saves the pin as hidden, together
             // with its posted or error state.
             pin.IsHide = true;
-            var (Success, Detial) = await Pinterest.PostPin(pin, account, board);
+            var (Success, Detail) = await Pinterest.PostPin(pin, account, board);
 
             if (Success)
             {
                 pin.PostedOn = DateTime.Now;
                 pin.IsPosted = true;
                 Db.PinMgr.UpdatePin(pin);
-                Db.ReportMgr.SaveReport(Detial, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.PinSearchBot, false, pin.Id);
+                Db.ReportMgr.SaveReport(Detail, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.PinSearchBot, false, pin.Id);
                 await InvokeService.ShowAlert(Classes.Globals.Lang.Term("pin.alert-success"), Classes.Globals.Lang.Term("pin.alert-pinPosted"), "success");
                 LoadPins();
             }
             else
             {
                 pin.IsError = true;
-                pin.ErrorName = Detial;
+                pin.ErrorName = Detail;
                 Db.PinMgr.UpdatePin(pin);
-                Db.ReportMgr.SaveReport(Detial, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.PinSearchBot, true, pin.Id);
-                await InvokeService.ShowAlert(Classes.Globals.Lang.Term("pin.alert-error"), "Pin has not been posted due to " + Detial, "error");
+                Db.ReportMgr.SaveReport(Detail, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.PinSearchBot, true, pin.Id);
+                await InvokeService.ShowAlert(Classes.Globals.Lang.Term("pin.alert-error"), "Pin has not been posted due to " + Detail, "error");
                 LoadPins();
             }
         }
@@ -293,23 +292,23 @@ namespace TorsaVel.Views.Pages.Pin;
             VelvotiaModels.BoardManager.Board board, VelvotiaModels.AISettingsManager.AISettings aiSettings)
         {
             pin.IsHide = true;
-            var (Success, Detial) = await Pinterest.PostImage(pin.Title, pin.Description, pin.Link, pin.ImageUrl, account, board);
+            var (Success, Detail) = await Pinterest.PostImage(pin.Title, pin.Description, pin.Link, pin.ImageUrl, account, board);
             if (Success)
             {
                 pin.PostedOn = DateTime.Now;
                 pin.IsPosted = true;
                 Db.PinMgr.UpdatePin(pin);
-                Db.ReportMgr.SaveReport(Detial, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.PostImage, false, pin.Id);
+                Db.ReportMgr.SaveReport(Detail, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.PostImage, false, pin.Id);
                 await InvokeService.ShowAlert(Classes.Globals.Lang.Term("pin.alert-success"), Classes.Globals.Lang.Term("pin.alert-pinPosted"), "success");
                 LoadPins();
             }
             else
             {
                 pin.IsError = true;
-                pin.ErrorName = Detial;
+                pin.ErrorName = Detail;
                 Db.PinMgr.UpdatePin(pin);
-                Db.ReportMgr.SaveReport(Detial, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.PostImage, true, pin.Id);
-                await InvokeService.ShowAlert(Classes.Globals.Lang.Term("pin.alert-error"), "Pin has not been posted due to " + Detial, "error");
+                Db.ReportMgr.SaveReport(Detail, account.Id, board.Id, account.FirstName + " " + account.LastName, board.BoardName, DBGlobals.TaskType.PostImage, true, pin.Id);
+                await InvokeService.ShowAlert(Classes.Globals.Lang.Term("pin.alert-error"), "Pin has not been posted due to " + Detail, "error");
                 LoadPins();
             }
         }
@@ -453,12 +452,12 @@ namespace TorsaVel.Views.Pages.Pin;
         {
             // Debounce: each call cancels the previous call's 300 ms wait, so in a burst of board
             // changes only the last one reloads.
-            refreshToken?.Cancel();
-            refreshToken = new CancellationTokenSource();
+            refreshCancellation?.Cancel();
+            refreshCancellation = new CancellationTokenSource();
 
             try
             {
-                await Task.Delay(300, refreshToken.Token);
+                await Task.Delay(300, refreshCancellation.Token);
 
                 // A repeat of the current board and non-positive ids are ignored. The reload reads
                 // AccService.CurrentBoard, not newBoardId.

@@ -83,7 +83,7 @@ namespace TorsaVel.Views.Pages.Pin
 
         bool showCustomInput;
         bool showCustomMaxInput;
-        private AISettings _settings;
+        private AISettings _aiSettings;
 
         #endregion
 
@@ -121,21 +121,21 @@ namespace TorsaVel.Views.Pages.Pin
             var selectedAccount = AccService.SelectedAccount;
             var board = AccService.CurrentBoard;
 
-            // The loaded instance is kept in _settings so SaveAISettings updates it instead of
+            // The loaded instance is kept in _aiSettings so SaveAISettings updates it instead of
             // building a new one.
-            _settings = Db.AISettingsMgr.Get(selectedAccount.Id,
-                                             board.Id,
-                                             TaskType.AddPin);
+            _aiSettings = Db.AISettingsMgr.Get(selectedAccount.Id,
+                                               board.Id,
+                                               TaskType.AddPin);
 
-            if (_settings != null)
+            if (_aiSettings != null)
             {
-                IsWriteTitleAI = _settings.IsWriteTitle;
-                IsWriteDescriptionAI = _settings.IsWriteDes;
-                IsGenerateImageAI = _settings.IsGenerateImg;
-                TextAIModel = _settings.TextAIModel;
-                ImageAIModel = _settings.ImageAIModel;
-                ImageRatio = _settings.ImageRatio;
-                ImageStyle = _settings.ImageStyle;
+                IsWriteTitleAI = _aiSettings.IsWriteTitle;
+                IsWriteDescriptionAI = _aiSettings.IsWriteDes;
+                IsGenerateImageAI = _aiSettings.IsGenerateImg;
+                TextAIModel = _aiSettings.TextAIModel;
+                ImageAIModel = _aiSettings.ImageAIModel;
+                ImageRatio = _aiSettings.ImageRatio;
+                ImageStyle = _aiSettings.ImageStyle;
             }
         }
 
@@ -163,8 +163,8 @@ namespace TorsaVel.Views.Pages.Pin
             // MinimumGap of 75 is not in the list, so showCustomInput becomes true.
             var minGapOptions = GetMinGapOptions().Select(g => g.Value);
             showCustomInput = !minGapOptions.Contains(MinimumGap);
-            var max = GetMaxGapOptions().Select(g => g.Value);
-            showCustomMaxInput = !max.Contains(MaximumGap);
+            var maxGapOptions = GetMaxGapOptions().Select(g => g.Value);
+            showCustomMaxInput = !maxGapOptions.Contains(MaximumGap);
 
             // Load Keywords
             if (account.Id > 0 && board.Id > 0)
@@ -365,26 +365,26 @@ namespace TorsaVel.Views.Pages.Pin
         /// </summary>
         private void SaveAISettings(Account account, Board board)
         {
-            if (_settings == null)
-                _settings = new AISettings();
+            if (_aiSettings == null)
+                _aiSettings = new AISettings();
 
-            _settings.AccountId = account.Id;
-            _settings.BoardId = board.Id;
-            _settings.IsWriteTitle = IsWriteTitleAI;
-            _settings.IsWriteDes = IsWriteDescriptionAI;
-            _settings.IsGenerateImg = IsGenerateImageAI;
-            _settings.IsAutoPost = IsAutoPin;
-            _settings.MinGap = MinimumGap;
-            _settings.MaxGap = MaximumGap;
-            _settings.TextAIModel = TextAIModel;
-            _settings.ImageAIModel = ImageAIModel;
-            _settings.ImageRatio = ImageRatio;
-            _settings.ImageStyle = ImageStyle;
-            _settings.WebsiteLink = Link;
-            _settings.ImageTopics = "";
-            _settings.Type = TaskType.AddPin;
+            _aiSettings.AccountId = account.Id;
+            _aiSettings.BoardId = board.Id;
+            _aiSettings.IsWriteTitle = IsWriteTitleAI;
+            _aiSettings.IsWriteDes = IsWriteDescriptionAI;
+            _aiSettings.IsGenerateImg = IsGenerateImageAI;
+            _aiSettings.IsAutoPost = IsAutoPin;
+            _aiSettings.MinGap = MinimumGap;
+            _aiSettings.MaxGap = MaximumGap;
+            _aiSettings.TextAIModel = TextAIModel;
+            _aiSettings.ImageAIModel = ImageAIModel;
+            _aiSettings.ImageRatio = ImageRatio;
+            _aiSettings.ImageStyle = ImageStyle;
+            _aiSettings.WebsiteLink = Link;
+            _aiSettings.ImageTopics = "";
+            _aiSettings.Type = TaskType.AddPin;
 
-            Db.AISettingsMgr.SaveSettings(_settings);
+            Db.AISettingsMgr.SaveSettings(_aiSettings);
         }
 
         /// <summary>
@@ -401,8 +401,8 @@ namespace TorsaVel.Views.Pages.Pin
                 return;
             }
 
-            int rowEffected = Db.KeywordMgr.ClearAllKeywords(board.Id, account.Id, TaskType.SelectBoard);
-            if (rowEffected > 0)
+            int rowsAffected = Db.KeywordMgr.ClearAllKeywords(board.Id, account.Id, TaskType.SelectBoard);
+            if (rowsAffected > 0)
             {
                 Keywords.Clear();
                 await InvokeService.ShowAlert(Lang.Term("pin.alert-success"), Lang.Term("pin.alert-clearedKeywords"), "success");
@@ -422,8 +422,8 @@ namespace TorsaVel.Views.Pages.Pin
                 return;
             }
 
-            int rowEffected = Db.RepinUrlMgr.ClearAllBoardUrls(board.Id, account.Id, TaskType.SelectBoard);
-            if (rowEffected > 0)
+            int rowsAffected = Db.RepinUrlMgr.ClearAllBoardUrls(board.Id, account.Id, TaskType.SelectBoard);
+            if (rowsAffected > 0)
             {
                 BoardUrls.Clear();
                 await InvokeService.ShowAlert(Lang.Term("pin.alert-success"), Lang.Term("pin.alert-clearedBoardUrl"), "success");
@@ -435,7 +435,7 @@ namespace TorsaVel.Views.Pages.Pin
         /// whitespace-only text and duplicates are accepted. The whole list is saved each time, not
         /// just the new keyword.
         /// </summary>
-        private async Task Addkeyword()
+        private async Task AddKeyword()
         {
             Board board = AccService.CurrentBoard;
             Account account = AccService.SelectedAccount;
@@ -720,7 +720,7 @@ namespace TorsaVel.Views.Pages.Pin
                 // The model comes from the AI settings loaded at start or last saved, not from the
                 // TextAIModel dropdown, so an unsaved dropdown change has no effect here. With no
                 // stored settings it falls back to gpt-4o-mini.
-                string model = _settings?.TextAIModel ?? "gpt-4o-mini";
+                string model = _aiSettings?.TextAIModel ?? "gpt-4o-mini";
                 var (success, newTitle, characterLength) = await VelvotiaAIApi.ReWriteTitle(Title, model, LoadService.CancellationTokenSource.Token);
                 if (success)
                 {
@@ -774,7 +774,7 @@ namespace TorsaVel.Views.Pages.Pin
             {
                 LoadService.ShowWait(Lang.Term("pin.reWritingDescription"), Lang.Term("pin.pleaseWait"), true);
 
-                string model = _settings?.TextAIModel ?? "gpt-4o-mini";
+                string model = _aiSettings?.TextAIModel ?? "gpt-4o-mini";
                 var (success, newDescription, characterLength) = await VelvotiaAIApi.ReWriteDescription(Description,
                                                                    model,
                                                                    LoadService.CancellationTokenSource.Token);
@@ -997,7 +997,7 @@ namespace TorsaVel.Views.Pages.Pin
             builder.AddMarkupContent(77, "\n");
             builder.OpenElement(78, "button");
             builder.AddAttribute(79, "class", "btn btn-theme-2 btn-width-50 clear-btn");
-            builder.AddAttribute(80, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Addkeyword));
+            builder.AddAttribute(80, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddKeyword));
             builder.AddMarkupContent(81, "<img src=\"images/addicon.png\" class=\"me-0\" width=\"25\" alt=\"image\">");
             builder.CloseElement();
             builder.CloseElement();

@@ -137,7 +137,7 @@ namespace TorsaVel.Views.Pages.Repin
                     AccService.CurrentBoard.Id,
                     AccService.SelectedAccount.Id,
                     DBGlobals.TaskType.Repin
-                ) ?? new(); ;
+                ) ?? new();
             string description = autoPost.Description;
 
             // The pin's own text comes first, then the saved description. Trim removes the leading
@@ -301,7 +301,7 @@ namespace TorsaVel.Views.Pages.Repin
 
         // DELETION
 
-        public async Task ShowDeleteRepiinModal(PinManager.Pin pin)
+        public async Task ShowDeleteRepinModal(PinManager.Pin pin)
         {
             _selectedRepin = pin;
             await InvokeService.ShowModal("deletePendingRepinModal");

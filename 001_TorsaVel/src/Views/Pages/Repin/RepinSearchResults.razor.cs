@@ -167,8 +167,8 @@ namespace TorsaVel.Views.Pages.Repin
             LoadService.ShowWait(Globals.Lang.Term("pin.alert-postingPin"), Globals.Lang.Term("pin.pleaseWait"), false);
             // Without a saved auto post for this board, account and repin type, an empty AutoPost
             // is used. That gives no attribution and, through the branch below, an empty link.
-            var ap = Db.AutoPostMgr.GetAutoPost(AccService.CurrentBoard!.Id, AccService.SelectedAccount!.Id, TaskType.Repin) ?? new AutoPost();
-            string repinnedAttribution = ap.Description;
+            var autoPost = Db.AutoPostMgr.GetAutoPost(AccService.CurrentBoard!.Id, AccService.SelectedAccount!.Id, TaskType.Repin) ?? new AutoPost();
+            string repinnedAttribution = autoPost.Description;
             // When no auto post exists, the fallback AutoPost may have a null description.
             // Concatenating null adds nothing, and Trim removes the trailing space, so the pin's
             // description is kept as it was.
@@ -186,11 +186,11 @@ namespace TorsaVel.Views.Pages.Repin
                 pin.Description = combinedText;
             }
 
-            if (!string.IsNullOrWhiteSpace(ap.Link))
+            if (!string.IsNullOrWhiteSpace(autoPost.Link))
             {
                 // Empty entries are dropped, so "a,,b" gives two links. Entries are not trimmed,
                 // so spaces around commas stay part of the link.
-                var links = ap.Link.Split([','], StringSplitOptions.RemoveEmptyEntries);
+                var links = autoPost.Link.Split([','], StringSplitOptions.RemoveEmptyEntries);
                 if (links.Length > 0)
                 {
                     // The rotation counter is applied modulo the current link count on read as
@@ -255,7 +255,7 @@ namespace TorsaVel.Views.Pages.Repin
             LoadPins();
             await InvokeService.ShowAlert("Moved", "Moved to Queue", "Success");
         }
-        public async Task ShowDeleteRepiinModal(Pin pin)
+        public async Task ShowDeleteRepinModal(Pin pin)
         {
             _selectedRepin = pin;
             await InvokeService.ShowModal("deleteRepinModal");
@@ -612,7 +612,7 @@ namespace TorsaVel.Views.Pages.Repin
             builder.AddAttribute(69, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
             {
                 _ = HideTooltips();
-                _ = ShowDeleteRepiinModal(pin);
+                _ = ShowDeleteRepinModal(pin);
             }));
             builder.AddAttribute(70, "data-bs-toggle", "tooltip");
             builder.AddAttribute(71, "data-bs-placement", "right");

@@ -87,15 +87,15 @@ namespace TorsaVel.Views.Pages.Repin
             // The defaults here (45 and 60) replace the initializer values on first load, because
             // this runs from OnInitialized.
             MinimumGap = autoPost?.MinimumGap ?? 45;
-            var selectedMinGaps = GetMinGapOptions().Select(g => g.Value);
+            var minGapValues = GetMinGapOptions().Select(g => g.Value);
             // A stored gap missing from the dropdown switches the field to custom entry. For
             // example, a stored 50 shows "Other" plus a number box holding 50, while a stored 45
             // simply selects the 45-minute option.
-            showCustomInput = !selectedMinGaps.Contains(MinimumGap);
+            showCustomInput = !minGapValues.Contains(MinimumGap);
 
             MaximumGap = autoPost?.MaximumGap ?? 60;
-            var selectedMaxGaps = GetMaxGapOptions().Select(g => g.Value);
-            showCustomMaxInput = !selectedMaxGaps.Contains(MaximumGap);
+            var maxGapValues = GetMaxGapOptions().Select(g => g.Value);
+            showCustomMaxInput = !maxGapValues.Contains(MaximumGap);
 
             Description = autoPost?.Description ?? string.Empty;
 
@@ -231,7 +231,7 @@ namespace TorsaVel.Views.Pages.Repin
         /// list, not just the new entry, goes to SaveKeywords. The input box is cleared only after
         /// that save.
         /// </summary>
-        private async Task Addkeyword()
+        private async Task AddKeyword()
         {
             var currentBoard = AccService.CurrentBoard;
             var account = AccService.SelectedAccount;
@@ -562,7 +562,7 @@ namespace TorsaVel.Views.Pages.Repin
             foreach (var option in GetMinGapOptions())
             {
                 builder.OpenElement(75, "option");
-                builder.AddAttribute(76, "value", (object)option.Value);
+                builder.AddAttribute(76, "value", option.Value);
                 // A null value drops the attribute. In custom mode only "Other" (-1) is marked
                 // selected, even if the typed value matches a listed option.
                 builder.AddAttribute(77, "selected", option.Value == (showCustomInput ? -1 : MinimumGap) ? "selected" : null);
@@ -604,7 +604,7 @@ namespace TorsaVel.Views.Pages.Repin
             foreach (var option in GetMaxGapOptions())
             {
                 builder.OpenElement(108, "option");
-                builder.AddAttribute(109, "value", (object)option.Value);
+                builder.AddAttribute(109, "value", option.Value);
                 // The same selection rule as the minimum dropdown applies: "Other" wins while
                 // custom entry is shown.
                 builder.AddAttribute(110, "selected", option.Value == (showCustomMaxInput ? -1 : MaximumGap) ? "selected" : null);
@@ -688,7 +688,7 @@ namespace TorsaVel.Views.Pages.Repin
             builder.CloseElement();
             builder.OpenElement(175, "button");
             builder.AddAttribute(176, "class", "btn btn-theme-2 btn-width-50 clear-btn");
-            builder.AddAttribute(177, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Addkeyword()));
+            builder.AddAttribute(177, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => AddKeyword()));
             builder.AddMarkupContent(178, "<img src=\"images/addicon.png\" width=\"25\" alt=\"image\">");
             builder.CloseElement();
             builder.CloseElement();

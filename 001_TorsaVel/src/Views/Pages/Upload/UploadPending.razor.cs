@@ -46,7 +46,7 @@ namespace TorsaVel.Views.Pages.Upload
         public List<HarddriveImage> PagedImageList { get; set; } = new();
         string _editingField = "";
         string _editingFieldValue = "";
-        HarddriveImage _selctedImage = new HarddriveImage();
+        HarddriveImage _selectedImage = new HarddriveImage();
 
 
         int CurrentPage = 1;
@@ -124,24 +124,24 @@ namespace TorsaVel.Views.Pages.Upload
 
             LoadService.ShowWait(Globals.Lang.Term("pin.alert-postingPin"), Globals.Lang.Term("pin.pleaseWait"));
 
-            // Falls back to an empty AutoPost so td is never null. A null td.Title becomes an
+            // Falls back to an empty AutoPost so autoPost is never null. A null autoPost.Title becomes an
             // empty title.
-            var td = Db.AutoPostMgr.GetAutoPost(AccService.CurrentBoard.Id, AccService.SelectedAccount.Id, DBGlobals.TaskType.AutoPost) ?? new VelvotiaModels.AutoPostManager.AutoPost();
+            var autoPost = Db.AutoPostMgr.GetAutoPost(AccService.CurrentBoard.Id, AccService.SelectedAccount.Id, DBGlobals.TaskType.AutoPost) ?? new VelvotiaModels.AutoPostManager.AutoPost();
 
             var hardDriveImage = image;
 
             // Title and Description references
             if (string.IsNullOrWhiteSpace(hardDriveImage.Title))
-                hardDriveImage.Title = td.Title ?? string.Empty;
+                hardDriveImage.Title = autoPost.Title ?? string.Empty;
 
-            string td_RawDescription = td.Description;
+            string autoPostDescription = autoPost.Description;
             // The image's own description and the template description are joined with a space and
             // trimmed. If the result is over 500 characters, the image's text is dropped and only
             // the template is used. Example: 480 + 1 + 30 = 511, so only the 30-character template
             // is kept.
-            string combinedDescription = (hardDriveImage.Description + " " + td_RawDescription).Trim();
+            string combinedDescription = (hardDriveImage.Description + " " + autoPostDescription).Trim();
             if (combinedDescription.Length > 500)
-                hardDriveImage.Description = td_RawDescription;
+                hardDriveImage.Description = autoPostDescription;
             else
                 hardDriveImage.Description = combinedDescription;
 
@@ -295,7 +295,7 @@ namespace TorsaVel.Views.Pages.Upload
 
         public async Task ShowDeleteImageModal(HarddriveImage image)
         {
-            _selctedImage = image;
+            _selectedImage = image;
             await InvokeService.ShowModal("deleteImageModal");
             
             // Wait a bit for modal to render before focusing
@@ -311,9 +311,9 @@ namespace TorsaVel.Views.Pages.Upload
             await InvokeService.HideModal("deleteImageModal");
             // The modal is hidden before the null check, so it closes even when no image is
             // selected.
-            if (_selctedImage == null) return;
+            if (_selectedImage == null) return;
 
-            if (DeleteImage(_selctedImage) > 0)
+            if (DeleteImage(_selectedImage) > 0)
             {
                 LoadQueuedImages();
                 await InvokeService.ShowAlert("Deleted!", "Image has been deleted.", "success");
@@ -324,13 +324,13 @@ namespace TorsaVel.Views.Pages.Upload
             }
 
             // Cleared so that a later key press in the modal cannot act on the same image again.
-            _selctedImage = null;
+            _selectedImage = null;
         }
 
         private async Task CancelDeleteImage()
         {
             await InvokeService.HideModal("deleteImageModal");
-            _selctedImage = null;
+            _selectedImage = null;
         }
 
         void UpdatePagedData()

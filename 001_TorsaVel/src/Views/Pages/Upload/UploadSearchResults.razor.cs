@@ -36,7 +36,7 @@ namespace TorsaVel.Views.Pages.Upload
         /// <summary>
         /// This is the image awaiting delete confirmation. It is null after a confirm or cancel.
         /// </summary>
-        private HarddriveImage _selctedImage = new HarddriveImage();
+        private HarddriveImage _selectedImage = new HarddriveImage();
         private string _editingField = "";
         private int _index;
         private string _editingFieldValue = "";
@@ -162,8 +162,8 @@ namespace TorsaVel.Views.Pages.Upload
                 image.Title = autoPost.Title ?? string.Empty;
             }
 
-            string adpostDescription = autoPost.Description;
-            string combinedDescription = $"{image.Description} {adpostDescription}".Trim();
+            string autoPostDescription = autoPost.Description;
+            string combinedDescription = $"{image.Description} {autoPostDescription}".Trim();
 
             // If the image's own description plus the auto-post description would exceed 500
             // characters, the image's text is dropped and only the auto-post description is kept.
@@ -171,7 +171,7 @@ namespace TorsaVel.Views.Pages.Upload
             // text is used.
             if (combinedDescription.Length > 500)
             {
-                image.Description = adpostDescription;
+                image.Description = autoPostDescription;
             }
             else
             {
@@ -243,7 +243,7 @@ namespace TorsaVel.Views.Pages.Upload
 
         public async Task ShowDeleteImageModal(HarddriveImage image)
         {
-            _selctedImage = image;
+            _selectedImage = image;
             await InvokeService.ShowModal("deleteImageModal");
             // The short delay gives the modal time to show before it takes focus. Focus is needed
             // so Enter and Escape reach HandleDeleteModalKeyDown on the modal element, which can
@@ -268,9 +268,9 @@ namespace TorsaVel.Views.Pages.Upload
             await InvokeService.HideModal("deleteImageModal");
             // The selection is null after a confirm or cancel, so a repeated Enter or click after
             // closing does nothing.
-            if (_selctedImage == null)
+            if (_selectedImage == null)
                 return;
-            if (DeleteImage(_selctedImage) > 0)
+            if (DeleteImage(_selectedImage) > 0)
             {
                 LoadImages();
                 await InvokeService.ShowAlert("Deleted!", "Image has been deleted.", "success");
@@ -280,13 +280,13 @@ namespace TorsaVel.Views.Pages.Upload
                 await InvokeService.ShowAlert(Globals.Lang.Term("upload.alert-error"), Globals.Lang.Term("upload.alert-failedToDeletePin"), "error");
             }
             // The selection is cleared whether or not the update changed a row.
-            _selctedImage = null;
+            _selectedImage = null;
         }
 
         private async Task CancelDeleteImage()
         {
             await InvokeService.HideModal("deleteImageModal");
-            _selctedImage = null;
+            _selectedImage = null;
         }
 
         private async Task HandleDeleteModalKeyDown(KeyboardEventArgs e)

@@ -159,16 +159,16 @@ namespace TorsaVel.Views.Pages.Upload
 
             // The gap checks run first, so a bad range is reported even when no account or board
             // is selected.
-            var acc = AccService.SelectedAccount;
+            var account = AccService.SelectedAccount;
             var board = AccService.CurrentBoard;
 
-            if (acc == null || board == null)
+            if (account == null || board == null)
             {
                 await InvokeService.ShowAlert(Lang.Term("upload.alert-info"), Lang.Term("upload.alert-pleaseSelectAccountOrBoard"), "info");
                 return;
             }
 
-            Db.AutoPostMgr.SaveForAutoPost(board.Id, acc.Id, MinimumGap, MaximumGap, IsImageAutoPin, IsImageAutoQueue, ImageTitle, ImageDescription, Link, 0, VelvotiaModels.DBGlobals.TaskType.UploadImage);
+            Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, MinimumGap, MaximumGap, IsImageAutoPin, IsImageAutoQueue, ImageTitle, ImageDescription, Link, 0, VelvotiaModels.DBGlobals.TaskType.UploadImage);
 
             await InvokeService.ShowAlert(Lang.Term("upload.alert-saved"), Lang.Term("upload.alert-savedMessage"), "success");
         }
@@ -201,14 +201,14 @@ namespace TorsaVel.Views.Pages.Upload
             // drops empty pieces, as in "a,,b".
             var linkArray = string.IsNullOrWhiteSpace(Link) ? [] : Link.Split(',', StringSplitOptions.RemoveEmptyEntries);
 
-            foreach (var img in ImagePaths)
+            foreach (var imagePath in ImagePaths)
             {
                 var image = new VelvotiaModels.HarddriveImageManager.HarddriveImage
                 {
                     Title = ImageTitle,
                     IsAutoQueue = IsImageAutoQueue,
                     Type = VelvotiaModels.DBGlobals.TaskType.UploadImage,
-                    ImageUrl = img,
+                    ImageUrl = imagePath,
                     IsQueued = false,
                     AccountId = account.Id,
                     BoardId = board.Id,
@@ -455,7 +455,7 @@ namespace TorsaVel.Views.Pages.Upload
             foreach (var option in options)
             {
                 builder.OpenElement(13, "option");
-                builder.AddAttribute(14, "value", (object)option.Value);
+                builder.AddAttribute(14, "value", option.Value);
                 // With the custom field shown, "Other" is selected. Otherwise the option equal to
                 // the current value is selected. A null attribute value is omitted, so the other
                 // options carry no "selected".
