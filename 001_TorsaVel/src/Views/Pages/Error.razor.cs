@@ -246,8 +246,8 @@ public partial class Error : ComponentBase, IAsyncDisposable
             return;
         }
         AccountManager.Account account = Db.AccountMgr.GetAccountById(board.AccountId) ?? new AccountManager.Account();
-        BoardManager.Board boards = Db.BoardMgr.GetBoardById(board.BoardId) ?? new BoardManager.Board();
-        if (boards == null || account == null)
+        BoardManager.Board accountBoard = Db.BoardMgr.GetBoardById(board.BoardId) ?? new BoardManager.Board();
+        if (accountBoard == null || account == null)
         {
             await InvokeService.ShowAlert("Error!", "Board or Account not found.", "error");
             return;
@@ -310,8 +310,8 @@ public partial class Error : ComponentBase, IAsyncDisposable
             return;
         }
         AccountManager.Account account = Db.AccountMgr.GetAccountById(board.AccountId) ?? new AccountManager.Account();
-        BoardManager.Board boards = Db.BoardMgr.GetBoardById(board.BoardId) ?? new BoardManager.Board();
-        if (boards == null || account == null)
+        BoardManager.Board accountBoard = Db.BoardMgr.GetBoardById(board.BoardId) ?? new BoardManager.Board();
+        if (accountBoard == null || account == null)
         {
             await InvokeService.ShowAlert("Error!", "Board or Account not found.", "error");
             return;
@@ -342,38 +342,38 @@ public partial class Error : ComponentBase, IAsyncDisposable
     #region Follow User
     private async Task FollowUser(ReportManager.Report report)
     {
-        FollowUserManager.FollowUser image = Db.FollowUserMgr.GetFollowUserById(report.TaskId) ?? new FollowUserManager.FollowUser();
-        if (image == null)
+        FollowUserManager.FollowUser followUser = Db.FollowUserMgr.GetFollowUserById(report.TaskId) ?? new FollowUserManager.FollowUser();
+        if (followUser == null)
         {
             await InvokeService.ShowAlert("Error!", "User not found.", "error");
             return;
         }
-        AccountManager.Account account = Db.AccountMgr.GetAccountById(image.AccountId) ?? new AccountManager.Account();
-        BoardManager.Board board = Db.BoardMgr.GetBoardById(image.BoardId) ?? new BoardManager.Board();
+        AccountManager.Account account = Db.AccountMgr.GetAccountById(followUser.AccountId) ?? new AccountManager.Account();
+        BoardManager.Board board = Db.BoardMgr.GetBoardById(followUser.BoardId) ?? new BoardManager.Board();
         if (board == null || account == null)
         {
             await InvokeService.ShowAlert("Error!", "Board or Account not found.", "error");
             return;
         }
-        image.PostedOn = DateTime.Now;
-        image.IsPosted = true;
-        image.IsHide = true;
-        image.IsError = false;
+        followUser.PostedOn = DateTime.Now;
+        followUser.IsPosted = true;
+        followUser.IsHide = true;
+        followUser.IsError = false;
 
-        var res = await Pinterest.FollowUserAsync(account, image);
+        var res = await Pinterest.FollowUserAsync(account, followUser);
         if (res.Success)
         {
             report.IsError = false;
-            Db.FollowUserMgr.UpdateFollowUser(image);
+            Db.FollowUserMgr.UpdateFollowUser(followUser);
             await InvokeService.ShowAlert("Success!", "Pin has been posted.", "success");
         }
         else
         {
             report.IsError = true;
-            image.IsError = false;
-            image.ErrorName = res.RedirectLink;
-            image.IsPosted = false;
-            Db.FollowUserMgr.UpdateFollowUser(image);
+            followUser.IsError = false;
+            followUser.ErrorName = res.RedirectLink;
+            followUser.IsPosted = false;
+            Db.FollowUserMgr.UpdateFollowUser(followUser);
             await InvokeService.ShowAlert("Error!", "Pin has not been posted due to " + res.RedirectLink, "error");
         }
         report.PostedOn = DateTime.Now;
@@ -385,38 +385,38 @@ public partial class Error : ComponentBase, IAsyncDisposable
 
     private async Task UnfollowUser(ReportManager.Report report)
     {
-        UnfollowUserManager.UnfollowUser image = Db.UnfollowUserMgr.GetUnfollowUserById(report.TaskId) ?? new UnfollowUserManager.UnfollowUser();
-        AccountManager.Account account = Db.AccountMgr.GetAccountById(image.AccountId) ?? new AccountManager.Account();
-        BoardManager.Board board = Db.BoardMgr.GetBoardById(image.BoardId) ?? new BoardManager.Board();
+        UnfollowUserManager.UnfollowUser unfollowUser = Db.UnfollowUserMgr.GetUnfollowUserById(report.TaskId) ?? new UnfollowUserManager.UnfollowUser();
+        AccountManager.Account account = Db.AccountMgr.GetAccountById(unfollowUser.AccountId) ?? new AccountManager.Account();
+        BoardManager.Board board = Db.BoardMgr.GetBoardById(unfollowUser.BoardId) ?? new BoardManager.Board();
         if (board == null || account == null)
         {
             await InvokeService.ShowAlert("Error!", "Board or Account not found.", "error");
             return;
         }
-        if (image == null)
+        if (unfollowUser == null)
         {
             await InvokeService.ShowAlert("Error!", "Image not found.", "error");
             return;
         }
-        image.PostedOn = DateTime.Now;
-        image.IsPosted = true;
-        image.IsHide = true;
-        image.IsError = false;
+        unfollowUser.PostedOn = DateTime.Now;
+        unfollowUser.IsPosted = true;
+        unfollowUser.IsHide = true;
+        unfollowUser.IsError = false;
 
-        var res = await Pinterest.UnFollowUserAsync(account, image.UserId);
+        var res = await Pinterest.UnFollowUserAsync(account, unfollowUser.UserId);
         if (res.Success)
         {
             report.IsError = false;
-            Db.UnfollowUserMgr.UpdateUnfollowUser(image);
+            Db.UnfollowUserMgr.UpdateUnfollowUser(unfollowUser);
             await InvokeService.ShowAlert("Success!", "Pin has been posted.", "success");
         }
         else
         {
             report.IsError = true;
-            image.IsError = false;
-            image.ErrorName = res.RedirectLink;
-            image.IsPosted = false;
-            Db.UnfollowUserMgr.UpdateUnfollowUser(image);
+            unfollowUser.IsError = false;
+            unfollowUser.ErrorName = res.RedirectLink;
+            unfollowUser.IsPosted = false;
+            Db.UnfollowUserMgr.UpdateUnfollowUser(unfollowUser);
             await InvokeService.ShowAlert("Error!", "Pin has not been posted due to " + res.RedirectLink, "error");
         }
         report.PostedOn = DateTime.Now;

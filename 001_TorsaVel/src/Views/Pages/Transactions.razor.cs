@@ -49,7 +49,7 @@ public class Transactions : ComponentBase, IAsyncDisposable
 
     #region Variables
 
-    private List<TransactionModel> Trans = new();
+    private List<TransactionModel> _transactions = new();
 
     #endregion Variables
 
@@ -118,7 +118,7 @@ public class Transactions : ComponentBase, IAsyncDisposable
                 {
                     var jsonString = await response.Content.ReadAsStringAsync();
                     var responseData = await response.Content.ReadFromJsonAsync<TransactionResponse>();
-                    Trans = responseData?.Items ?? new List<TransactionModel>();
+                    _transactions = responseData?.Items ?? new List<TransactionModel>();
                     TotalItems = responseData?.Total ?? 0;
                 }
                 else
@@ -263,7 +263,7 @@ public class Transactions : ComponentBase, IAsyncDisposable
         builder.OpenElement(28, "div");
         builder.AddAttribute(29, "class", "col-md-12");
 
-        if (Trans?.Count > 0)
+        if (_transactions?.Count > 0)
         {
             builder.AddContent(30, TableControls());
             builder.AddContent(31, TransactionTable());
@@ -367,11 +367,11 @@ public class Transactions : ComponentBase, IAsyncDisposable
         builder.AddMarkupContent(15, " ");
 
         builder.OpenElement(16, "tbody");
-        if (Trans?.Count > 0)
+        if (_transactions?.Count > 0)
         {
-            for (var index = 0; index < Trans.Count; index++)
+            for (var index = 0; index < _transactions.Count; index++)
             {
-                var transaction = Trans[index];
+                var transaction = _transactions[index];
                 builder.OpenElement(17, "tr");
                 builder.OpenElement(18, "td");
                 builder.AddContent(19, (CurrentPage - 1) * PageSize + index + 1);
@@ -427,7 +427,7 @@ public class Transactions : ComponentBase, IAsyncDisposable
         builder.AddMarkupContent(5, " Showing ");
         builder.AddContent(6, firstEntry + 1);
         builder.AddContent(7, " to ");
-        builder.AddContent(8, firstEntry + Trans?.Count);
+        builder.AddContent(8, firstEntry + _transactions?.Count);
         builder.AddContent(9, " of ");
         builder.AddContent(10, TotalItems);
         builder.AddMarkupContent(11, " entries ");

@@ -130,12 +130,12 @@ public class ImageGeneratorAI : ComponentBase, IAsyncDisposable
     {
         // Both the selected account and the current board are dereferenced here and again in
         // SaveSettings, so both must be set before the page opens.
-        var acc = AccService.SelectedAccount;
-        var brd = AccService.CurrentBoard;
+        var account = AccService.SelectedAccount;
+        var board = AccService.CurrentBoard;
 
         // Settings are keyed by account, board and task type. Null means nothing is saved yet, and
         // the page keeps its field defaults.
-        _settings = Db.AISettingsMgr.Get(acc.Id, brd.Id, TaskType.ImageGeneration);
+        _settings = Db.AISettingsMgr.Get(account.Id, board.Id, TaskType.ImageGeneration);
 
         if (_settings != null)
         {
@@ -288,15 +288,15 @@ public class ImageGeneratorAI : ComponentBase, IAsyncDisposable
             return;
         }
 
-        var acc = AccService.SelectedAccount;
-        var brd = AccService.CurrentBoard;
+        var account = AccService.SelectedAccount;
+        var board = AccService.CurrentBoard;
 
         // Reuses the record loaded for this account and board; a new one is made only when none
         // was found. Account and board are read again just above this line. So the settings are
         // saved under whichever account and board are selected at save time, not at load time.
         _settings ??= new();
-        _settings.AccountId = acc.Id;
-        _settings.BoardId = brd.Id;
+        _settings.AccountId = account.Id;
+        _settings.BoardId = board.Id;
         _settings.IsAutoPost = IsAutoPost;
         _settings.MinGap = MinGap;
         _settings.MaxGap = MaxGap;
