@@ -124,8 +124,8 @@ namespace TorsaVel.Views.Pages.Upload
 
             LoadService.ShowWait(Globals.Lang.Term("pin.alert-postingPin"), Globals.Lang.Term("pin.pleaseWait"));
 
-            // Falls back to an empty AutoPost so autoPost is never null. A null autoPost.Title becomes an
-            // empty title.
+            // Falls back to an empty AutoPost so autoPost is never null. A null autoPost.Title
+            // becomes an empty title.
             var autoPost = Db.AutoPostMgr.GetAutoPost(AccService.CurrentBoard.Id, AccService.SelectedAccount.Id, DBGlobals.TaskType.AutoPost) ?? new VelvotiaModels.AutoPostManager.AutoPost();
 
             var hardDriveImage = image;
