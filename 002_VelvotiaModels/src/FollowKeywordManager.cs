@@ -20,13 +20,12 @@ namespace VelvotiaModels
             dbConn.CreateTable<FollowKeyword>();
         }
         /// <summary>
-        /// Filters by account and type but not by board, so keywords from every board of the
-        /// account come back together and can repeat.
+        /// The keywords of one board of the account, as they are added, removed and cleared.
         /// </summary>
-        public List<string> GetKeywords(int accountId, DBGlobals.TaskType taskType)
+        public List<string> GetKeywords(int boardId, int accountId, DBGlobals.TaskType taskType)
         {
             return DbConn.Table<FollowKeyword>()
-                .Where(k => k.AccountId == accountId && k.Type == taskType)
+                .Where(k => k.BoardId == boardId && k.AccountId == accountId && k.Type == taskType)
                 .Select(k=>k.Keywords)
                 .ToList();
         }

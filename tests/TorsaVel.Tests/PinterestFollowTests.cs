@@ -48,14 +48,18 @@ public class PinterestFollowTests : AppTest
     [Fact]
     public void Job35_SettingsSaveTheFollowBoardRuleAndKeywords()
     {
+        // Another board's keyword is neither shown here nor saved under this board.
+        var other = Db.BoardMgr.GetBoards(_account.Id).Single(b => b.BoardId == "2002");
+        Db.FollowKeywordMgr.SaveFollowKeywords(["pets"], other.Id, _account.Id, TaskType.FollowBoard);
         var cut = Render<FlwBoardSettings>();
+        Assert.DoesNotContain("pets", cut.Markup);
         cut.FindAll("input[type=checkbox]")[0].Change(true);
         Gaps(cut);
         Add(cut, "Enter a keyword", "travel");
         cut.FindAll(".btn-theme-3")[0].Click();
 
         Assert.True(Db.AutoPostMgr.GetAutoPost(_board.Id, _account.Id, TaskType.FollowBoard).IsAutomatically);
-        Assert.Equal(["travel"], Db.FollowKeywordMgr.GetKeywords(_account.Id, TaskType.FollowBoard));
+        Assert.Equal(["travel"], Db.FollowKeywordMgr.GetKeywords(_board.Id, _account.Id, TaskType.FollowBoard));
     }
 
     [Fact]
@@ -152,14 +156,14 @@ public class PinterestFollowTests : AppTest
         cut.FindAll(".btn-theme-3")[0].Click();
 
         Assert.True(Db.AutoPostMgr.GetAutoPost(_board.Id, _account.Id, TaskType.FollowUser).IsAutomatically);
-        Assert.Equal(["travel"], Db.FollowKeywordMgr.GetKeywords(_account.Id, TaskType.FollowUser));
+        Assert.Equal(["travel"], Db.FollowKeywordMgr.GetKeywords(_board.Id, _account.Id, TaskType.FollowUser));
         Assert.Equal(["https://www.pinterest.com/leo_travels/"], Db.RepinUrlMgr.GetProfileUrls(_account.Id));
 
         // With no board chosen (a free plan ticks none), a keyword is refused with a prompt.
         Get<AccountService>().CurrentBoard = null;
         Add(Render<FlwUserSettings>(), "Enter a keyword", "garden");
         Assert.Equal(Globals.Lang.Term("followUser.alert-pleaseSelectAccountOrBoard"), JSInterop.Invocations["addToast"].Last().Arguments[1]);
-        Assert.Equal(["travel"], Db.FollowKeywordMgr.GetKeywords(_account.Id, TaskType.FollowUser));
+        Assert.Equal(["travel"], Db.FollowKeywordMgr.GetKeywords(_board.Id, _account.Id, TaskType.FollowUser));
     }
 
     [Fact]

@@ -31,13 +31,13 @@ namespace TorsaVel.Api
         }
 
         /// <summary>
-        /// Searches boards for each follow keyword of the account, one page per keyword from the
+        /// Searches boards for each follow keyword of the board, one page per keyword from the
         /// keyword's stored bookmark on, and saves them as FollowBoard rows of the board. The next
         /// bookmark is kept on the keyword's row of this board; past the last page it starts over.
         /// </summary>
         public async Task GetBoardsToFollowFromWeb(AccountManager.Account account, Board board, bool isAutoQueue, DBGlobals.TaskType taskType, DBManager db, CancellationToken cancellationToken)
         {
-            foreach (string keyword in db.FollowKeywordMgr.GetKeywords(account.Id, taskType).Distinct())
+            foreach (string keyword in db.FollowKeywordMgr.GetKeywords(board.Id, account.Id, taskType).Distinct())
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 var keywordRow = db.FollowKeywordMgr.GetBookmark(keyword, board.Id, account.Id, taskType);

@@ -142,13 +142,13 @@ namespace TorsaVel.Views.Components.SubMenus
         }
 
         /// <summary>
-        /// Replaces Keywords with the saved keywords for the account. A null result becomes an
+        /// Replaces Keywords with the saved keywords for the board. A null result becomes an
         /// empty list, so nothing is fetched. Users are saved after each keyword, so results from
         /// earlier keywords stay stored if a later keyword throws or is cancelled.
         /// </summary>
         private async Task GetFollowUsersFromWeb(Account account, int boardId, bool isAutoQueue, CancellationToken token)
         {
-            Keywords = Db.FollowKeywordMgr.GetKeywords(account.Id, TaskType.FollowUser);
+            Keywords = Db.FollowKeywordMgr.GetKeywords(boardId, account.Id, TaskType.FollowUser);
             if (Keywords == null)
             {
                 Keywords = new List<string>();

@@ -84,9 +84,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
             showCustomInput = !minGapOptions.Contains(MinimumGap);
             var maxGapOptions = GetMaxGapOptions().Select(g => g.Value);
             showCustomMaxInput = !maxGapOptions.Contains(MaximumGap);
-            // Keywords are read by account and task only, while add, remove and clear also pass
-            // the board id.
-            Keywords = Db.FollowKeywordMgr.GetKeywords(selectedAccount.Id, TaskType.FollowBoard) ?? new();
+            Keywords = Db.FollowKeywordMgr.GetKeywords(currentBoard.Id, selectedAccount.Id, TaskType.FollowBoard) ?? new();
         }
         private async Task SaveFollowBoardSettings()
         {
@@ -243,7 +241,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
          ("1.5 Hour (90 min)", 90) , ("2 Hours (120 min)", 120), ("2.5 Hours (150 min)", 150), ("3 Hours (180 min)", 180),
           ("3.5 Hours (210 min)", 210) , ("4 Hours (240 min)", 240), ("5 Hours (300 min)", 300), ("10 Hours (600 min)", 600), 
           ("15 Hours (900 min)", 900) , ("1 Day (1440 min)", 1440), ("2 Days (2880 min)", 2880), 
-          ("3 Days (4320 min)", 4320) , ("4 Days (5760 min)", 5760), ("5 Days (7200 min)", 7200), ("6 Days (8640 min)", 8640), ("7 Days (10800 min)", 10800), ("Other", -1)
+          ("3 Days (4320 min)", 4320) , ("4 Days (5760 min)", 5760), ("5 Days (7200 min)", 7200), ("6 Days (8640 min)", 8640), ("7 Days (10080 min)", 10080), ("Other", -1)
     };
         }
         /// <summary>
@@ -273,7 +271,7 @@ namespace TorsaVel.Views.Pages.FollowBoard
                 ("1.5 Hour (90 min)", 90) , ("2 Hours (120 min)", 120), ("2.5 Hours (150 min)", 150), ("3 Hours (180 min)", 180),
                  ("3.5 Hours (210 min)", 210) , ("4 Hours (240 min)", 240), ("5 Hours (300 min)", 300), ("10 Hours (600 min)", 600),
                  ("15 Hours (900 min)", 900) , ("1 Day (1440 min)", 1440), ("2 Days (2880 min)", 2880),
-                ("3 Days (4320 min)", 4320) , ("4 Days (5760 min)", 5760), ("5 Days (7200 min)", 7200), ("6 Days (8640 min)", 8640), ("7 Days (10800 min)", 10800), ("Other", -1)
+                ("3 Days (4320 min)", 4320) , ("4 Days (5760 min)", 5760), ("5 Days (7200 min)", 7200), ("6 Days (8640 min)", 8640), ("7 Days (10080 min)", 10080), ("Other", -1)
             };
         }
         /// <summary>

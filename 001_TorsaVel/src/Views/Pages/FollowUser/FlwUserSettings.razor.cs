@@ -95,7 +95,7 @@ namespace TorsaVel.Views.Pages.FollowUser
 
             // The `?? new()` keeps the three lists non-null, so Add, Remove and Count below need
             // no null checks.
-            Keywords = Db.FollowKeywordMgr.GetKeywords(account.Id, TaskType.FollowUser) ?? new();
+            Keywords = Db.FollowKeywordMgr.GetKeywords(board.Id, account.Id, TaskType.FollowUser) ?? new();
             BoardsURLs = Db.RepinUrlMgr.GetBoardUrls(board.Id, account.Id, TaskType.FollowUser) ?? new();
             ProfileURLs = Db.RepinUrlMgr.GetProfileUrls(account.Id) ?? new();
         }
@@ -457,7 +457,7 @@ namespace TorsaVel.Views.Pages.FollowUser
             ("4 Days (5760 min)", 5760),
             ("5 Days (7200 min)", 7200),
             ("6 Days (8640 min)", 8640),
-            ("7 Days (10800 min)", 10800),
+            ("7 Days (10080 min)", 10080),
             ("Other", -1)
         };
 
@@ -497,7 +497,7 @@ namespace TorsaVel.Views.Pages.FollowUser
             ("4 Days (5760 min)", 5760),
             ("5 Days (7200 min)", 7200),
             ("6 Days (8640 min)", 8640),
-            ("7 Days (10800 min)", 10800),
+            ("7 Days (10080 min)", 10080),
             ("Other", -1)
         };
 
