@@ -179,6 +179,18 @@ public class PinterestBoardsPinsTests : AppTest
         Assert.Empty(Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Pin));
         Assert.Equal(0, Acc.SelectedAccount.Id);
         Assert.DoesNotContain("Maya", cut.Markup);
+
+        // Enter in the dialog deletes too, and the list is shown again once the dialog has closed.
+        AddAccount();
+        var hide = JSInterop.SetupVoid("hideModal", "deleteAccountModal");
+        cut = Render<Sidebar>();
+        int Focused() => JSInterop.Invocations.Count(i => i.Identifier.EndsWith("focus"));
+        var focused = Focused();
+        cut.FindAll("img[src='images/bin.png']").First().Click();
+        Eventually(() => Assert.True(Focused() > focused));   // the dialog is open and focused
+        cut.Find("#deleteAccountModal").KeyDown("Enter");
+        hide.SetVoidResult();
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Maya", cut.Markup));
     }
 
     [Fact]
@@ -359,8 +371,11 @@ public class PinterestBoardsPinsTests : AppTest
     [Fact]
     public void Job27_RepinSettingsKeepKeywordsBoardUrlsAndTheDescription()
     {
+        (Acc.SelectedAccount, Acc.CurrentBoard) = (null, null);
+        Render<RepinSettings>();   // loads with nothing selected
         var (account, board) = SelectBoard();
         var cut = Render<RepinSettings>();
+        Assert.Equal("7 Days (10080 min)", cut.Find("option[value='10080']").TextContent.Trim());
         cut.Find($"input[placeholder='{L("pin.enterKeyword")}']").Change("travel");
         cut.Find($"input[placeholder='{L("pin.enterKeyword")}']").ParentElement.QuerySelector("button").Click();
         cut.Find($"input[placeholder='{L("pin.enterBoardUrl")}']").Change("https://www.pinterest.com/ada_grows/balcony-garden/");
@@ -403,6 +418,15 @@ public class PinterestBoardsPinsTests : AppTest
         var repinned = Posted(board, p => found.Any(f => f.PinId == p.Image));   // the copy keeps the original's picture
         Assert.Contains(Db.ReportMgr.GetReports(), r => r.Link == $"https://www.pinterest.com/pin/{repinned.Id}/");
         Assert.DoesNotContain(Db.PinMgr.GetPins(board.Id, account.Id, TaskType.Repin), p => p.PinId == repinned.Image);
+
+        // A repin of a pin that no longer exists fails, and the failure is flagged on its record
+        // (as PRO, past the free plan's one repin a day).
+        SignInApp(2, 0).Wait();
+        var gone = new Pin { AccountId = account.Id, BoardId = board.Id, Type = TaskType.Repin, PinId = "gone", Description = "Gone pin" };
+        Db.PinMgr.SavePins([gone]);
+        Render<RepinSearchResults>().FindAll(".search-item-sec").Single(i => i.TextContent.Contains("Gone pin"))
+            .QuerySelectorAll("button").First(b => b.TextContent.Contains(L("pin.repinNow"))).Click();
+        Eventually(() => Assert.True(Db.PinMgr.GetPinById(gone.Id).IsError));
     }
 
     [Fact]

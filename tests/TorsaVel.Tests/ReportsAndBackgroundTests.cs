@@ -260,6 +260,12 @@ public class ReportsAndBackgroundTests : AppTest
         Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, 30, 60, true, false, "", "", "", 0, TaskType.UnFollowBoard);
         await Pass();
         Assert.Equal(7, Db.ReportMgr.GetReports().Count);
+
+        // A repin of a pin that no longer exists fails, and the failure is flagged on its record.
+        var gone = SavePin(board, TaskType.Repin, "gone", queued: true);
+        Db.AutoPostMgr.SaveForAutoPost(board.Id, account.Id, 30, 60, true, false, "", "", "", 0, TaskType.Repost);
+        await Pass();
+        Assert.True(Db.PinMgr.GetPinById(gone.Id).IsError);
     }
 
     [Fact]
@@ -302,6 +308,13 @@ public class ReportsAndBackgroundTests : AppTest
         Assert.Empty(Db.ReportMgr.GetReports());
         Assert.True(await PassPosts(automatic: true, nextInMinutes: -1, accountAutoPost: true));
         Assert.Equal(pin.Id, Db.ReportMgr.GetReports().Single().TaskId);
+
+        // The rule's links take turns from one post to the next.
+        Pin[] more = [SavePin(board, TaskType.Pin, "d2", queued: true), SavePin(board, TaskType.Pin, "d3", queued: true)];
+        rule.Link = "https://shop.example/a,https://shop.example/b";
+        await PassPosts(automatic: true, nextInMinutes: -1, accountAutoPost: true);
+        await PassPosts(automatic: true, nextInMinutes: -1, accountAutoPost: true);
+        Assert.Equal(["https://shop.example/a", "https://shop.example/b"], more.Select(p => Db.PinMgr.GetPinById(p.Id).Link).Order());
     }
 
     [Fact]

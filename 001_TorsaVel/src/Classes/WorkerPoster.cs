@@ -25,6 +25,8 @@ public class WorkerPoster
     private readonly Pinterest _pinterest;
     private readonly VelvotiaAIApi _velvotiaAI;
     private readonly AppState _appState;
+    // Rotates through an auto-post's comma-separated links across the posts of this service.
+    private int _index;
 
     public WorkerPoster(Pinterest pinterest, VelvotiaAIApi velvotiaAIApi, AppState appState)
     {
@@ -54,7 +56,6 @@ public class WorkerPoster
     /// </summary>
     public async Task MakePostPin(Pin pin, AutoPost autoPost, DBManager db)
     {
-        int index = 0;
         var account = db.AccountMgr.GetAccountById(pin.AccountId);
         if (!account.IsAutoPost)
         {
@@ -92,8 +93,8 @@ public class WorkerPoster
             var links = autoPost.Link.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (links.Length > 0)
             {
-                pin.Link = links[index % links.Length];
-                index = (index + 1) % links.Length;
+                pin.Link = links[_index % links.Length];
+                _index = (_index + 1) % links.Length;
             }
             else
             {
@@ -205,7 +206,6 @@ public class WorkerPoster
     /// </summary>
     public async Task MakePostRePin(Pin pin, AutoPost autopost, DBManager db)
     {
-        int index = 0;
         var account = db.AccountMgr.GetAccountById(pin.AccountId);
         if (!account.IsAutoPost)
         {
@@ -232,8 +232,8 @@ public class WorkerPoster
             var links = autopost.Link.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (links.Length > 0)
             {
-                pin.Link = links[index % links.Length];
-                index = (index + 1) % links.Length;
+                pin.Link = links[_index % links.Length];
+                _index = (_index + 1) % links.Length;
             }
             else
             {
@@ -264,7 +264,7 @@ public class WorkerPoster
         }
         else
         {
-            pin.IsError = false;
+            pin.IsError = true;
             pin.ErrorName = result;
             pin.IsPosted = false;
             db.PinMgr.UpdatePin(pin);
@@ -282,7 +282,6 @@ public class WorkerPoster
     public async Task PostImage(HarddriveImage image, AutoPost autoPost, DBManager db)
     {
         var account = db.AccountMgr.GetAccountById(image.AccountId);
-        int index = 0;
         if (!account.IsAutoPost)
         {
             return;
@@ -293,8 +292,8 @@ public class WorkerPoster
             var links = autoPost.Link.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (links.Length > 0)
             {
-                image.RedirectLink = links[index % links.Length];
-                index = (index + 1) % links.Length;
+                image.RedirectLink = links[_index % links.Length];
+                _index = (_index + 1) % links.Length;
             }
             else
             {

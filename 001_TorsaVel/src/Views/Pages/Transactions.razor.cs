@@ -129,6 +129,7 @@ public class Transactions : ComponentBase, IAsyncDisposable
         }
         catch (Exception ex)
         {
+            Console.WriteLine("Failed to fetch transactions: " + ex.Message);
         }
     }
 

@@ -206,10 +206,10 @@ namespace TorsaVel.Views.Shared
             LoadAccounts();
         }
         /// <summary>
-        /// Runs as async void through an Action-based callback. The framework's re-render after the
-        /// event happens when the first await yields, not when the whole handler finishes.
+        /// Runs as a Task-based callback, so the framework renders again when the whole handler
+        /// finishes and the reloaded account list is shown.
         /// </summary>
-        private async void HandleAccountDeleteKeyDown(KeyboardEventArgs e)
+        private async Task HandleAccountDeleteKeyDown(KeyboardEventArgs e)
         {
 
 

@@ -213,7 +213,7 @@ namespace TorsaVel.Views.Pages.Repin
                 }
                 else
                 {
-                    pin.IsError = false;
+                    pin.IsError = true;
                     pin.ErrorName = res;
                     pin.IsPosted = false;
                     Db.PinMgr.UpdatePin(pin);

@@ -231,7 +231,7 @@ namespace TorsaVel.Views.Pages.Repin
                 }
                 else
                 {
-                    pin.IsError = false;
+                    pin.IsError = true;
                     pin.ErrorName = res.Item2;
                     pin.IsPosted = false;
                     Db.PinMgr.UpdatePin(pin);

@@ -76,8 +76,10 @@ namespace TorsaVel.Views.Pages.Repin
 
         private void LoadSettings()
         {
-            var currentBoard = AccService.CurrentBoard;
-            var account = AccService.SelectedAccount;
+            // With no account or board selected, new objects stand in, so their zero ids load the
+            // defaults below.
+            var currentBoard = AccService.CurrentBoard ?? new();
+            var account = AccService.SelectedAccount ?? new();
             // May return null when no auto-post record exists yet. Each field then falls back to
             // its default below.
             var autoPost = Db.AutoPostMgr.GetAutoPost(currentBoard.Id, account.Id, TaskType.Repin);
@@ -388,7 +390,7 @@ namespace TorsaVel.Views.Pages.Repin
                 ("4 Days (5760 min)", 5760),
                 ("5 Days (7200 min)", 7200),
                 ("6 Days (8640 min)", 8640),
-                ("7 Days (10800 min)", 10800),
+                ("7 Days (10080 min)", 10080),
                 ("Other", -1)
             };
         }
@@ -424,7 +426,7 @@ namespace TorsaVel.Views.Pages.Repin
                 ("4 Days (5760 min)", 5760),
                 ("5 Days (7200 min)", 7200),
                 ("6 Days (8640 min)", 8640),
-                ("7 Days (10800 min)", 10800),
+                ("7 Days (10080 min)", 10080),
                 ("Other", -1)
             };
         }

@@ -168,7 +168,7 @@ namespace TorsaVel.Views.Pages.UnfollowBoard
             ("4 Days (5760 min)", 5760),
             ("5 Days (7200 min)", 7200),
             ("6 Days (8640 min)", 8640),
-            ("7 Days (10800 min)", 10800),
+            ("7 Days (10080 min)", 10080),
             ("Other", -1) // Custom option
         };
         }
@@ -212,7 +212,7 @@ namespace TorsaVel.Views.Pages.UnfollowBoard
             ("4 Days (5760 min)", 5760),
             ("5 Days (7200 min)", 7200),
             ("6 Days (8640 min)", 8640),
-            ("7 Days (10800 min)", 10800),
+            ("7 Days (10080 min)", 10080),
             ("Other", -1) // Custom option
         };
         }

@@ -142,8 +142,8 @@ namespace TorsaVel.Views.Pages.Upload
 
         private async Task SaveSettings()
         {
-            // 10800 is the value of the largest predefined option. Custom input can exceed it, so
-            // the cap is checked here.
+            // 10800 is the cap that the alert names, above the largest predefined option (10080).
+            // Custom input can exceed it, so the cap is checked here.
             if (MaximumGap > 10800 || MinimumGap > 10800)
             {
                 await InvokeService.ShowAlert(Lang.Term("upload.alert-cannotSave"), Lang.Term("upload.alert-maxTimeLimit"), "warning");
@@ -261,7 +261,7 @@ namespace TorsaVel.Views.Pages.Upload
             ("4 Days (5760 min)", 5760),
             ("5 Days (7200 min)", 7200),
             ("6 Days (8640 min)", 8640),
-            ("7 Days (10800 min)", 10800),
+            ("7 Days (10080 min)", 10080),
             ("Other", -1)
         };
         }
@@ -303,7 +303,7 @@ namespace TorsaVel.Views.Pages.Upload
             ("4 Days (5760 min)", 5760),
             ("5 Days (7200 min)", 7200),
             ("6 Days (8640 min)", 8640),
-            ("7 Days (10800 min)", 10800),
+            ("7 Days (10080 min)", 10080),
             ("Other", -1)
         };
         }
