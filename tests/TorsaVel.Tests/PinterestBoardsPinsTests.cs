@@ -163,6 +163,25 @@ public class PinterestBoardsPinsTests : AppTest
 
         Eventually(() => Assert.Equal([(standIn, true)], Db.ProxyMgr.GetProxies(account.Id).Select(p => (p.IP, p.UseProxy))));
         Assert.False(Db.AccountMgr.GetAccountById(account.Id).IsAutoPost);
+
+        // A proxy whose validation throws (port out of range) hides the wait again, on adding and on re-checking.
+        Eventually(() => cut.Find($"input[placeholder='{L("sidebar.enterProxyAddressHere")}']").Change("127.0.0.1:99999"));
+        Eventually(() => Click(cut, L("sidebar.addproxy")));
+        Eventually(() => Assert.Single(Toasts, t => t.Contains("Failed to validate proxy")));
+        Assert.False(Get<LoadingService>().IsLoading);
+        Db.ProxyMgr.SaveProxyDetails(new ProxyManager.Proxy { AccountId = account.Id, IP = "127.0.0.1:99999", UseProxy = true });
+        cut.FindAll("img[src='images/settings.png']").First().ClickAsync(new()).Wait();
+        Eventually(() => cut.FindAll("button").Last(b => b.InnerHtml.Contains("images/validate.png")).Click());
+        Eventually(() => Assert.Equal(2, Toasts.Count(t => t.Contains("Failed to validate proxy"))));
+        Assert.False(Get<LoadingService>().IsLoading);
+
+        // A removal left unsaved is dropped when the settings open again, so a later save keeps the proxy.
+        var saved = Toasts.Count();
+        Eventually(() => cut.FindAll("button").First(b => b.InnerHtml.Contains("images/remove.png")).Click());
+        cut.FindAll("img[src='images/settings.png']").First().ClickAsync(new()).Wait();
+        Eventually(() => Click(cut, L("sidebar.save")));
+        Eventually(() => Assert.True(Toasts.Count() > saved));
+        Assert.Equal(2, Db.ProxyMgr.GetProxies(account.Id).Count);
     }
 
     [Fact]

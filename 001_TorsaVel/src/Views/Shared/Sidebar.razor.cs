@@ -356,6 +356,7 @@ namespace TorsaVel.Views.Shared
                 // before being filled.
                 ProxyAddress ??= new List<string>();
                 ProxyAddress.Clear();
+                _proxiesToRemove.Clear();
 
                 if (proxies != null && proxies.Any())
                 {
@@ -421,8 +422,8 @@ namespace TorsaVel.Views.Shared
                         Db.ProxyMgr.DeleteProxy(account.Id, proxy.Id);
                     }
                 }
-                // The removal queue is emptied only after a save reaches this point. An early
-                // return or exception leaves it intact.
+                // The removal queue is emptied after a save reaches this point. An early return or
+                // exception leaves it intact until the settings are opened again.
                 _proxiesToRemove.Clear(); // clear temporory record
 
 
@@ -508,6 +509,7 @@ namespace TorsaVel.Views.Shared
             }
             catch (Exception ex)
             {
+                LoadService.HideWait();
                 await InvokeService.ShowAlert(Globals.Lang.Term("sidebar.alert-error"), $"Failed to validate proxy: {ex.Message}", "error");
             }
             finally
@@ -608,6 +610,7 @@ namespace TorsaVel.Views.Shared
             }
             catch (Exception ex)
             {
+                LoadService.HideWait();
                 await InvokeService.ShowAlert(Globals.Lang.Term("sidebar.alert-error"), $"Failed to validate proxy: {ex.Message}", "error");
             }
             finally
